@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Agilent.SA.GpsaEngine;
 using Agilent.SA.Rlbc;
 using Agilent.SA.Types;
 
