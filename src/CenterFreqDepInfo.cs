@@ -4,7 +4,6 @@ using Agilent.SA.GPSA.Deps;
 using Agilent.SA.InstInterfaces;
 using Agilent.SA.Types;
 using Agilent.SA.Dsp;
-using Agilent.SA.GpsaEngine;
 using Agilent.SA.GpsaTypes;
 using Agilent.SA.Utilities.Diagnostics;
 using Keysight.SA.Data;

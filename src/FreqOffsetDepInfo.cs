@@ -1,5 +1,4 @@
 using Agilent.SA.Dsp;
-using Agilent.SA.GpsaEngine;
 using Agilent.SA.InstInterfaces;
 using Agilent.SA.Types;
 using Keysight.SA.Data;

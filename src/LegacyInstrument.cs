@@ -11,6 +11,7 @@ using System.Collections;
 using System.Text.RegularExpressions;
 using Agilent.SA.Rlbc.Properties;
 using Agilent.SA.InstInterfaces;
+using Agilent.SA.Rlbc.Step;
 
 namespace Agilent.SA.Rlbc
 {

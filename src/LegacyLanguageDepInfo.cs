@@ -1,5 +1,4 @@
-using Agilent.SA.Common;
-using Agilent.SA.Common.DR;
+using Common.DR;
 using Agilent.SA.InstInterfaces;
 using Agilent.SA.Measurements;
 using Agilent.SA.MessageCatalog.files;

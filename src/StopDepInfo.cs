@@ -5,7 +5,6 @@ using Agilent.SA.GPSA.Deps;
 using Agilent.SA.InstInterfaces;
 using Agilent.SA.Types;
 using Agilent.SA.Dsp;
-using Agilent.SA.GpsaEngine;
 using Agilent.SA.GpsaTypes;
 using Keysight.SA.Data;
 

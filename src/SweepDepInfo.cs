@@ -69,7 +69,7 @@ namespace Agilent.SA.Rlbc
 														typeof(RefLevelOffsetDepInfo),
 														typeof(RefOscDepInfo),
 														typeof(SignalInputDepInfo),
-														typeof(SpanDepInfo),
+														typeof(Agilent.SA.GPSA.Deps.SpanDepInfo),
 														typeof(SweepTimeDepInfo),
 														typeof(SweepTimeAutoRuleDepInfo),
 														typeof(SweepPointsDepInfo),

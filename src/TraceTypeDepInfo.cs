@@ -73,7 +73,7 @@ namespace Agilent.SA.Rlbc
             bool rtSa = RtsaSpectrogram();
             // Trace 1 is disabled only when real-time sweep is combined with the spectrogram or
             // real-time spectrum view.
-            _data["Trace1Disabled"] = rtSa;
+            _data["Trace1Disabled"].Value = rtSa;
         }
 
         protected bool RtsaSpectrogram()

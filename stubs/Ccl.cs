@@ -9,6 +9,10 @@ namespace Keysight.Ccl.Api
     /// </summary>
     public enum ScpiStatusNumber
     {
+        ExecutionError = -200,
+        ParameterError = -220,
+        Bad_parameter_ = -224,
+        T2220_InvalidParameter = -2220,
         FileOpenErr = -256
     }
 

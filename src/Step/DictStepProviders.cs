@@ -1,5 +1,4 @@
 using Keysight.Ccl.Api.UI;
-using Agilent.SA.Common.Shame;
 
 using Agilent.SA.Custom;
 using Agilent.SA.GPSA;
@@ -234,7 +233,7 @@ namespace Agilent.SA.Rlbc.Step
 	{
 		#region Methods
 
-		public Agilent8560SeriesRoundDownProvider(double[] allowableValues)
+		public Agilent8560SeriesRoundDownProvider(params double[] allowableValues)
 		{
 			m_allowableValues = allowableValues;
 		}

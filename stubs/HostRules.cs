@@ -1,0 +1,311 @@
+// Stand-in for the instrument host framework: the dependency rules of its swept measurement.
+// Each watches its parameter under the name the resolver knows it by; they do no coupling of their
+// own, except the detector, sweep time and trigger delay rules that the project builds on.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Agilent.SA.InstInterfaces;
+using Agilent.SA.Types;
+using Common.DR;
+using Keysight.SA.Data;
+
+namespace Agilent.SA.GPSA.Deps
+{
+    /// <summary>
+    /// A host rule over one parameter of the measurement dictionary.
+    /// </summary>
+    public class HostDepInfo : DataObjDepInfo
+    {
+        public HostDepInfo(IDataDictionary info, string key, params Type[] superiors)
+            : base(key == null ? null : info[key], info, superiors)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A host rule over one parameter array of the measurement dictionary.
+    /// </summary>
+    public class HostArrayDepInfo : ParameterArrayDepInfo
+    {
+        public HostArrayDepInfo(IDataDictionary info, string key, params Type[] superiors)
+            : base(key == null ? null : info[key] as IParameterArray, info, superiors)
+        {
+        }
+    }
+
+    public class AdcDitherOnDepInfo : HostDepInfo { public AdcDitherOnDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class AutoTriggerTimeDepInfo : HostDepInfo { public AutoTriggerTimeDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class AutoTriggerTimeStateDepInfo : HostDepInfo { public AutoTriggerTimeStateDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class BandlockDepInfo : HostDepInfo { public BandlockDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class CFStepAutoDepInfo : HostDepInfo { public CFStepAutoDepInfo(IDataDictionary info) : base(info, "Center Frequency Step State") { } }
+    public class ChannelBWDepInfo : HostDepInfo { public ChannelBWDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class CommonPreselectorAdjustDepInfo : HostDepInfo { public CommonPreselectorAdjustDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class CommonPreselectorDepInfo : HostDepInfo { public CommonPreselectorDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class DeemphasisDepInfo : HostDepInfo { public DeemphasisDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class DemodTimeDepInfo : HostDepInfo { public DemodTimeDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class DemodTypeDepInfo : HostDepInfo { public DemodTypeDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class ElecAttenDepInfo : HostDepInfo { public ElecAttenDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class ElecAttenOnDepInfo : HostDepInfo { public ElecAttenOnDepInfo(IDataDictionary info) : base(info, "Electrical Atten State") { } }
+    public class ExtFreqRefDepInfo : HostDepInfo { public ExtFreqRefDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class ExtGainPreampDepInfo : HostDepInfo { public ExtGainPreampDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class FftIFGainDepInfo : HostDepInfo { public FftIFGainDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class FftPerSpanDepInfo : HostDepInfo { public FftPerSpanDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class ForceSimulateDepInfo : HostDepInfo { public ForceSimulateDepInfo(IDataDictionary info) : base(info, "ForceSimulation") { } }
+    public class GateLevelDepInfo : HostDepInfo { public GateLevelDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class GateMethodDepInfo : HostDepInfo { public GateMethodDepInfo(IDataDictionary info) : base(info, "GateMethod") { } }
+    public class GatePolarityDepInfo : HostDepInfo { public GatePolarityDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class GateSourceDepInfo : HostDepInfo { public GateSourceDepInfo(IDataDictionary info) : base(info, "GateSource") { } }
+    public class GateStateDepInfo : HostDepInfo { public GateStateDepInfo(IDataDictionary info) : base(info, "GateState") { } }
+    public class GateViewDepInfo : HostDepInfo { public GateViewDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class GateViewSweepTimeDepInfo : HostDepInfo { public GateViewSweepTimeDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class InpCouplingDepInfo : HostDepInfo { public InpCouplingDepInfo(IDataDictionary info) : base(info, "Input Coupling") { } }
+    public class InputArefDepInfo : HostDepInfo { public InputArefDepInfo(IDataDictionary info) : base(info, "Input Aref") { } }
+    public class LoBandlockDepInfo : HostDepInfo { public LoBandlockDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class MaxMixerLevelDepInfo : HostDepInfo { public MaxMixerLevelDepInfo(IDataDictionary info) : base(info, "Max Mixer Level") { } }
+    public class MechAttenDepInfo : HostDepInfo { public MechAttenDepInfo(IDataDictionary info) : base(info, "Mechanical Atten") { } }
+    public class MechAttenOffsetDepInfo : HostDepInfo { public MechAttenOffsetDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class MicrowavePathControlDepInfo : HostDepInfo { public MicrowavePathControlDepInfo(IDataDictionary info) : base(info, "Microwave Path Control") { } }
+    public class NoiseCorrectionDepInfo : HostDepInfo { public NoiseCorrectionDepInfo(IDataDictionary info) : base(info, "NoiseCorrections") { } }
+    public class ParkLOFrequencyDepInfo : HostDepInfo { public ParkLOFrequencyDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class ParkLOModeDepInfo : HostDepInfo { public ParkLOModeDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class ParkYTFDepInfo : HostDepInfo { public ParkYTFDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class PreampModeDepInfo : HostDepInfo { public PreampModeDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class PresetEventDepInfo : HostDepInfo { public PresetEventDepInfo(IDataDictionary info) : base(info, "Presetting") { } }
+    public class RbwDepInfo : HostDepInfo { public RbwDepInfo(IDataDictionary info) : base(info, "Resolution Band Width") { } }
+    public class RbwFilterBWDepInfo : HostDepInfo { public RbwFilterBWDepInfo(IDataDictionary info) : base(info, "Resolution Bandwidth Filter Bandwidth") { } }
+    public class RbwModeDepInfo : HostDepInfo { public RbwModeDepInfo(IDataDictionary info) : base(info, "RbwMode") { } }
+    public class RbwShapeDepInfo : HostDepInfo { public RbwShapeDepInfo(IDataDictionary info) : base(info, "Resolution Bandwidth Shape") { } }
+    public class RbwXDepInfo : HostDepInfo { public RbwXDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class RefLevelDepInfo : HostDepInfo { public RefLevelDepInfo(IDataDictionary info) : base(info, "YRefValue") { } }
+    public class RefLevelOffsetDepInfo : HostDepInfo { public RefLevelOffsetDepInfo(IDataDictionary info) : base(info, "ReferenceLevelOffset") { } }
+    public class RefOscDepInfo : HostDepInfo { public RefOscDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class ScalePerDivDepInfo : HostDepInfo { public ScalePerDivDepInfo(IDataDictionary info) : base(info, "YScalePerDiv") { } }
+    public class SignalInputDepInfo : HostDepInfo { public SignalInputDepInfo(IDataDictionary info) : base(info, "Input Port") { } }
+    public class SimulationDataDepInfo : HostDepInfo { public SimulationDataDepInfo(IDataDictionary info) : base(info, "SimulationData") { } }
+    public class SpanDepInfo : HostDepInfo { public SpanDepInfo(IDataDictionary info) : base(info, "Span") { } }
+    public class StartUIDepInfo : HostDepInfo { public StartUIDepInfo(IDataDictionary info) : base(info, "Start Frequency UI") { } }
+    public class StopUIDepInfo : HostDepInfo { public StopUIDepInfo(IDataDictionary info) : base(info, "Stop Frequency UI") { } }
+    public class SweepPointsDepInfo : HostDepInfo { public SweepPointsDepInfo(IDataDictionary info) : base(info, "Sweep Points") { } }
+    public class SweepTimeAutoDepInfo : HostDepInfo { public SweepTimeAutoDepInfo(IDataDictionary info) : base(info, "Sweep Time Auto") { } }
+    public class SweepTimeAutoRuleDepInfo : HostDepInfo { public SweepTimeAutoRuleDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class SweepTimeFftDepInfo : HostDepInfo { public SweepTimeFftDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class SweepTypeHWDepInfo : HostDepInfo { public SweepTypeHWDepInfo(IDataDictionary info) : base(info, "Sweep Type") { } }
+    public class SweptIFGainDepInfo : HostDepInfo { public SweptIFGainDepInfo(IDataDictionary info) : base(info, "Swept IF Gain") { } }
+    public class TriggerRestartDepInfo : HostDepInfo { public TriggerRestartDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class VbwDepInfo : HostDepInfo { public VbwDepInfo(IDataDictionary info) : base(info, "Video Bandwidth") { } }
+    public class ZeroSpanDepInfo : HostDepInfo { public ZeroSpanDepInfo(IDataDictionary info) : base(info, "ZeroSpanBoolean") { } }
+    public class AverageStateDepInfo : HostDepInfo { public AverageStateDepInfo(IDataDictionary info) : base(info, "Average State") { } }
+    public class PeakThresholdDepInfo : HostDepInfo { public PeakThresholdDepInfo(IDataDictionary info) : base(info, "PeakThreshold") { } }
+    public class TraceNormalizeDepInfo : HostDepInfo { public TraceNormalizeDepInfo(IDataDictionary info) : base(info, "NormalizeState") { } }
+    public class GateLengthDepInfo : HostDepInfo { public GateLengthDepInfo(IDataDictionary info) : base(info, "GateLength") { } }
+    public class StartDepInfo : HostDepInfo { public StartDepInfo(IDataDictionary info) : base(info, "Start Frequency") { } }
+    public class StopDepInfo : HostDepInfo { public StopDepInfo(IDataDictionary info) : base(info, "Stop Frequency") { } }
+    public class CFStepDepInfo : HostDepInfo { public CFStepDepInfo(IDataDictionary info) : base(info, "Center Frequency Step") { } }
+    public class SweepDepInfo : HostDepInfo { public SweepDepInfo(IDataDictionary info) : base(info, "Restart") { } }
+    public class FreqMaxMinDepInfo : HostDepInfo { public FreqMaxMinDepInfo(IDataDictionary info) : base(info, "ZeroSpanBoolean") { } }
+    public class MarkerModeDepInfo : HostArrayDepInfo { public MarkerModeDepInfo(IDataDictionary info) : base(info, "MarkerMode") { } }
+    public class MarkerStateDepInfo : HostArrayDepInfo { public MarkerStateDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class MarkerTraceAutoDepInfo : HostArrayDepInfo { public MarkerTraceAutoDepInfo(IDataDictionary info) : base(info, "MarkerTraceAuto") { } }
+    public class MarkerTraceDepInfo : HostArrayDepInfo { public MarkerTraceDepInfo(IDataDictionary info) : base(info, "MarkerTraceNum") { } }
+    public class TraceDisplayDepInfo : HostArrayDepInfo { public TraceDisplayDepInfo(IDataDictionary info) : base(info, "Trace Display") { } }
+    public class TraceTypeDepInfo : HostArrayDepInfo { public TraceTypeDepInfo(IDataDictionary info) : base(info, "Trace Type") { } }
+    public class TraceUpdateDepInfo : HostArrayDepInfo { public TraceUpdateDepInfo(IDataDictionary info) : base(info, "Trace Update") { } }
+    public class TraceMathTypeDepInfo : HostArrayDepInfo { public TraceMathTypeDepInfo(IDataDictionary info) : base(info, "TraceMathType") { } }
+    public class RelToRLDepInfo : HostArrayDepInfo { public RelToRLDepInfo(IDataDictionary info) : base(info, "LimitRelToRL") { } }
+    public class RelToCFDepInfo : HostArrayDepInfo { public RelToCFDepInfo(IDataDictionary info) : base(info, "LimitRelToCF") { } }
+
+    /// <summary>
+    /// A marker rule whose array the subclass names.
+    /// </summary>
+    public class SelectMarkerBaseDepInfo : ParameterArrayDepInfo
+    {
+        public SelectMarkerBaseDepInfo(IParameterArray array, IDataDictionary info, Type[] superiors)
+            : base(array, info, superiors)
+        {
+        }
+    }
+
+    /// <summary>
+    /// With Sweep Time Auto on, the sweep time follows span, RBW and VBW:
+    /// 2.5 * span / (RBW * min(RBW, VBW)), at least 1 ms; in zero span it is left alone.
+    /// </summary>
+    public class SweepTimeDepInfo : DataObjDepInfo
+    {
+        static readonly Type[] m_sups = { typeof(SpanDepInfo), typeof(RbwDepInfo), typeof(VbwDepInfo), typeof(SweepTimeAutoDepInfo), typeof(SweepPointsDepInfo) };
+
+        public SweepTimeDepInfo(IDataDictionary info) : this(info, m_sups) { }
+
+        public SweepTimeDepInfo(IDataDictionary info, Type[] superiors) : base(info["Sweep Time"], info, superiors)
+        {
+        }
+
+        public override void Adjust()
+        {
+            base.Adjust();
+            IBooleanParameter auto = _data["Sweep Time Auto"] as IBooleanParameter;
+            IDoubleParameter span = _data["Span"] as IDoubleParameter;
+            IDoubleParameter rbw = _data["Resolution Band Width"] as IDoubleParameter;
+            IDoubleParameter vbw = _data["Video Bandwidth"] as IDoubleParameter;
+            if (auto == null || !auto.Value || span == null || span.Value <= 0 || rbw == null || vbw == null)
+                return;
+            double bw = Math.Min(rbw.Value, vbw.Value);
+            ((IDoubleParameter)_externalObj).Value = Math.Max(1e-3, 2.5 * span.Value / (rbw.Value * bw));
+        }
+    }
+
+    /// <summary>
+    /// Detector per trace. A trace whose detector is auto takes the detector its trace type
+    /// calls for: max hold peak, min hold negative peak, average the average detector, and
+    /// otherwise normal. A change set keeps these writes from counting as user edits.
+    /// </summary>
+    public class DetectorDepInfo : ParameterArrayDepInfo
+    {
+        protected bool _constraining;
+        protected IEnumParameterArray _det;
+        protected IBooleanParameterArray _auto;
+        protected IEnumParameterArray _traceMath;
+        readonly IEnumParameterArray _traceType;
+
+        public DetectorDepInfo(IDataDictionary info) : base(info["Detector"] as IParameterArray, info, new[] { typeof(TraceTypeDepInfo) })
+        {
+            _det = info["Detector"] as IEnumParameterArray;
+            _auto = info["Detector Auto"] as IBooleanParameterArray;
+            _traceMath = info["TraceMathType"] as IEnumParameterArray;
+            _traceType = info["Trace Type"] as IEnumParameterArray;
+        }
+
+        protected void StartDetChangeSet()
+        {
+            _constraining = true;
+        }
+
+        protected void ApplyDetChangeSet(bool apply)
+        {
+            _constraining = false;
+        }
+
+        protected void PeakPitAdjust()
+        {
+            for (int i = 0; i < _det.Size && i < _auto.Size; i++)
+            {
+                if (!_auto[i].Value)
+                    continue;
+                TraceType type = (TraceType)_traceType[i].Value;
+                _det[i].Value = type == TraceType.MaxHold ? Detector.Peak
+                    : type == TraceType.MinHold ? Detector.NegPeak
+                    : type == TraceType.Average ? Detector.Average
+                    : Detector.Normal;
+            }
+        }
+
+        public override void Adjust()
+        {
+            base.Adjust();
+            StartDetChangeSet();
+            PeakPitAdjust();
+            ApplyDetChangeSet(true);
+        }
+    }
+}
+
+namespace Agilent.SA.Measurements
+{
+    using Agilent.SA.GPSA.Deps;
+
+    public class BbiqAuxMagTriggerDelayDepInfo : HostDepInfo { public BbiqAuxMagTriggerDelayDepInfo(IDataDictionary info) : base(info, "BBIQ Aux Mag Trigger Delay") { } }
+    public class BbiqIDemodTriggerDelayDepInfo : HostDepInfo { public BbiqIDemodTriggerDelayDepInfo(IDataDictionary info) : base(info, "BBIQ I Trigger Delay") { } }
+    public class BbiqIInputTriggerDelayDepInfo : HostDepInfo { public BbiqIInputTriggerDelayDepInfo(IDataDictionary info) : base(info, "BBIQ I Input Trigger Delay") { } }
+    public class BbiqMagTriggerDelayDepInfo : HostDepInfo { public BbiqMagTriggerDelayDepInfo(IDataDictionary info) : base(info, "BBIQ Mag Trigger Delay") { } }
+    public class BbiqQDemodTriggerDelayDepInfo : HostDepInfo { public BbiqQDemodTriggerDelayDepInfo(IDataDictionary info) : base(info, "BBIQ Q Trigger Delay") { } }
+    public class BbiqQInputTriggerDelayDepInfo : HostDepInfo { public BbiqQInputTriggerDelayDepInfo(IDataDictionary info) : base(info, "BBIQ Q Input Trigger Delay") { } }
+    public class External1TriggerDelayDepInfo : HostDepInfo { public External1TriggerDelayDepInfo(IDataDictionary info) : base(info, "External1 Trigger Delay") { } }
+    public class External2TriggerDelayDepInfo : HostDepInfo { public External2TriggerDelayDepInfo(IDataDictionary info) : base(info, "External2 Trigger Delay") { } }
+    public class GateControlDepInfo : HostDepInfo { public GateControlDepInfo(IDataDictionary info) : base(info, "GateControl") { } }
+    public class GateDelayDepInfo : HostDepInfo { public GateDelayDepInfo(IDataDictionary info) : base(info, "GateDelay") { } }
+    public class GateMinFastDepInfo : HostDepInfo { public GateMinFastDepInfo(IDataDictionary info) : base(info, null) { } }
+    public class LineTriggerDelayDepInfo : HostDepInfo { public LineTriggerDelayDepInfo(IDataDictionary info) : base(info, "Line Trigger Delay") { } }
+    public class PeriodicTriggerDelayDepInfo : HostDepInfo { public PeriodicTriggerDelayDepInfo(IDataDictionary info) : base(info, "Periodic Timer Trigger Delay") { } }
+    public class RbwDepInfo : HostDepInfo { public RbwDepInfo(IDataDictionary info) : base(info, "Resolution Band Width") { } }
+    public class RfBurstTriggerDelayDepInfo : HostDepInfo { public RfBurstTriggerDelayDepInfo(IDataDictionary info) : base(info, "RFBurst Trigger Delay") { } }
+    public class SpanDepInfo : HostDepInfo { public SpanDepInfo(IDataDictionary info) : base(info, "Span") { } }
+    public class TriggerSourceDepInfo : HostDepInfo { public TriggerSourceDepInfo(IDataDictionary info) : base(info, "TriggerSource") { } }
+    public class VideoTriggerDelayDepInfo : HostDepInfo { public VideoTriggerDelayDepInfo(IDataDictionary info) : base(info, "Video Trigger Delay") { } }
+
+    /// <summary>
+    /// The trigger delay of the selected source.
+    /// </summary>
+    public class TriggerDelayDepInfo : HostDepInfo
+    {
+        public TriggerDelayDepInfo(IDataDictionary info) : base(info, "Trigger Delay", typeof(TriggerSourceDepInfo)) { }
+
+        /// <summary>
+        /// The stand-in's sweeps have no pre-trigger: a negative delay is set to zero.
+        /// </summary>
+        public static void CheckNegDelay(IDataDictionary data, IDataObject delay)
+        {
+            IDoubleParameter d = delay as IDoubleParameter;
+            if (d != null && d.Value < 0)
+                d.Value = 0;
+        }
+    }
+}
+
+namespace Agilent.SA.GPSA.Rules
+{
+    public static class DetectorRule
+    {
+        /// <summary>Whether the detector is one of the EMI detectors.</summary>
+        public static bool IsEmi(Detector detector)
+        {
+            return detector == Detector.QPeak || detector == Detector.EmiPeak || detector == Detector.RMSAverage
+                || detector == Detector.CispresDet || detector == Detector.MilPeak;
+        }
+    }
+}
+
+namespace Agilent.SA.GPSA.Rules.K2600.T1
+{
+    /// <summary>
+    /// Routes one target parameter to one of several sources, chosen by the selector's value.
+    /// </summary>
+    public class MuxDep
+    {
+        readonly IDataObject _target;
+        readonly IDataObject _selector;
+        readonly List<KeyValuePair<Enum, IDataObject>> _sources = new List<KeyValuePair<Enum, IDataObject>>();
+
+        public MuxDep(IDataObject target, IDataObject selector)
+        {
+            _target = target;
+            _selector = selector;
+        }
+
+        public void Add(Enum selectorValue, IDataObject source)
+        {
+            _sources.Add(new KeyValuePair<Enum, IDataObject>(selectorValue, source));
+        }
+
+        /// <summary>Writes the value into every source.</summary>
+        public void SetAllValues(object value)
+        {
+            foreach (IDataObject source in _sources.Select(s => s.Value).Distinct())
+                if (!ReferenceEquals(source, _target))
+                    source.Value = value;
+        }
+
+        /// <summary>
+        /// After the selector or a source changed: the target takes the selected source's value.
+        /// </summary>
+        public void HandleChange(DataObjDepInfo changed)
+        {
+            if (changed == null || _selector == null)
+                return;
+            IDataObject selected = _sources.Where(s => s.Key.Equals(_selector.Value)).Select(s => s.Value).FirstOrDefault();
+            if (selected == null || ReferenceEquals(selected, _target))
+                return;
+            if (ReferenceEquals(changed.ExternalObject, _selector) || ReferenceEquals(changed.ExternalObject, selected))
+                _target.Value = selected.Value;
+        }
+    }
+}
