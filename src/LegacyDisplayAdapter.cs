@@ -57,7 +57,7 @@ namespace Agilent.SA.Rlbc
             m_YScaleType = data["Y Scale Type"] as ScaleTypeEnumParam;
             m_YScaleUnits = data["Y Axis Unit"] as IAmplitudeUnitParameter;
             m_impedance = data["Impedance"] as IImpedanceParameter;
-            m_ActiveFunction = data["LegacyActiveFunction"] as LegacyActiveFunction;
+            m_ActiveFunction = data.SafeGet<LegacyActiveFunction>("LegacyActiveFunction");
 
             m_emulatedModelNumber = data["LegacyModel"] as IEnumParameter;
             m_span = data["Span"] as IFrequencyParameter;

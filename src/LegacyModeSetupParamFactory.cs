@@ -6,7 +6,6 @@ using Agilent.SA.InstInterfaces;
 using Agilent.SA.MessageCatalog;
 using Agilent.SA.Types;
 using Agilent.SA.GPSA;
-using Agilent.SA.GpsaEngine;
 using Agilent.SA.LogicalLicenseInterfaces;
 using Agilent.SA.Utils;
 

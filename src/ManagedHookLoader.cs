@@ -5,7 +5,9 @@ namespace Agilent.SA.Rlbc
         HP8560,
         HP8566B,
         HP8568,
-        HP8590
+        HP8590,
+        SCPI,
+        RLC
     };
 
     public enum LogLevel
@@ -32,7 +34,8 @@ namespace Agilent.SA.Rlbc
         Off,
         Normal,
         Delta,
-        Fixed
+        Fixed,
+        OffMarkerMode = Off
     }
 
     // note: this is labeled as reference/delta
@@ -49,7 +52,7 @@ namespace Agilent.SA.Rlbc
     }
 
     // PSN = phase noise
-    public enum LegacyMarkerType { PSN, FIXED, AMP }
+    public enum LegacyMarkerType { PSN, FIXED, AMP, NDB }
 
     public enum LegacyTraceState
     {

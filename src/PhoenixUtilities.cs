@@ -5,7 +5,6 @@ using System.Linq;
 using Agilent.SA.Types;
 using Agilent.SA.Dsp;
 using Agilent.SA.GPSA;
-using Agilent.SA.GpsaEngine;
 using Agilent.SA.Rlbc;
 namespace Agilent.SA.Rlbc
 {

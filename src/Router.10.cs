@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using Agilent.SA.Rlbc;
 using Agilent.SA.Dsp;
-using Agilent.SA.GpsaEngine;
 using Agilent.SA.Instrument.Shared;
 using Agilent.SA.InstInterfaces;
 using Keysight.SA.Data;

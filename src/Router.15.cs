@@ -14,7 +14,6 @@ using Agilent.SA.Application.Services.ResourceCatalog;
 using Agilent.SA.Instrument.Shared;
 using Agilent.SA.GpsaGui;
 using Agilent.SA.GpsaGui.Presentation;
-using Agilent.SA.GpsaEngine;
 using Keysight.SA.Data;
 using Agilent.SA.InstInterfaces;
 using Keysight.Ccl.Api;

@@ -670,6 +670,19 @@ namespace Keysight.SA.Data
     }
 }
 
+namespace Agilent.SA.Serialize
+{
+    public interface ISaveRecallable
+    {
+        event EventHandler Presetting;
+    }
+
+    public static class SaveRecallType
+    {
+        public const int Hardware = Keysight.SA.Data.SaveRecallType.Hardware;
+    }
+}
+
 namespace Agilent.SA.InstInterfaces
 {
     using Keysight.SA.Data;
@@ -688,9 +701,32 @@ namespace Agilent.SA.InstInterfaces
     /// Data objects and plain objects by key. A key this dictionary does not hold is looked up in
     /// its parent.
     /// </summary>
-    public class DataDictionary : IDataDictionary, IEnumerable<KeyValuePair<string, object>>
+    public class DataDictionary : IDataDictionary, Agilent.SA.Serialize.ISaveRecallable, IEnumerable<KeyValuePair<string, object>>
     {
         readonly Dictionary<string, object> _items = new Dictionary<string, object>();
+
+        /// <summary>Raised before a preset puts the parameters back to their defaults.</summary>
+        public event EventHandler Presetting;
+
+        /// <summary>
+        /// Puts every parameter this dictionary holds (and each element of its arrays) back to
+        /// its default.
+        /// </summary>
+        public void Preset()
+        {
+            if (Presetting != null)
+                Presetting(this, EventArgs.Empty);
+            foreach (object value in _items.Values.ToList())
+            {
+                IParameter p = value as IParameter;
+                if (p != null)
+                    p.RestoreDefault();
+                IParameterArray a = value as IParameterArray;
+                if (a != null)
+                    foreach (IParameter e in a)
+                        e.RestoreDefault();
+            }
+        }
 
         public DataDictionary(IDataDictionary parent)
         {

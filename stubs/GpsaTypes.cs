@@ -1,4 +1,6 @@
 // Stand-in for the instrument host framework: plain data types of the GPSA engine.
+using System.Collections.Generic;
+
 namespace Agilent.SA.GPSA
 {
     /// <summary>
@@ -16,6 +18,15 @@ namespace Agilent.SA.GPSA
             X = x;
             Y = y;
             Valid = true;
+        }
+
+        /// <summary>Orders pairs by Y, lowest first.</summary>
+        public class SortByY : IComparer<XYPair>
+        {
+            public int Compare(XYPair a, XYPair b)
+            {
+                return a.Y.CompareTo(b.Y);
+            }
         }
     }
 }

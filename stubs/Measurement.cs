@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Agilent.SA.Application;
 using Agilent.SA.GPSA;
 using Agilent.SA.GPSA.Deps;
@@ -58,6 +59,26 @@ namespace Agilent.SA.GPSA
         }
     }
 
+    /// <summary>
+    /// Steps by the size another parameter holds, such as the attenuator's step size.
+    /// </summary>
+    public class SizedStepProvider : INumericStepProvider
+    {
+        readonly IDataDictionary _data;
+        readonly string _sizeKey;
+
+        public SizedStepProvider(IDataDictionary data, string sizeKey)
+        {
+            _data = data;
+            _sizeKey = sizeKey;
+        }
+
+        public double GetNextValue(double currentValue, int stepCount)
+        {
+            return currentValue + stepCount * ((IDoubleParameter)_data[_sizeKey]).Value;
+        }
+    }
+
     public class GpsaRbwStepProvider : BandwidthStepProvider { public GpsaRbwStepProvider(IDataDictionary d) : base(d, "Resolution Band Width") { } }
     public class RbwRpgProvider : BandwidthStepProvider { public RbwRpgProvider(IDataDictionary d) : base(d, "Resolution Band Width") { } }
     public class VbwRpgProvider : BandwidthStepProvider { public VbwRpgProvider(IDataDictionary d) : base(d, "Video Bandwidth") { } }
@@ -80,7 +101,9 @@ namespace Agilent.SA.Measurements
 
     /// <summary>
     /// The swept spectrum measurement: its data dictionary (under the application's), the
-    /// platform database, the engine with its traces, and the dependency rules.
+    /// platform database, the engine with its traces, the dependency rules, and the sweep
+    /// control. A single sweep runs at once on the caller's thread; in continuous mode a
+    /// background thread also sweeps, one sweep every sweep time (10 to 100 ms).
     /// </summary>
     public class GPSAMeasurement : IMeasurement
     {
@@ -90,21 +113,112 @@ namespace Agilent.SA.Measurements
         public const double FreqMax = 26.5e9;
 
         readonly DataDictionary _dictionary;
+        readonly AutoResetEvent _wake = new AutoResetEvent(false);
+        readonly IBooleanParameter _continuous;
+        Thread _loop;
 
         public GPSAMeasurement(IDataDictionary applicationDictionary)
         {
             _dictionary = new DataDictionary(applicationDictionary);
             DependencyResolver = new DependencyResolver();
-            Engine = new GpsaEngine(NumTraces);
             DisplayName = "Swept SA";
             CreateParameters();
+            _continuous = (IBooleanParameter)_dictionary["ContinuousMode"];
+            Engine = new GpsaEngine(_dictionary, StateLock, NumTraces, NumMarkers);
+            MarkerUI = new MarkerUIInfo((IDoubleParameterArray)_dictionary["MarkerY"]);
+            UserTraceGroupInstrance = new UserTraceGroup(Engine);
+            CreateActions();
             CreateRules();
+            ContinuousMode.ValueChanged += (s, e) => ContinuousChanged();
+            ContinuousChanged();
         }
 
         public IDataDictionary DataDictionary { get { return _dictionary; } }
         public DependencyResolver DependencyResolver { get; private set; }
         public GpsaEngine Engine { get; private set; }
         public string DisplayName { get; set; }
+        public object StateLock { get; } = new object();
+        public Hashtable RLBCOperHT { get; set; }
+        public MarkerUIInfo MarkerUI { get; private set; }
+        public UserTraceGroup UserTraceGroupInstrance { get; private set; }
+
+        /// <summary>Continuous sweeping ("ContinuousMode", on by default) or single sweeps.</summary>
+        public IBooleanParameter ContinuousMode { get { return _continuous; } }
+
+        /// <summary>Takes a sweep now; it has completed when this returns.</summary>
+        public void InitiateMeasurement()
+        {
+            Engine.Sweep();
+        }
+
+        /// <summary>
+        /// Ends the sweep in progress; in continuous mode the next sweep starts at once.
+        /// </summary>
+        public void Abort()
+        {
+            WaitMeasureDone();
+            _wake.Set();
+        }
+
+        /// <summary>Restarts averaging and holds, and takes a sweep.</summary>
+        public void AbortAndRestart()
+        {
+            Engine.Restart();
+            InitiateMeasurement();
+        }
+
+        /// <summary>Returns when no sweep is in progress.</summary>
+        public void WaitMeasureDone()
+        {
+            Engine.IdleWait.WaitOne();
+        }
+
+        void ContinuousChanged()
+        {
+            lock (_wake)
+            {
+                if (_loop == null && ContinuousMode.Value)
+                {
+                    _loop = new Thread(Loop) { IsBackground = true, Name = "Sweep" };
+                    _loop.Start();
+                }
+            }
+            _wake.Set();
+        }
+
+        void Loop()
+        {
+            while (true)
+            {
+                if (!ContinuousMode.Value)
+                {
+                    _wake.WaitOne();
+                    continue;
+                }
+                Engine.Sweep();
+                _wake.WaitOne((int)Math.Max(10, Math.Min(100, Engine.P<IDoubleParameter>("Sweep Time").Value * 1000)));
+            }
+        }
+
+        /// <summary>The marker actions; each takes the marker number, from 1.</summary>
+        void CreateActions()
+        {
+            MarkerHandler m = Engine.MarkerHandler;
+            Action<string, Action<int>> add = (key, action) => Add(key, new ImmediateAction(action));
+            add("PeakSearchAction", m.PeakSearch);
+            add("NextPeakAction", m.NextPeak);
+            add("NextPeakRightAction", m.NextPeakRight);
+            add("NextPeakLeftAction", m.NextPeakLeft);
+            add("MinSearchAction", m.MinSearch);
+            add("MarkerToCFAction", m.MarkerToCF);
+            add("MarkerToCFStepAction", m.MarkerToCFStep);
+            add("MarkerToStartAction", m.MarkerToStart);
+            add("MarkerToStopAction", m.MarkerToStop);
+            add("MarkerDeltaToSpanAction", m.MarkerDeltaToSpan);
+            add("MarkerDeltaToSpanBwccAction", m.MarkerDeltaToSpan);
+            add("MarkerDeltaToCFAction", m.MarkerDeltaToCF);
+            add("MarkerToRefLevelAction", m.MarkerToRefLevel);
+        }
 
         void Add(string key, IDataObject data, object defaultValue = null)
         {
@@ -129,7 +243,11 @@ namespace Agilent.SA.Measurements
             return a;
         }
 
-        void CreateParameters()
+        /// <summary>
+        /// The host's platform database: the frequency range and the bandwidths the hardware
+        /// has. The application keeps it; a measurement without one makes its own.
+        /// </summary>
+        public static Hashtable CreatePlatformDatabase()
         {
             Hashtable platform = new Hashtable();
             platform["FreqMin"] = FreqMin;
@@ -139,7 +257,13 @@ namespace Agilent.SA.Measurements
             platform["RbwSetTenPercent"] = tenPercent.Where(v => v <= 8e6).ToArray();
             platform["VbwSetRpgTenPercent"] = tenPercent.Where(v => v <= 50e6).ToArray();
             platform["EMCSupportAvail"] = false;
-            _dictionary.Add("PlatformDatabase", platform);
+            return platform;
+        }
+
+        void CreateParameters()
+        {
+            if (_dictionary.SafeGet<Hashtable>("PlatformDatabase") == null)
+                _dictionary.Add("PlatformDatabase", CreatePlatformDatabase());
 
             // Frequency
             Freq("Center Frequency", 13.25e9);
@@ -184,6 +308,7 @@ namespace Agilent.SA.Measurements
             Enum("Swept IF Gain", LowHigh.Low);
             Bool("Swept IF Gain Auto", true);
             Bool("Restart", false);
+            Bool("ContinuousMode", true);
             Bool("Presetting", false);
             Bool("ForceSimulation", false);
             Int("SimulationData", 0, 0, int.MaxValue);
@@ -200,6 +325,7 @@ namespace Agilent.SA.Measurements
             Add("LinYAxisUnits", new AmplitudeUnitParameter(), AntennaAmplitudeUnit.Volt);
             Num<RelativeAmplitudeParameter>("ReferenceLevelOffset", 0, -327.6, 327.6);
             Num<RelativeAmplitudeParameter>("Mechanical Atten", 10, 0, 70);
+            ((IDoubleParameter)_dictionary["Mechanical Atten"]).StepProvider = new SizedStepProvider(_dictionary, "Mechanical Atten Step Size");
             Num<RelativeAmplitudeParameter>("Mechanical Atten Step Size", 10, 2, 10);
             Num<RelativeAmplitudeParameter>("TotalAtten", 10, 0, 120);
             Bool("Mechanical Atten Auto", true);
