@@ -146,7 +146,7 @@ namespace Agilent.SA.Rlbc
             IEnumParameter enumParm = GpsaParameters["LegacyEmuMode"] as IEnumParameter;
             ThisInstrument = new LegacyInstrument(enumParm.ToString(), GpsaParameters);
             StreamHook = hook;
-            m_displayActiveFunction = GpsaParameters["LegacyActiveFunction"] as LegacyActiveFunction;
+            m_displayActiveFunction = GpsaParameters.SafeGet<LegacyActiveFunction>("LegacyActiveFunction");
 
 
             m_application = InstrumentServiceProvider.GetService<IApplicationContainer>();
@@ -166,7 +166,7 @@ namespace Agilent.SA.Rlbc
 
             m_useNetPort = false;
             int ns;
-            if (RegHelper.TryGetKeyValue<int>(RegistryKeys.Emulation, "R2D2FromSocket", out ns))
+            if (RegHelper.TryGetKeyValue<int>(RegistryKeys.RLBC, "R2D2FromSocket", out ns))
             {
                 m_useNetPort = true;
             }
@@ -271,7 +271,7 @@ namespace Agilent.SA.Rlbc
 
         public void AddCommand(string expression, RouterFunc function, 
             RouterFunc query, RouterFunc numeric, RouterFunc action, 
-            object xSAActiveFunction, bool caseSensitive)
+            object xSAActiveFunction = null, bool caseSensitive = false)
         {
             ArrayList commandActions = new ArrayList(8);
             commandActions.Add(new Regex(expression, RegexOptions.IgnoreCase));
@@ -287,7 +287,7 @@ namespace Agilent.SA.Rlbc
 
         public void FormDefaultActiveFunction(string expression, RouterFunc function,
             RouterFunc query, RouterFunc numeric, RouterFunc action,
-            object xSAActiveFunction, bool caseSensitive)
+            object xSAActiveFunction, bool caseSensitive = false)
         {
             m_defaultActiveFunction = new ArrayList(8);
             m_defaultActiveFunction.Add(new Regex(expression, RegexOptions.IgnoreCase));

@@ -752,6 +752,7 @@ namespace Agilent.SA.Rlbc
 
             m_GPSAMeasurement.DependencyResolver.Remove("StopDepInfo");
             m_GPSAMeasurement.DependencyResolver.Add(new StopDepInfo(m_GPSAMeasurement.DataDictionary));
+            m_GPSAMeasurement.DependencyResolver.Add(new FreqOffsetDepInfo(m_GPSAMeasurement.DataDictionary));
 
             m_GPSAMeasurement.DependencyResolver.Remove("FreqMaxMinDepInfo");
             m_GPSAMeasurement.DependencyResolver.Add(new FreqMaxMinDepInfo(m_GPSAMeasurement.DataDictionary));

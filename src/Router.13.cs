@@ -84,7 +84,7 @@ namespace Agilent.SA.Rlbc
 			Keysight.SA.Data.IDoubleParameter doubleParameter = (m_gpsaParms["PeakThreshold"] as Keysight.SA.Data.IDoubleParameter);
 			Keysight.SA.Data.IBooleanParameter booleanParameter3 = (m_gpsaParms["PeakThresholdOn"] as Keysight.SA.Data.IBooleanParameter);
 			text = text + "TH " + doubleParameter.FormattedValue.ToString() + "\r\n";
-			if (m_markerControls.m_Markers[m_markerControls.ActiveMarker - 1].Mode == Agilent.SA.Markers.MarkerMode.Off)
+			if (m_markerControls.m_Markers[m_markerControls.ActiveMarker - 1].Mode == LegacyMarkerMode.Off)
 			{
 				text += "\r\n";
 				text += "\r\n";

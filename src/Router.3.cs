@@ -102,7 +102,7 @@ namespace Agilent.SA.Rlbc
         }
 
         // Output Trace Data
-        private void printBinaryTraceData(double[] traceData, bool outputBigEndian)
+        private void printBinaryTraceData(double[] traceData, bool outputBigEndian = false)
         {
             printBinaryTraceData(new byte[0], traceData, outputBigEndian);
         }
@@ -111,7 +111,7 @@ namespace Agilent.SA.Rlbc
         /// The preamble goes out ahead of the trace bytes in the same buffer, so tBytePos starts at
         /// its length and the trace points follow it.
         /// </summary>
-        private void printBinaryTraceData(byte[] preamble, double[] traceData, bool outputBigEndian)
+        private void printBinaryTraceData(byte[] preamble, double[] traceData, bool outputBigEndian = false)
         {
             // preamble byte aray added, it is outputed first.
             int emuLevel = Int32.Parse(((Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value.ToString().Substring(2, 4));

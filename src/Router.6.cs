@@ -113,7 +113,7 @@ namespace Agilent.SA.Rlbc
             // The model number is taken from characters 2 to 5 of the emulation mode's enum text,
             // so every branch on it assumes that text has four digits at that offset; anything
             // else throws on parse.
-            int model= int.Parse(((IDataObject)((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value).ToString().Substring(2,4));
+            int model= int.Parse(((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value.ToString().Substring(2,4));
             if (model<= 8565)
             {
                 d = m_utilities.Number(m[1], m[2]);
@@ -144,7 +144,7 @@ namespace Agilent.SA.Rlbc
         public void cf(string[] m)
         {
             IFrequencyParameter p1 = m_gpsaParms["Center Frequency"] as IFrequencyParameter;
-            int model = int.Parse(((IDataObject)((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value).ToString().Substring(2, 4));
+            int model = int.Parse(((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value.ToString().Substring(2, 4));
             bool signalTrackIsOn = false;
             // Signal track is suspended only for models above 8565; for older models stepping
             // happens with tracking left as it is.
@@ -274,7 +274,7 @@ namespace Agilent.SA.Rlbc
 
         public void cnvloss_n(string[] m)
         {
-            int model = int.Parse(((IDataObject)((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value).ToString().Substring(2, 4));
+            int model = int.Parse(((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value.ToString().Substring(2, 4));
             // The 8566 and 8568 do not respond to conversion loss commands, so nothing is set or
             // changed for them.
             if (model == 8566 || model == 8568 )
@@ -306,7 +306,7 @@ namespace Agilent.SA.Rlbc
 
         public void cnvloss(string[] m)
         {
-            int model = int.Parse(((IDataObject)((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value).ToString().Substring(2, 4));
+            int model = int.Parse(((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value.ToString().Substring(2, 4));
             if (model == 8566 || model == 8568 )
             {
                 return; //8566 and 8568 don't respond to this.
@@ -337,7 +337,7 @@ namespace Agilent.SA.Rlbc
        
         public void conts(string[] m)
         {
-            int model = int.Parse(((IDataObject)((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value).ToString().Substring(2, 4));
+            int model = int.Parse(((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value.ToString().Substring(2, 4));
             // Above 8565 any sweep in progress is aborted and waited for before continuous sweep
             // is turned on.
             if (model > 8565)
@@ -428,7 +428,7 @@ namespace Agilent.SA.Rlbc
         
         public void det(string[] m)
         {
-            int model = int.Parse(((IDataObject)((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value).ToString().Substring(2, 4));
+            int model = int.Parse(((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value.ToString().Substring(2, 4));
             if (model <= 8565)
             {
                 // Models up to 8565 only accept NRM, NEG, POS and SMP for the instrument; the
@@ -589,7 +589,7 @@ namespace Agilent.SA.Rlbc
 
         public void dl_n(string[] m)
         {
-            int model = int.Parse(((IDataObject)((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value).ToString().Substring(2, 4));
+            int model = int.Parse(((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value.ToString().Substring(2, 4));
             if (model <= 8565)
             {
                 // For models up to 8565 a bare DB unit is taken as dBm for the display line.
@@ -751,7 +751,7 @@ namespace Agilent.SA.Rlbc
         {
             m_cdf.WaitCommandComplete();
 
-            int model = int.Parse(((IDataObject)((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value).ToString().Substring(2, 4));
+            int model = int.Parse(((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value.ToString().Substring(2, 4));
             // Only the 8566 and 8568 answer DONE without a query mark; other models only wait for
             // completion.
             if (model == 8566 || model == 8568 )   //8566 has this behavior
@@ -824,7 +824,7 @@ namespace Agilent.SA.Rlbc
         
         public void err_q(string[] m)
         {
-            int model = int.Parse(((IDataObject)((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value).ToString().Substring(2, 4));
+            int model = int.Parse(((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value.ToString().Substring(2, 4));
             if (model <= 8565 )
             {
                 m_cdf.ToTransport(m_cdf.ErrorBuffer.GetCurrentErrors());
@@ -848,7 +848,7 @@ namespace Agilent.SA.Rlbc
         public void fa_n(string[] m)
         {
             double d;
-            int model = int.Parse(((IDataObject)((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value).ToString().Substring(2, 4));
+            int model = int.Parse(((IEnumParameter)m_gpsaParms["LegacyEmuMode"]).Value.ToString().Substring(2, 4));
             if(model <= 8565)
              {
                 d = m_utilities.Number(m[1], m[2]);

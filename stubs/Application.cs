@@ -53,7 +53,11 @@ namespace Agilent.SA.Application
         static void RegisterServices()
         {
             if (InstrumentServiceProvider.GetService<IScpiServer>() == null)
-                InstrumentServiceProvider.Register<IScpiServer>(new Agilent.SA.ScpiServer.ScpiServer());
+            {
+                Agilent.SA.ScpiServer.ScpiServer server = new Agilent.SA.ScpiServer.ScpiServer();
+                InstrumentServiceProvider.Register<IScpiServer>(server);
+                server.StartSocket();
+            }
             if (InstrumentServiceProvider.GetService<IApplicationContainer>() == null)
                 InstrumentServiceProvider.Register<IApplicationContainer>(new ApplicationContainer());
             if (InstrumentServiceProvider.GetService<IGpibService>() == null)

@@ -236,9 +236,10 @@ namespace Keysight.SA.Data
                 DataTouched(this, EventArgs.Empty);
         }
 
+        /// <summary>The value's own text, such as an enum member's name.</summary>
         public override string ToString()
         {
-            return Key + "=" + FormattedValue;
+            return Convert.ToString(_value, CultureInfo.InvariantCulture);
         }
     }
 
@@ -710,7 +711,7 @@ namespace Agilent.SA.InstInterfaces
 
         /// <summary>
         /// Puts every parameter this dictionary holds (and each element of its arrays) back to
-        /// its default.
+        /// its default, except the persistent ones, which a preset keeps.
         /// </summary>
         public void Preset()
         {
@@ -718,6 +719,9 @@ namespace Agilent.SA.InstInterfaces
                 Presetting(this, EventArgs.Empty);
             foreach (object value in _items.Values.ToList())
             {
+                IDataObject d = value as IDataObject;
+                if (d == null || (d.SaveRecallType & SaveRecallType.Persistent) != 0)
+                    continue;
                 IParameter p = value as IParameter;
                 if (p != null)
                     p.RestoreDefault();

@@ -1,6 +1,6 @@
 // Stand-in for the instrument host framework: the dependency rules of its swept measurement.
 // Each watches its parameter under the name the resolver knows it by; they do no coupling of their
-// own, except the detector, sweep time and trigger delay rules that the project builds on.
+// own, except the frequency, detector, sweep time and trigger delay rules that the jobs rest on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -83,9 +83,6 @@ namespace Agilent.SA.GPSA.Deps
     public class ScalePerDivDepInfo : HostDepInfo { public ScalePerDivDepInfo(IDataDictionary info) : base(info, "YScalePerDiv") { } }
     public class SignalInputDepInfo : HostDepInfo { public SignalInputDepInfo(IDataDictionary info) : base(info, "Input Port") { } }
     public class SimulationDataDepInfo : HostDepInfo { public SimulationDataDepInfo(IDataDictionary info) : base(info, "SimulationData") { } }
-    public class SpanDepInfo : HostDepInfo { public SpanDepInfo(IDataDictionary info) : base(info, "Span") { } }
-    public class StartUIDepInfo : HostDepInfo { public StartUIDepInfo(IDataDictionary info) : base(info, "Start Frequency UI") { } }
-    public class StopUIDepInfo : HostDepInfo { public StopUIDepInfo(IDataDictionary info) : base(info, "Stop Frequency UI") { } }
     public class SweepPointsDepInfo : HostDepInfo { public SweepPointsDepInfo(IDataDictionary info) : base(info, "Sweep Points") { } }
     public class SweepTimeAutoDepInfo : HostDepInfo { public SweepTimeAutoDepInfo(IDataDictionary info) : base(info, "Sweep Time Auto") { } }
     public class SweepTimeAutoRuleDepInfo : HostDepInfo { public SweepTimeAutoRuleDepInfo(IDataDictionary info) : base(info, null) { } }
@@ -114,6 +111,96 @@ namespace Agilent.SA.GPSA.Deps
     public class TraceMathTypeDepInfo : HostArrayDepInfo { public TraceMathTypeDepInfo(IDataDictionary info) : base(info, "TraceMathType") { } }
     public class RelToRLDepInfo : HostArrayDepInfo { public RelToRLDepInfo(IDataDictionary info) : base(info, "LimitRelToRL") { } }
     public class RelToCFDepInfo : HostArrayDepInfo { public RelToCFDepInfo(IDataDictionary info) : base(info, "LimitRelToCF") { } }
+
+    /// <summary>
+    /// A frequency rule: the displayed (UI) frequencies are the hardware ones plus the offset.
+    /// </summary>
+    public class FrequencyDepInfo : HostDepInfo
+    {
+        public FrequencyDepInfo(IDataDictionary info, string key, params Type[] superiors) : base(info, key, superiors) { }
+
+        protected IFrequencyParameter F(string key)
+        {
+            return (IFrequencyParameter)_data[key];
+        }
+
+        protected double Offset { get { return F("Frequency Offset").Value; } }
+
+        /// <summary>
+        /// Start and stop around the center, at the present span (zero span when it is 0); a span
+        /// that would reach past the start or stop range is narrowed to fit.
+        /// </summary>
+        protected void StartStopFromCenter()
+        {
+            double cf = F("Center Frequency").Value, span = F("Span").Value;
+            double fit = Math.Max(0, 2 * Math.Min(cf - F("Start Frequency").MinValue, F("Stop Frequency").MaxValue - cf));
+            if (span > fit)
+                F("Span").Value = span = fit;
+            ((IBooleanParameter)_data["ZeroSpanBoolean"]).Value = span == 0;
+            F("Start Frequency").Value = cf - span / 2;
+            F("Stop Frequency").Value = cf + span / 2;
+        }
+    }
+
+    /// <summary>A center frequency entered on the display sets the hardware center.</summary>
+    public class CFUIDepInfo : FrequencyDepInfo
+    {
+        public CFUIDepInfo(IDataDictionary info) : base(info, "Center Frequency UI") { }
+
+        public override void FirstChange()
+        {
+            F("Center Frequency").Value = F("Center Frequency UI").Value - Offset;
+        }
+    }
+
+    /// <summary>A new center moves start and stop with it.</summary>
+    public class CenterFreqDepInfo : FrequencyDepInfo
+    {
+        public CenterFreqDepInfo(IDataDictionary info) : base(info, "Center Frequency", typeof(CFUIDepInfo)) { }
+
+        public override void FirstChange()
+        {
+            StartStopFromCenter();
+        }
+
+        public override void Adjust()
+        {
+            StartStopFromCenter();
+        }
+    }
+
+    /// <summary>A new span sets start and stop around the center.</summary>
+    public class SpanDepInfo : FrequencyDepInfo
+    {
+        public SpanDepInfo(IDataDictionary info) : base(info, "Span") { }
+
+        public override void FirstChange()
+        {
+            StartStopFromCenter();
+        }
+    }
+
+    /// <summary>A start frequency entered on the display sets the hardware start.</summary>
+    public class StartUIDepInfo : FrequencyDepInfo
+    {
+        public StartUIDepInfo(IDataDictionary info) : base(info, "Start Frequency UI") { }
+
+        public override void FirstChange()
+        {
+            F("Start Frequency").Value = F("Start Frequency UI").Value - Offset;
+        }
+    }
+
+    /// <summary>A stop frequency entered on the display sets the hardware stop.</summary>
+    public class StopUIDepInfo : FrequencyDepInfo
+    {
+        public StopUIDepInfo(IDataDictionary info) : base(info, "Stop Frequency UI") { }
+
+        public override void FirstChange()
+        {
+            F("Stop Frequency").Value = F("Stop Frequency UI").Value - Offset;
+        }
+    }
 
     /// <summary>
     /// A marker rule whose array the subclass names.

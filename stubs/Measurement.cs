@@ -234,6 +234,14 @@ namespace Agilent.SA.Measurements
         void Bool(string key, bool value) { Add(key, new BooleanParameter(), value); }
         void Enum<T>(string key, T value) where T : struct { Add(key, new EnumParameter<T>(), value); }
 
+        /// <summary>An instrument-wide setting: it is kept in the application's dictionary, which this one reads through.</summary>
+        void Global<T>(string key, T value) where T : struct
+        {
+            IDataDictionary target = _dictionary.Parent ?? _dictionary;
+            EnumParameter<T> p = new EnumParameter<T> { Key = key, DefaultValue = value };
+            target.Add(key, p);
+        }
+
         static TArray Array<TArray>(int size, object value) where TArray : IParameterArray, new()
         {
             TArray a = new TArray();
@@ -328,6 +336,7 @@ namespace Agilent.SA.Measurements
             ((IDoubleParameter)_dictionary["Mechanical Atten"]).StepProvider = new SizedStepProvider(_dictionary, "Mechanical Atten Step Size");
             Num<RelativeAmplitudeParameter>("Mechanical Atten Step Size", 10, 2, 10);
             Num<RelativeAmplitudeParameter>("TotalAtten", 10, 0, 120);
+            Num<RelativeAmplitudeParameter>("LegacyAttOffset", 0, 0, 70);
             Bool("Mechanical Atten Auto", true);
             Bool("Electrical Atten State", false);
             Num<AmplitudeParameter>("Max Mixer Level", -10, -50, -10);
@@ -431,11 +440,11 @@ namespace Agilent.SA.Measurements
             Bool("VideoGateMethodAuto", true);
 
             // Input
-            Enum("Input Coupling", InputCoupling.AC);
+            Global("Input Coupling", InputCoupling.AC);
             Enum("Input Port", SignalInput.RF);
             Enum("Input Aref", RFCalibrator.Internal);
-            Enum("Microwave Path Control", MicrowavePath.Standard);
-            Enum("Analog Out", AnalogOutMode.SALegacyDefault);
+            Global("Microwave Path Control", MicrowavePath.Standard);
+            Global("Analog Out", AnalogOutMode.SALegacyDefault);
             Enum("Auto Align Type", AutoAlignType.On);
             Enum("LegacyModel", LegacyEmulationMode.HP8566B);
         }
