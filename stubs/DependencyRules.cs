@@ -222,19 +222,29 @@ namespace Common.DR
 
         public DependencyInfo Instigator { get; private set; }
 
+        /// <summary>
+        /// Held for a whole pass, so a change from another thread waits for the pass to end; the
+        /// measurement sets it to its state lock, which its sweeps hold.
+        /// </summary>
+        public object SyncRoot { get; set; } = new object();
+
         public void Add(DependencyInfo info)
         {
-            _rules.Add(info);
+            lock (SyncRoot)
+                _rules.Add(info);
             info._dependencyResolver = this;
             info.Connect();
         }
 
         public void Remove(string name)
         {
-            foreach (DependencyInfo info in _rules.Where(r => r.Name == name).ToList())
+            lock (SyncRoot)
             {
-                info.Disconnect();
-                _rules.Remove(info);
+                foreach (DependencyInfo info in _rules.Where(r => r.Name == name).ToList())
+                {
+                    info.Disconnect();
+                    _rules.Remove(info);
+                }
             }
         }
 
@@ -244,6 +254,12 @@ namespace Common.DR
         }
 
         internal void ObjectChanged(DependencyInfo rule, Action firstChange)
+        {
+            lock (SyncRoot)
+                Resolve(rule, firstChange);
+        }
+
+        void Resolve(DependencyInfo rule, Action firstChange)
         {
             if (!_rules.Contains(rule))
                 return;

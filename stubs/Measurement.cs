@@ -120,7 +120,7 @@ namespace Agilent.SA.Measurements
         public GPSAMeasurement(IDataDictionary applicationDictionary)
         {
             _dictionary = new DataDictionary(applicationDictionary);
-            DependencyResolver = new DependencyResolver();
+            DependencyResolver = new DependencyResolver { SyncRoot = StateLock };
             DisplayName = "Swept SA";
             CreateParameters();
             _continuous = (IBooleanParameter)_dictionary["ContinuousMode"];

@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using Agilent.SA.Serialize;
 using Agilent.SA.Application;
 using Agilent.SA.GPSA;
 using Agilent.SA.InstInterfaces;
@@ -26,11 +28,25 @@ namespace Agilent.SA.Rlbc.Tests
             Gpib = ((R2D2StreamFilter)InstrumentServiceProvider.GetService<IScpiServer>().GpibHook).GpibTransportStream;
         }
 
-        /// <summary>Enables a model behind the licence, as only a test may, and selects it.</summary>
+        /// <summary>
+        /// Enables a model behind the licence, as only a test may, and selects it; a new model
+        /// presets the instrument on a worker thread (where the parser presets on a language
+        /// change), which this waits for.
+        /// </summary>
         public void Select(LegacyEmulationMode model)
         {
+            if (model.Equals(Mode.Value))
+                return;
+            bool presetting = !App.Translator.PresentOnLanguageChange;
+            EventHandler started = (s, e) => presetting = true;
+            ISaveRecallable measurement = (ISaveRecallable)App.CurrentMeasurement.DataDictionary;
+            measurement.Presetting += started;
             Mode.Members[model].Enabled = true;
             Mode.Value = model;
+            DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+            while ((!presetting || App._inPreset) && DateTime.UtcNow < deadline)
+                Thread.Sleep(10);
+            measurement.Presetting -= started;
             App.Translator.WaitCommandComplete();
         }
 
@@ -41,10 +57,13 @@ namespace Agilent.SA.Rlbc.Tests
             App.Translator.WaitCommandComplete();
         }
 
+        /// <summary>The reply, once the program has finished the message it answered.</summary>
         public string Query(string message)
         {
             Gpib.Write(message);
             string reply = Gpib.Read(TimeSpan.FromSeconds(10));
+            Assert.True(Gpib.WaitIdle(TimeSpan.FromSeconds(10)));
+            App.Translator.WaitCommandComplete();
             return reply == null ? null : reply.Trim();
         }
 
