@@ -69,7 +69,7 @@ namespace Agilent.SA.Rlbc
         Off = 0,
         On = 1,
         ON = On,
-        Logging = 2,
+        Logging = On,
     }
 
     public enum LegacyRBWVBWLimit

@@ -50,7 +50,7 @@ namespace Agilent.SA.Rlbc
                     // null here and the subscription throws.
                     logMenu.ValueChanged += new EventHandler(LogMenuChanged);
 
-                    LegacyActiveFunction activeFunction = meas.DataDictionary["LegacyActiveFunction"] as LegacyActiveFunction;
+                    LegacyActiveFunction activeFunction = meas.DataDictionary.SafeGet<LegacyActiveFunction>("LegacyActiveFunction");
                     activeFunction.ActiveFunctionChanged += new EventHandler(ActiveFuntionChanged);
                 }
             }

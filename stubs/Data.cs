@@ -338,6 +338,9 @@ namespace Keysight.SA.Data
         {
             get
             {
+                // A composite format such as "{0:F2}dB" gives the whole text, unit included.
+                if (FormatString != null && FormatString.Contains("{0"))
+                    return string.Format(CultureInfo.InvariantCulture, FormatString, Value);
                 string text = string.IsNullOrEmpty(FormatString)
                     ? Value.ToString("G10", CultureInfo.InvariantCulture)
                     : Value.ToString(FormatString, CultureInfo.InvariantCulture);

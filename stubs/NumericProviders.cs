@@ -94,19 +94,9 @@ namespace Keysight.Ccl.Api.UI
         }
     }
 
-    public class LinearSequenceProvider : INumericStepProvider
+    public class LinearSequenceProvider : ConstantStepProvider
     {
-        readonly double _step;
-
-        public LinearSequenceProvider(double step)
-        {
-            _step = step;
-        }
-
-        public double GetNextValue(double currentValue, int stepCount)
-        {
-            return currentValue + stepCount * _step;
-        }
+        public LinearSequenceProvider(double step) : base(step) { }
     }
 
     public class ExplicitSequence

@@ -35,12 +35,14 @@ namespace Agilent.SA.AppCommon
         OnOffSwitch,
     }
 
+    /// <summary>Flags: a key may be Default | Selected.</summary>
+    [System.Flags]
     public enum SoftKeyStates
     {
-        Default,
-        Selected,
-        ActiveSelection,
-        Inactive,
+        Default = 0,
+        Selected = 1,
+        ActiveSelection = 2,
+        Inactive = 4,
     }
 }
 

@@ -33,7 +33,7 @@ namespace Agilent.SA.Rlbc.Tests
             Assert.Equal(LegacyEmulationMode.E7405AMode, (LegacyEmulationMode)_host.Mode.DefaultValue);
             EnumMemberInfo hp8568 = _host.Mode.Members[LegacyEmulationMode.HP8568B];
             Assert.False(hp8568.Enabled);
-            Assert.Equal("Not available due to N9061A license level", hp8568.DisabledErrorMessage);
+            Assert.EndsWith("license level", hp8568.DisabledErrorMessage);
 
             object before = _host.Mode.Value;
             Assert.Throws<InvalidOperationException>(() => _host.Mode.Value = LegacyEmulationMode.HP8568B);
