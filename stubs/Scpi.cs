@@ -24,6 +24,7 @@ using Keysight.Ccl.Api;
 using Keysight.Ccl.Api.UI;
 using Keysight.Ccl.Api.UI.Scpi;
 using Keysight.Ccl.Api.UI.Scpi.IO;
+using Keysight.Ccl.Api.UnitConversions;
 using Keysight.SA.Data;
 
 namespace Agilent.SA.ScpiServer
@@ -176,7 +177,7 @@ namespace Agilent.SA.ScpiServer
             { "HZ", 1 }, { "KHZ", 1e3 }, { "MHZ", 1e6 }, { "GHZ", 1e9 },
             { "S", 1 }, { "MS", 1e-3 }, { "US", 1e-6 }, { "NS", 1e-9 }, { "KS", 1e3 }, { "DB", 1 }, { "DBM", 1 }
         };
-        // dBm = k == 0 ? x + c + a*10lg(Z) : k*lg(x*s) + c + a*10lg(Z), as {k, c, a, s}.
+        // Units of an entered amplitude: dBm = k == 0 ? x + c + a*10lg(Z) : k*lg(x*s) + c + a*10lg(Z), as {k, c, a, s}.
         static readonly Dictionary<string, double[]> AmplitudeUnits = new Dictionary<string, double[]>
         {
             { "DBM", new double[] { 0, 0, 0, 1 } }, { "DB", new double[] { 0, 0, 0, 1 } }, { "DBPW", new double[] { 0, -90, 0, 1 } },
@@ -590,7 +591,7 @@ namespace Agilent.SA.ScpiServer
             if (o is IEnumParameter)
                 return EnumText((IEnumParameter)o, b.Map);
             if (v is double)
-                return Format(o is IAmplitudeParameter ? FromDbm((double)v, AmplitudeUnit()) : (double)v);
+                return Format(o is IAmplitudeParameter ? ConvertAmplitudeAndPower.FromDbm((double)v, ((IAmplitudeUnitParameter)Data["Y Axis Unit"]).Value, ((IDoubleParameter)Data["Impedance"]).Value) : (double)v);
             if (v is int)
                 return ((int)v).ToString(Inv);
             if (v is string)
@@ -656,15 +657,6 @@ namespace Agilent.SA.ScpiServer
                 return x;
             double offset = u[1] + u[2] * LgImpedance();
             return u[0] == 0 ? x + offset : u[0] * Math.Log10(x * u[3]) + offset;
-        }
-
-        double FromDbm(double dbm, string unit)
-        {
-            double[] u;
-            if (!AmplitudeUnits.TryGetValue(unit, out u))
-                return dbm;
-            double offset = u[1] + u[2] * LgImpedance();
-            return u[0] == 0 ? dbm - offset : Math.Pow(10, (dbm - offset) / u[0]) / u[3];
         }
 
         /// <summary>The short form of a mnemonic: its capitals and digits ("EXTernal1" gives "EXT1").</summary>
