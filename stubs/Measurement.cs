@@ -34,28 +34,17 @@ namespace Agilent.SA.GPSA
     public class TriggerSourceSetParameter : EnumParameter<TriggerSource> { }
 
     /// <summary>
-    /// Steps a bandwidth through the 1-3-10 sequence, within the parameter's range.
+    /// Steps a bandwidth through the 1-3-10 sequence; the parameter keeps the result in its range.
     /// </summary>
     public class BandwidthStepProvider : INumericStepProvider
     {
-        readonly IDataDictionary _data;
-        readonly string _key;
-
-        public BandwidthStepProvider(IDataDictionary data, string key)
-        {
-            _data = data;
-            _key = key;
-        }
-
         public double GetNextValue(double currentValue, int stepCount)
         {
             double decade = Math.Floor(Math.Log10(currentValue));
             double mantissa = currentValue / Math.Pow(10, decade);
             // Position on the grid 1, 3, 10, 30 ...: two steps per decade.
             double position = decade * 2 + (mantissa >= 3 - 1e-9 ? 1 : 0) + stepCount;
-            double value = Math.Pow(10, Math.Floor(position / 2)) * (((int)position % 2 + 2) % 2 == 1 ? 3 : 1);
-            IDoubleParameter p = _data != null ? _data[_key] as IDoubleParameter : null;
-            return p != null ? Math.Max(p.MinValue, Math.Min(p.MaxValue, value)) : value;
+            return Math.Pow(10, Math.Floor(position / 2)) * (((int)position % 2 + 2) % 2 == 1 ? 3 : 1);
         }
     }
 
@@ -79,14 +68,14 @@ namespace Agilent.SA.GPSA
         }
     }
 
-    public class GpsaRbwStepProvider : BandwidthStepProvider { public GpsaRbwStepProvider(IDataDictionary d) : base(d, "Resolution Band Width") { } }
-    public class RbwRpgProvider : BandwidthStepProvider { public RbwRpgProvider(IDataDictionary d) : base(d, "Resolution Band Width") { } }
-    public class VbwRpgProvider : BandwidthStepProvider { public VbwRpgProvider(IDataDictionary d) : base(d, "Video Bandwidth") { } }
-    public class VbwStepProvider : BandwidthStepProvider { public VbwStepProvider(IDataDictionary d) : base(d, "Video Bandwidth") { } }
-    public class VbwRbwRatioRpgProvider : BandwidthStepProvider { public VbwRbwRatioRpgProvider(IDataDictionary d) : base(d, "Video Bandwidth Resolution Bandwidth Ratio") { } }
-    public class VbwRbwRatioStepProvider : BandwidthStepProvider { public VbwRbwRatioStepProvider(IDataDictionary d) : base(d, "Video Bandwidth Resolution Bandwidth Ratio") { } }
-    public class SpanRbwRatioRpgProvider : BandwidthStepProvider { public SpanRbwRatioRpgProvider(IDataDictionary d) : base(d, "Span Rbw Ratio") { } }
-    public class SpanRbwRatioStepProvider : BandwidthStepProvider { public SpanRbwRatioStepProvider(IDataDictionary d) : base(d, "Span Rbw Ratio") { } }
+    public class GpsaRbwStepProvider : BandwidthStepProvider { public GpsaRbwStepProvider(IDataDictionary d) { } }
+    public class RbwRpgProvider : BandwidthStepProvider { public RbwRpgProvider(IDataDictionary d) { } }
+    public class VbwRpgProvider : BandwidthStepProvider { public VbwRpgProvider(IDataDictionary d) { } }
+    public class VbwStepProvider : BandwidthStepProvider { public VbwStepProvider(IDataDictionary d) { } }
+    public class VbwRbwRatioRpgProvider : BandwidthStepProvider { public VbwRbwRatioRpgProvider(IDataDictionary d) { } }
+    public class VbwRbwRatioStepProvider : BandwidthStepProvider { public VbwRbwRatioStepProvider(IDataDictionary d) { } }
+    public class SpanRbwRatioRpgProvider : BandwidthStepProvider { public SpanRbwRatioRpgProvider(IDataDictionary d) { } }
+    public class SpanRbwRatioStepProvider : BandwidthStepProvider { public SpanRbwRatioStepProvider(IDataDictionary d) { } }
 
     /// <summary>The paths of the microwave preselector.</summary>
     public enum MicrowavePath { Standard, LowNoise, FullBypass }
