@@ -960,9 +960,7 @@ namespace Agilent.SA.Rlbc
             double SpanStatus = double.Parse(m_cdf.QueryScpi(":FREQ:SPAN?"));
             if (SpanStatus < LegacyInstrument.MinimumSpan)
             {
-                // Here stop is recomputed from the argument and its unit, so for a step count the
-                // count is parsed as a frequency.
-                m_cdf.ToScpi(":FREQ:STOP " + (m_utilities.Number(m[1], m[2]) + 100));
+                m_cdf.ToScpi(":FREQ:STOP " + (double.Parse(m_cdf.QueryScpi(":FREQ:STAR?")) + 100));
             }
         }
        

@@ -165,9 +165,7 @@ namespace Agilent.SA.Rlbc
             }
             if (double.Parse(m_cdf.QueryScpi(":FREQ:SPAN?")) < LegacyInstrument.MinimumSpan)
             {
-                // Uses m[2] as the unit, so the caller must always supply a third element even on
-                // the step path.
-                m_cdf.ToScpi(":FREQ:STAR " + (m_utilities.Number(m[1], m[2]) - 100));
+                m_cdf.ToScpi(":FREQ:STAR " + (double.Parse(m_cdf.QueryScpi(":FREQ:STOP?")) - 100));
             }
 
 

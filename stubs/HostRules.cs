@@ -128,11 +128,15 @@ namespace Agilent.SA.GPSA.Deps
 
         /// <summary>
         /// Start and stop around the center, at the present span (zero span when it is 0); a span
-        /// that would reach past the start or stop range is narrowed to fit.
+        /// that would reach past the start or stop range is narrowed to fit, or, where the span
+        /// is kept, the center is moved so that it fits.
         /// </summary>
-        protected void StartStopFromCenter()
+        protected void StartStopFromCenter(bool keepSpan = false)
         {
             double cf = F("Center Frequency").Value, span = F("Span").Value;
+            double low = F("Start Frequency").MinValue + span / 2, high = F("Stop Frequency").MaxValue - span / 2;
+            if (keepSpan && low <= high && (cf < low || cf > high))
+                F("Center Frequency").Value = cf = Math.Min(Math.Max(cf, low), high);
             double fit = Math.Max(0, 2 * Math.Min(cf - F("Start Frequency").MinValue, F("Stop Frequency").MaxValue - cf));
             if (span > fit)
                 F("Span").Value = span = fit;
@@ -169,14 +173,14 @@ namespace Agilent.SA.GPSA.Deps
         }
     }
 
-    /// <summary>A new span sets start and stop around the center.</summary>
+    /// <summary>A new span sets start and stop around the center, which moves where the span would not fit.</summary>
     public class SpanDepInfo : FrequencyDepInfo
     {
         public SpanDepInfo(IDataDictionary info) : base(info, "Span") { }
 
         public override void FirstChange()
         {
-            StartStopFromCenter();
+            StartStopFromCenter(true);
         }
     }
 

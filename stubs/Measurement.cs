@@ -49,6 +49,29 @@ namespace Agilent.SA.GPSA
     }
 
     /// <summary>
+    /// Steps a span or a frequency step through the 1-2-5 sequence; a value off the sequence
+    /// steps to its neighbour on it.
+    /// </summary>
+    public class OneTwoFiveStepProvider : INumericStepProvider
+    {
+        static readonly double[] Mantissas = { 1, 2, 5 };
+
+        public double GetNextValue(double currentValue, int stepCount)
+        {
+            if (currentValue <= 0)
+                return stepCount > 0 ? 1 : currentValue;
+            double decade = Math.Floor(Math.Log10(currentValue) + 1e-9);
+            double mantissa = currentValue / Math.Pow(10, decade);
+            int index = mantissa >= 5 - 1e-9 ? 2 : mantissa >= 2 - 1e-9 ? 1 : 0;
+            if (stepCount < 0 && mantissa > Mantissas[index] + 1e-9)
+                stepCount++;
+            int position = (int)decade * 3 + index + stepCount;
+            int d = (int)Math.Floor(position / 3.0);
+            return Math.Pow(10, d) * Mantissas[position - d * 3];
+        }
+    }
+
+    /// <summary>
     /// Steps by the size another parameter holds, such as the attenuator's step size.
     /// </summary>
     public class SizedStepProvider : INumericStepProvider
@@ -274,6 +297,10 @@ namespace Agilent.SA.Measurements
             Freq("Center Frequency Step", (FreqMax - FreqMin) / 10);
             Num<FrequencyParameter>("Frequency Offset", 0, -500e9, 500e9);
             Freq("FreqRpg", 0);
+            ((INumericParameter)_dictionary["Span"]).StepProvider = new OneTwoFiveStepProvider();
+            ((INumericParameter)_dictionary["Center Frequency Step"]).StepProvider = new OneTwoFiveStepProvider();
+            ((INumericParameter)_dictionary["Start Frequency UI"]).StepProvider = new SizedStepProvider(_dictionary, "Center Frequency Step");
+            ((INumericParameter)_dictionary["Stop Frequency UI"]).StepProvider = new SizedStepProvider(_dictionary, "Center Frequency Step");
             Bool("Center Frequency Step State", true);
             Bool("CenterSpanMode", true);
             Bool("ZeroSpanBoolean", false);
