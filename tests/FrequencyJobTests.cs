@@ -166,6 +166,7 @@ namespace Agilent.SA.Rlbc.Tests
         {
             _host.Select(LegacyEmulationMode.HP8563E);
             _host.Send("CF 1GZ;");
+            _host.App.Translator.PresentOnLanguageChange = true;
             _host.Select(LegacyEmulationMode.HP8594E);
             Assert.Equal("1.2375000000E10", _host.Query("CF?;"));
             Assert.Equal(2.75e9, Number("FA?;"));
