@@ -1,6 +1,6 @@
 // Stand-in for the instrument host framework: the swept spectrum measurement, with the
 // parameters of its data dictionary, its platform database and its dependency rules, and the
-// host's RBW/VBW stepping.
+// host's RBW/VBW, span and frequency stepping.
 using System;
 using System.Collections;
 using System.Collections.Generic;
