@@ -205,6 +205,7 @@ namespace Agilent.SA.Rlbc
 
         public void chanpwr(string[] m)
         {
+            m_chanPowerMeas.TraceID = m[1] == "TRB" ? Agilent.SA.GPSA.LegacyTraceMapping.TRB : Agilent.SA.GPSA.LegacyTraceMapping.TRA;
             m_chanPowerMeas.Frequnecy = (m_gpsaParms["Center Frequency"] as IFrequencyParameter).Value;
             m_chanPowerMeas.MeasBW = m_utilities.Number(m[2], m[3]);
             double value = m_chanPowerMeas.Execute();
