@@ -164,7 +164,10 @@ namespace Agilent.SA.Rlbc.Tests
             Assert.Equal(-25, Value("CARRON?;"), 1.0);
             // No point lies 20 dB under the carrier, so carrier-off reads the lowest point.
             Assert.Equal(-25, Value("CARROFF TRA?;"), 1.0);
-            _host.Send("SP 500KZ;TS;");
+            // Trace B held from a span: carrier-off averages its points 20 dB under the tone.
+            _host.Send("CLRW TRB;SP 500KZ;TS;VIEW TRB;SP 0;TS;");
+            Assert.InRange(Value("CARROFF TRB?;"), -100, -45);
+            _host.Send("BLANK TRB;SP 500KZ;TS;");
             Assert.Equal(-99.99, Value("CARRON?;"));
             Assert.Equal(-99.99, Value("CARROFF TRA?;"));
         }
