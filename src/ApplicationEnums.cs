@@ -2,22 +2,24 @@
 // instrument state hold, and the states of its GPIB byte handling.
 namespace Agilent.SA.Rlbc
 {
+    // No preset of the setting keeps the application's own, as the X-Series does; the panel shows
+    // both as "As X-Series".
     public enum ACDCPresetState
     {
-        NoPreset,
-        PersistApp,
-        xSeries,
-        Ac,
-        acOnly,
-        dcOnly,
+        NoPreset = 0,
+        PersistApp = NoPreset,
+        xSeries = NoPreset,
+        Ac = 1,
+        acOnly = Ac,
+        dcOnly = 2,
     }
 
     public enum AnalogOutPresetState
     {
-        NoPreset,
-        PersistApp,
-        xSeries,
-        AsLegacy,
+        NoPreset = 0,
+        PersistApp = NoPreset,
+        xSeries = NoPreset,
+        AsLegacy = 1,
     }
 
     public enum LagacyPSADetector

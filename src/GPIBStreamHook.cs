@@ -382,16 +382,10 @@ namespace Agilent.SA.Rlbc
                             continue;
                         }
                         AppendChar(message, inBuffGPIB);
-                        if (NoTerminator && message.Length >= _minTermLength)
+                        if (NoTerminator && message.Length >= _minTermLength
+                            && Array.Exists(_terminators, term => message.ToString().Trim().EndsWith(term, StringComparison.CurrentCultureIgnoreCase)))
                         {
-                            foreach (string term in _terminators)
-                            {
-                                string msg = message.ToString().Trim();
-                                if (msg.EndsWith(term, StringComparison.CurrentCultureIgnoreCase))
-                                {
-                                    break;
-                                }
-                            }
+                            break;
                         }
                     }
                     TextFileLog.LogState("StreamHook: Next InputBuffer Count " + _scpiServer.GpibHook.InputBufferCount.ToString(), DateTime.Now);

@@ -403,6 +403,7 @@ namespace Agilent.SA.Rlbc
             StreamHook.DeviceClearInitiated += m_deviceClearInitiatedDelegate;
             StreamHook.DeviceClearCompleting += m_deviceClearCompletingDelegate;
             StreamHook.pushStatusByte += m_pushStatusByteDetected;
+            StreamHook.triggerDetected += gpibGet;
             StreamHook.errorDetected += m_gpibErrorDetected;
 
             if (StreamHook is GPIBStreamHook)
@@ -452,6 +453,7 @@ namespace Agilent.SA.Rlbc
             StreamHook.DeviceClearInitiated -= m_deviceClearInitiatedDelegate;
             StreamHook.DeviceClearCompleting -= m_deviceClearCompletingDelegate;
             StreamHook.pushStatusByte -= m_pushStatusByteDetected;
+            StreamHook.triggerDetected -= gpibGet;
             StreamHook.errorDetected -= m_gpibErrorDetected;
 
 

@@ -30,10 +30,7 @@ namespace Agilent.SA.Rlbc
 		protected System.Exception lastError = null;
 		protected string m_terminator = "\n";
 		protected bool assertEOI = true;
-        /// <summary>
-        /// Setting this to true does not make the stream work without a terminator.
-        /// </summary>
-        protected bool _noTerminator = false;  //partial implementation, currently does NOT support no terminator
+        protected bool _noTerminator = false;
 
 		/// <summary>
 		/// The thread, its start delegate, attach flag and ready event are static, so all

@@ -89,7 +89,10 @@ namespace Agilent.SA.Rlbc
                     if (createNew)
                         outFile = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
                     else
+                    {
                         outFile = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
+                        outFile.Seek(0, SeekOrigin.End);
+                    }
                 }
             }
             catch (Exception e)

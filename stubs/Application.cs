@@ -43,6 +43,12 @@ namespace Agilent.SA.Application
             app.Start();
         }
 
+        /// <summary>Leaves an application's mode; Run enters it again.</summary>
+        public static void Stop(GPSAApplication app)
+        {
+            app.Stop();
+        }
+
         public static TApp Start<TApp>(string name) where TApp : GPSAApplication, new()
         {
             TApp app = Create<TApp>(name);
@@ -116,6 +122,13 @@ namespace Agilent.SA.GPSA
             DoStart();
             if (SupportsLegacyGPIB)
                 LegacyGPIBInitialize();
+        }
+
+        internal void Stop()
+        {
+            if (SupportsLegacyGPIB)
+                LegacyGPIBUninitialize();
+            DoStop();
         }
 
         protected virtual bool SupportsNfe()

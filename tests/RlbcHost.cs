@@ -35,19 +35,25 @@ namespace Agilent.SA.Rlbc.Tests
         /// </summary>
         public void Select(LegacyEmulationMode model)
         {
-            if (model.Equals(Mode.Value))
+            Select(App, model);
+        }
+
+        public static void Select(RLBCApplication app, LegacyEmulationMode model)
+        {
+            IEnumParameter mode = (IEnumParameter)app.DataDictionary["LegacyEmuMode"];
+            if (model.Equals(mode.Value))
                 return;
-            bool presetting = !App.Translator.PresentOnLanguageChange;
+            bool presetting = !app.Translator.PresentOnLanguageChange;
             EventHandler started = (s, e) => presetting = true;
-            ISaveRecallable measurement = (ISaveRecallable)App.CurrentMeasurement.DataDictionary;
+            ISaveRecallable measurement = (ISaveRecallable)app.CurrentMeasurement.DataDictionary;
             measurement.Presetting += started;
-            Mode.Members[model].Enabled = true;
-            Mode.Value = model;
+            mode.Members[model].Enabled = true;
+            mode.Value = model;
             DateTime deadline = DateTime.UtcNow.AddSeconds(10);
-            while ((!presetting || App._inPreset) && DateTime.UtcNow < deadline)
+            while ((!presetting || app._inPreset) && DateTime.UtcNow < deadline)
                 Thread.Sleep(10);
             measurement.Presetting -= started;
-            App.Translator.WaitCommandComplete();
+            app.Translator.WaitCommandComplete();
         }
 
         public void Send(string message)
