@@ -192,12 +192,22 @@ namespace Agilent.SA.Application
             base.Dispose(disposing);
         }
 
+        /// <summary>
+        /// Shows the panel. A key's menu of values belongs to the key: the key's panel stays
+        /// connected under it, and leaving the menu for another panel disconnects both.
+        /// </summary>
         void Show(SoftPanelInfo panel)
         {
-            if (Panel != null)
+            ChoicePanel menu = panel as ChoicePanel, shown = Panel as ChoicePanel;
+            if (menu != null)
+                menu.Owner = Panel;
+            else if (Panel != null)
                 Panel.Disconnect();
+            if (shown != null && shown.Owner != null && shown.Owner != panel)
+                shown.Owner.Disconnect();
             Panel = panel;
-            panel.Connect(this);
+            if (shown == null || shown.Owner != panel)
+                panel.Connect(this);
             Render();
         }
 
@@ -487,6 +497,9 @@ namespace Agilent.SA.AppCommon
     /// <summary>The menu of a one-of-N menu key: a key per value, the one the parameter holds marked.</summary>
     class ChoicePanel : SoftPanelInfo
     {
+        /// <summary>The panel of the key whose values this shows.</summary>
+        internal SoftPanelInfo Owner;
+
         public ChoicePanel(IDataDictionary data, object[] args)
             : base(data, args)
         {

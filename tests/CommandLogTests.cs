@@ -8,7 +8,7 @@ namespace Agilent.SA.Rlbc.Tests
     public class CommandLogTests
     {
         [Fact]
-        public void RecordsAreWrittenAsFixedLinesAndReadBack()
+        public void RecordsAreWrittenAsFixedLinesAppendedAndReadBack()
         {
             string path = Path.Combine(Path.GetTempPath(), "rlbc-log-" + Guid.NewGuid().ToString("N") + ".txt");
             TextFileLog.filePath = path;
@@ -22,10 +22,13 @@ namespace Agilent.SA.Rlbc.Tests
                 Assert.True(TextFileLog.LogCommandError("At 0:XQZ", t));
                 Assert.False(TextFileLog.LogInput("CF?", t));
                 TextFileLog.CloseLogger();
+                TextFileLog.Open(false);
+                Assert.True(TextFileLog.LogCommand("CF?", t));
+                TextFileLog.CloseLogger();
 
-                Assert.Equal(2 * TextFileLog.lineLength, new FileInfo(path).Length);
+                Assert.Equal(3 * TextFileLog.lineLength, new FileInfo(path).Length);
                 List<Tuple<string, string, string>> lines = TextFileLog.RefreshWpf();
-                Assert.Equal(2, lines.Count);
+                Assert.Equal(3, lines.Count);
                 Assert.Equal("03:04:05:006", lines[0].Item1);
                 Assert.Equal(TextFileLog.Command, lines[0].Item2);
                 Assert.Equal("CF 100MZ", lines[0].Item3.Trim());

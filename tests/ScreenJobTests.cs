@@ -32,6 +32,7 @@ namespace Agilent.SA.Rlbc.Tests
                     Display = Ui(() => All(Window).OfType<RLBCApplicationDisplay>().FirstOrDefault());
             }
             App = (RLBCApplication)Display.Application;
+            for (DateTime end = DateTime.UtcNow.AddSeconds(30); (App.Translator == null || !App.Translator.ProcessMessages) && DateTime.UtcNow < end; Thread.Sleep(50)) { }
         }
 
         public Form Window { get; private set; }
@@ -70,7 +71,7 @@ namespace Agilent.SA.Rlbc.Tests
             return App.CurrentMeasurement.DataDictionary[key].Value;
         }
 
-        static IEnumerable<Control> All(Control c)
+        internal static IEnumerable<Control> All(Control c)
         {
             return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
         }

@@ -1,0 +1,141 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Agilent.SA.Application;
+using Agilent.SA.GPSA;
+using Agilent.SA.InstInterfaces;
+using Agilent.SA.ScpiServer;
+using Agilent.SA.Types;
+using Keysight.Ccl.Api.UI.Scpi.IO;
+using Keysight.SA.Data;
+using Xunit;
+
+namespace Agilent.SA.Rlbc.Tests
+{
+    /// <summary>
+    /// The panels' keys, the command log view and the mode's life cycle, in the program started by
+    /// its own Main; commands go in through the controller side of its GPIB port.
+    /// </summary>
+    [Collection("Window")]
+    [Trait("Transport", "Window")]
+    public class PanelJobTests
+    {
+        readonly ScreenHost _s;
+        readonly Gpib488Stream _gpib;
+
+        public PanelJobTests(ScreenHost s)
+        {
+            _s = s;
+            _gpib = ((R2D2StreamFilter)InstrumentServiceProvider.GetService<IScpiServer>().GpibHook).GpibTransportStream;
+        }
+
+        string Query(string message)
+        {
+            _gpib.Write(message);
+            string reply = _gpib.Read(TimeSpan.FromSeconds(10));
+            Assert.True(_gpib.WaitIdle(TimeSpan.FromSeconds(10)));
+            _s.App.Translator.WaitCommandComplete();
+            return reply == null ? null : reply.Trim();
+        }
+
+        string LogHeader()
+        {
+            return _s.Ui(() => ScreenHost.All(_s.Display).OfType<ListView>().Single().Columns[2].Text);
+        }
+
+        void Type(string text)
+        {
+            _s.Ui(() => ScreenHost.All(_s.Display).OfType<TextBox>().First(t => t.Visible).Text = text);
+        }
+
+        [Fact]
+        public void LoggingPanelPagesRefreshesAndClearsTheCommandLog()
+        {
+            _s.Press("Mode Setup");
+            _s.Press("Logging");
+            _s.Press("Clear Log");
+            Assert.Equal("Message ( 0 to 0 of 0 )", LogHeader());
+            _s.Press("Cmd Err Log");
+            Assert.Equal(LegacyCommandLogMode.On, _s.Value("LegacyCommandLogEnabled"));
+
+            // Level 9 logs commands and command errors.
+            _gpib.Write("DIAGLOGLEVEL 9;CF 100MZ;" + string.Concat(Enumerable.Repeat("XQZ;", 40)));
+            Assert.True(_gpib.WaitIdle(TimeSpan.FromSeconds(10)));
+            _s.App.Translator.WaitCommandComplete();
+            _s.Press("Refresh");
+            Assert.Equal("Message ( 10 to 41 of 41 )", LogHeader());
+            _s.Press("Prev Page");
+            Assert.Equal("Message ( 1 to 33 of 41 )", LogHeader());
+            _s.Press("Next Page");
+            Assert.Equal("Message ( 10 to 41 of 41 )", LogHeader());
+            _s.Press("Cmd Err Log");
+            _s.Press("Clear Log");
+            Assert.Equal("Message ( 0 to 0 of 0 )", LogHeader());
+            _s.Press("Return");
+            Assert.Equal("Normal", _s.ShownView());
+        }
+
+        [Fact]
+        public void PreferenceKeysReachTheirConsumers()
+        {
+            IEnumParameter coupling = (IEnumParameter)_s.App.CurrentMeasurement.DataDictionary["Input Coupling"];
+            IEnumParameter analogOut = (IEnumParameter)_s.App.CurrentMeasurement.DataDictionary["Analog Out"];
+            _s.Press("Mode Setup");
+            _s.Press("Preferences");
+            _s.Press("AC/DC Preset");
+            _s.Press("AC Coupled");
+            Assert.Equal(InputCoupling.AC, coupling.Value);
+            _s.Press("DC Coupled");
+            Assert.Equal(InputCoupling.DC, coupling.Value);
+            coupling.Value = InputCoupling.AC;
+            _s.Press("As X-Series");
+            Assert.Equal(InputCoupling.AC, coupling.Value);
+            _s.Press("Return");
+
+            _s.Press("Command");
+            analogOut.Value = AnalogOutMode.Linear;
+            _s.Press("Analog Out");
+            _s.Press("As Legacy");
+            Assert.Equal(AnalogOutMode.SALegacyDefault, analogOut.Value);
+            analogOut.Value = AnalogOutMode.Linear;
+            _s.Press("As X-Series");
+            Assert.Equal(AnalogOutMode.Linear, analogOut.Value);
+            _s.Press("Return");
+
+            // With No Terminator on, a message that ends in ERR? is taken without an end.
+            _s.Press("No Terminator");
+            _gpib.Write(Encoding.ASCII.GetBytes("ERR?"), false);
+            Assert.Equal("0,0,0,0", _gpib.Read(TimeSpan.FromSeconds(5)).Trim());
+            _s.Press("No Terminator");
+            _s.Press("Return");
+
+            _s.Press("System/User");
+            _s.Press("User Option");
+            Type("OPT 1DN");
+            _s.Press("Done");
+            Assert.Equal("OPT 1DN", Query("ID?;"));
+            Assert.Equal("OPT 1DN", Query(":SYST:OPT?;"));
+            _s.Press("System Option");
+            Assert.Equal("HP8590L", Query("ID?;"));
+            Assert.NotEqual("OPT 1DN", Query(":SYST:OPT?;"));
+        }
+
+        [Fact]
+        public void LeavingAndEnteringTheModeSwapsItsSettings()
+        {
+            IDataDictionary data = _s.App.CurrentMeasurement.DataDictionary;
+            IFrequencyParameter cf = (IFrequencyParameter)data["Center Frequency UI"];
+            IListParameterArray ampcorY = (IListParameterArray)data["AmpcorY"];
+            Func<string> state = () => cf.MaxValue + " " + string.Join(",", ((Keysight.Ccl.Api.UI.ListValue)ampcorY[2].Value).ToArray().Cast<double>())
+                + " " + data["Auto Align Type"].Value;
+            string inRlc = state();
+            Assert.Equal("22000000000 30,30 Off", inRlc);
+            ApplicationHost.Stop(_s.App);
+            Assert.Equal("26500000000  On", state());
+            ApplicationHost.Run(_s.App);
+            Assert.Equal(inRlc, state());
+            Assert.Equal("HP8590L", Query("ID?;"));
+        }
+    }
+}
