@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
@@ -52,9 +54,13 @@ namespace Agilent.SA.Rlbc.Tests
         [Fact]
         public void LoggingPanelPagesRefreshesAndClearsTheCommandLog()
         {
+            // The measurement hands the log's operations to the host.
+            Hashtable operations = ((Agilent.SA.Measurements.GPSAMeasurement)_s.App.CurrentMeasurement).RLBCOperHT;
+            Func<List<Tuple<string, string, string>>> records = (Func<List<Tuple<string, string, string>>>)operations["Refresh"];
+            ((Action)operations["ClearLog"])();
+            Assert.Empty(records());
             _s.Press("Mode Setup");
             _s.Press("Logging");
-            _s.Press("Clear Log");
             Assert.Equal("Message ( 0 to 0 of 0 )", LogHeader());
             _s.Press("Cmd Err Log");
             Assert.Equal(LegacyCommandLogMode.On, _s.Value("LegacyCommandLogEnabled"));
@@ -69,6 +75,8 @@ namespace Agilent.SA.Rlbc.Tests
             Assert.Equal("Message ( 1 to 33 of 41 )", LogHeader());
             _s.Press("Next Page");
             Assert.Equal("Message ( 10 to 41 of 41 )", LogHeader());
+            Assert.Equal(41, records().Count);
+            Assert.Equal(TextFileLog.Command, records()[0].Item2);
             _s.Press("Cmd Err Log");
             _s.Press("Clear Log");
             Assert.Equal("Message ( 0 to 0 of 0 )", LogHeader());
