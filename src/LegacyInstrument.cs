@@ -514,9 +514,8 @@ namespace Agilent.SA.Rlbc
                 else if (instrNum >= 8590 && instrNum <= 8595)
                 {
                     Language = Languages.HP8590;
-                    // This branch leaves NumMarkers unchanged, along with the peak-threshold
-                    // limits, the display-line default and m_defRbrRatio. Each keeps the value
-                    // from the previously set model, or 0 on a fresh instance.
+                    // This branch leaves m_defRbrRatio unchanged. It keeps the value from the
+                    // previously set model, or 0 on a fresh instance.
                     LowBandMinFreq = -800e6;         //-800Mhz (inFA: -990Mhz)
                     LowBandMaxFreq = 2.80e9;         //2.80Ghz (inFA: 2.75Ghz)
                     HighBandMaxFreq = FsFMax = 2.2e10;        //22Ghz
@@ -530,6 +529,11 @@ namespace Agilent.SA.Rlbc
                     MaxDisplayUnit = 600;
                     OverrangeDisplayUnit = 610;
                     NumMarkers = 1;
+                    m_mkPkThreshDefault = -90;
+
+                    //Min and max peak threshold
+                    m_mkpeakThreshMax = 0;
+                    m_mkpeakThreshMin = -100;
 
                     //RBW
                     m_baseManRbwValues = new double[] { 

@@ -332,6 +332,7 @@ namespace Agilent.SA.Measurements
             Num<ImpedanceParameter>("Impedance", 50, 50, 75);
             Add("NoiseCorrections", new OnOffParameter(), OnOffValue.Off);
             Num<AmplitudeParameter>("DisplayLineValue", -25, -170, 30);
+            ((IDoubleParameter)_dictionary["DisplayLineValue"]).StepProvider = new SizedStepProvider(_dictionary, "YScalePerDiv");
             Bool("DisplayLineState", false);
             Num<RelativeAmplitudeParameter>("NormalizeRefLevel", 0, -327.6, 327.6);
             Int("NormalizeRefPosition", 10, 0, 10);
