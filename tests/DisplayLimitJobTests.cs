@@ -36,7 +36,7 @@ namespace Agilent.SA.Rlbc.Tests
         public void DisplayLineSetsStepsByDivisionAndSwitches(LegacyEmulationMode model, string twoDown)
         {
             _host.Select(model);
-            _host.Send("RL 0DM;LG 10DB;DL OFF;DL -30DM;");
+            _host.Send("AUNITS DBM;RL 0DM;LG 10DB;DL OFF;DL -30DM;");
             Assert.Equal("-30.00", _host.Query("DL?;"));
             Assert.Equal("ON", _host.Query("DLE?;"));
             _host.Send("DL UP;");
@@ -68,7 +68,7 @@ namespace Agilent.SA.Rlbc.Tests
             _host.Select(LegacyEmulationMode.HP8563E);
             try
             {
-                _host.Send("RL 0DM;LG 10DB;DL -40DM;TH -60DM;RL 10DM;");
+                _host.Send("AUNITS DBM;RL 0DM;LG 10DB;MKPT -130;DL -40DM;TH -60DM;RL 10DM;");
                 Assert.Equal("-30.00", _host.Query("DL?;"));
                 Assert.Equal(-50, P<IDoubleParameter>("PeakThreshold").Value, 6);
                 _host.Send("LG 5DB;");
@@ -81,7 +81,7 @@ namespace Agilent.SA.Rlbc.Tests
             }
             // Above 8565 the router moves the line with the reference level; the threshold stays.
             _host.Select(LegacyEmulationMode.HP8566B);
-            _host.Send("RL 0DM;LG 10DB;DL -40DM;TH -60DM;RL -10DM;T0;");
+            _host.Send("AUNITS DBM;RL 0DM;LG 10DB;DL -40DM;TH -60DM;RL -10DM;T0;");
             Assert.Equal("-50.00", _host.Query("DL?;"));
             Assert.Equal("-60.00", _host.Query("TH?;"));
         }
@@ -96,7 +96,7 @@ namespace Agilent.SA.Rlbc.Tests
             IBooleanParameter on = P<IBooleanParameter>("PeakThresholdOn");
             try
             {
-                _host.Send("LG 10DB;TH -60DM;TH UP;");
+                _host.Send("AUNITS DBM;LG 10DB;TH -60DM;TH UP;");
                 Assert.Equal("-50.00", _host.Query("TH?;"));
                 _host.Send("THE ON;");
                 Assert.Equal("ON", _host.Query("THE?;"));
