@@ -108,30 +108,36 @@ namespace Agilent.SA.Rlbc
         ON = On,
     }
 
+    /// <summary>
+    /// The trace data format. The names that TDF and O1-O4 set are aliases of the formats that
+    /// the trace and marker readers handle. Values rise in declaration order and each TDF name
+    /// sits where Mono's Enum.ToString, a binary search over the declared order, lands, so that
+    /// TDF? prints it; the order must be kept.
+    /// </summary>
     public enum LegacyTraceFormat
     {
         ASCII = Ascii,
+        Positive = Ascii,
         Ascii = 0,
-        Format32Bit = 1,
+        Density = Ascii,
         Format32BitFloat = 2,
         Format64Bit = 3,
-        TraceInfo = 4,
         MdsFormat = 5,
         FlexFormat = 6,
+        Absolute = INT16,
         INT16 = 7,
+        Magnified = INT32,
         INT32 = 8,
+        TraceInfo = INT32,
+        FrequencyError = INT32,
         REAL64 = 9,
+        Format32Bit = REAL64,
+        Bilog = REAL64,
+        FrequencyErrorTable = REAL64,
         DOUBLE64 = 10,
-        Positive = 11,
-        Absolute = 12,
-        Inverted = 13,
-        Magnified = 14,
-        Bilog = 15,
+        Inverted = DOUBLE64,
         SANorm = 16,
         SATrueAvgLog = 17,
-        Density = 18,
-        FrequencyError = 19,
-        FrequencyErrorTable = 20,
     }
 
     public enum RLBCType

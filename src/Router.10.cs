@@ -913,7 +913,7 @@ namespace Agilent.SA.Rlbc
             {
                 // Turning normalization on only sets the trace math mode; turning it off also
                 // clears NormalizeState.
-                m_State.mathMode = LegacyTraceMathMode.Normal;
+                m_State.mathMode = LegacyTraceMathMode.NORMalize;
             }
             else if (m[1] == "OFF" || m[1] == "0")
             {

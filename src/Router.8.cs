@@ -747,6 +747,7 @@ namespace Agilent.SA.Rlbc
                 m_cdf.Comment("SUM command dosn't support custom trace names");
                 //we need report something here
                 m_cdf.ToTransport("0");
+                return;
             }
             // The buffer matches the current sweep point count, so the average covers one full
             // trace.

@@ -165,13 +165,14 @@ namespace Agilent.SA.GPSA
         Trace2 = TraceC,
     }
 
+    /// <summary>MDS W selects the word format that the binary trace output calls DASE; Word sits where ToString lands.</summary>
     public enum LegacyMdsFormat
     {
         Complex,
         Standard,
-        DASE,
+        Word = DASE,
+        DASE = 2,
         Byte,
-        Word,
         Graph,
         Table,
         LogPower,
