@@ -543,7 +543,7 @@ namespace Agilent.SA.Rlbc
 
             // Translate path to new form the SA software understands...
             string fileDir = path.Substring(0, slashIndex);
-            string fileName = path.Substring(slashIndex, (pathLen - slashIndex) - 1);
+            string fileName = path.Substring(slashIndex + 1, (pathLen - slashIndex) - 1);
 
             // Concoct SCPI commands & send to instrument. Uses command(s) which load
             // trace from file WITHOUT updating things, replacing, the state files.

@@ -1,5 +1,5 @@
 // Stand-in for the instrument host framework: the GPSA engine of the swept measurement. A sweep
-// reads a simulated input (a noise floor and CW tones seen through the RBW filter) at the trace
+// reads a simulated input (a noise floor and CW tones seen through the RBW filter), or a stored trace file, at the trace
 // points and fills each updating trace by its trace type; the engine also restarts traces and
 // holds the objects that read them (markers, limit lines, peak search).
 using System;
@@ -173,6 +173,12 @@ namespace Agilent.SA.GPSA
         /// </summary>
         public List<CwTone> Tones { get; } = new List<CwTone> { new CwTone(50e6, -25) };
 
+        /// <summary>
+        /// A stored trace ({x, y} pairs) that sweeps read in place of the simulated input, each
+        /// point taking the value stored nearest its X; null: the input.
+        /// </summary>
+        public double[][] StoredInput { get; set; }
+
         /// <summary>The displayed noise level in a 1 MHz RBW, in dBm.</summary>
         public double NoiseFloor { get; set; } = -90;
 
@@ -280,12 +286,14 @@ namespace Agilent.SA.GPSA
             IIntParameter counter = P<IIntParameter>("Average Counter");
             int count = Math.Min(counter.Value + 1, P<IIntParameter>("Average Number").Value);
             bool averaging = false;
+            double[][] stored = StoredInput;
             for (int t = 0; t < _fresh.Length; t++)
             {
                 if (!update[t].Value)
                     continue;
                 Detector det = (Detector)detector[t].Value;
-                double[] y = x.Select(f => Input(zeroSpan ? cf : f, zeroSpan ? 0 : halfBin, det, rbw)).ToArray();
+                double[] y = x.Select(f => stored != null ? stored.OrderBy(r => Math.Abs(r[0] - f)).First()[1]
+                    : Input(zeroSpan ? cf : f, zeroSpan ? 0 : halfBin, det, rbw)).ToArray();
                 if (t == 0)
                     _traces.ApplyMath(y);
                 _traces.Condition(y);

@@ -370,9 +370,10 @@ namespace Agilent.SA.ScpiServer
             A(":MMEMory:STORe:TRACe", StoreTrace);
             A(":MMEMory:STORe:SCReen", accept);
             A(":HCOPy[:IMMediate]", accept);
-            H(":DIAGnostic:ACQuisition:SANalyzer:FILE:BASE", Text(""), null, true);
-            H(":DIAGnostic:ACQuisition:SANalyzer:FILE:NAME", Text(""), null, true);
-            H(":DIAGnostic:ACQuisition:SANalyzer", Text("HARD"), "HARDware|FILE");
+            IParameter fileBase = Text(""), fileName = Text("");
+            H(":DIAGnostic:ACQuisition:SANalyzer:FILE:BASE", fileBase, null, true);
+            H(":DIAGnostic:ACQuisition:SANalyzer:FILE:NAME", fileName, null, true);
+            A(":DIAGnostic:ACQuisition:SANalyzer", c => Acquisition(c, (string)fileBase.Value, (string)fileName.Value));
 
             // System
             A(":SYSTem:ERRor[:NEXT]", c => Errors() != null ? Errors().NextError() : "+0,\"No error\"");
@@ -925,6 +926,34 @@ namespace Agilent.SA.ScpiServer
             x.Value = new ListValue(column(0));
             upper.Value = new ListValue(column(1));
             lower.Value = new ListValue(column(2));
+            return null;
+        }
+
+        /// <summary>
+        /// The source of the acquisition: HARDware (the simulated input), or FILE, the trace file
+        /// (lines of "x,y") that FILE:BASE (a folder, under the MMEM folder when relative) and
+        /// FILE:NAME name.
+        /// </summary>
+        string Acquisition(Call c, string folder, string name)
+        {
+            GpsaEngine engine = Meas().Engine;
+            if (c.Query)
+                return engine.StoredInput == null ? "HARD" : "FILE";
+            if (Short(Token(new[] { "HARDware", "FILE" }, c.Args.Trim().ToUpperInvariant())) == "HARD")
+            {
+                engine.StoredInput = null;
+                return null;
+            }
+            string file = Path.Combine(Path.IsPathRooted(folder) ? folder : Path.Combine(MmemFolder, folder), name);
+            try
+            {
+                engine.StoredInput = File.ReadAllLines(file).Where(l => l.Trim().Length > 0)
+                    .Select(l => l.Split(',').Select(v => double.Parse(v, Inv)).ToArray()).ToArray();
+            }
+            catch (IOException)
+            {
+                throw new ScpiException(-256, "File name not found");
+            }
             return null;
         }
 
