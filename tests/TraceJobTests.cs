@@ -73,6 +73,7 @@ namespace Agilent.SA.Rlbc.Tests
         public void TraceModesHoldViewAndAverageOn856x()
         {
             _host.Select(LegacyEmulationMode.HP8563E);
+            Errors();
             try
             {
                 _host.Send(Sweep + "A2;B4;TS;");
@@ -100,6 +101,7 @@ namespace Agilent.SA.Rlbc.Tests
                 _host.Send("VAVG OFF;TRDSP TRA,OFF;");
                 Assert.Equal("OFF", _host.Query("TRDSP TRA?;"));
                 Assert.Equal("16", _host.Query("VAVG?;"));
+                Assert.Equal("", Errors());
             }
             finally
             {
@@ -242,6 +244,7 @@ namespace Agilent.SA.Rlbc.Tests
         public void OneShotMathOnWrittenTraces()
         {
             _host.Select(LegacyEmulationMode.HP8563E);
+            Errors();
             _host.Send("SNGLS;RL 0DM;LG 10DB;A3;B3;TDF P;TRA -60,-70;TRB -50,-60;APB;");
             Assert.Equal(new double[] { -10, -30, -100 }, Values(_host.Query("TRA?;")).Take(3));
             _host.Send("AXB;");
@@ -256,12 +259,14 @@ namespace Agilent.SA.Rlbc.Tests
             Assert.Equal(new double[] { -80, -90 }, Values(_host.Query("TRB?;")).Take(2));
             _host.Send("TRA -10,-20,-30,-40;SMOOTH TRA,3;");
             Assert.Equal(new double[] { -15, -20, -30 }, Values(_host.Query("TRA?;")).Take(3));
+            Assert.Equal("", Errors());
         }
 
         [Fact]
         public void ContinuousMathOnEachSweep()
         {
             _host.Select(LegacyEmulationMode.HP8566B);
+            Errors();
             try
             {
                 _host.Send(Sweep + "O3;B1;TS;B3;C2;TS;");
@@ -276,6 +281,7 @@ namespace Agilent.SA.Rlbc.Tests
                 _host.Send("NRL -10DB;NRPOS 5;");
                 Assert.Equal("-10.00", _host.Query("NRL?;"));
                 Assert.Equal("5", _host.Query("NRPOS?;"));
+                Assert.Equal("", Errors());
             }
             finally
             {
