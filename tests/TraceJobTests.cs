@@ -111,6 +111,17 @@ namespace Agilent.SA.Rlbc.Tests
         }
 
         [Fact]
+        public void VideoAverageCountIsHeldInRange()
+        {
+            _host.Select(LegacyEmulationMode.HP8563E);
+            _host.Send("A1;VAVG 1500;VAVG UP;");
+            Assert.Equal("999", _host.Query("VAVG?;"));
+            _host.Send("VAVG 0;VAVG DN;");
+            Assert.Equal("1", _host.Query("VAVG?;"));
+            _host.Send("VAVG OFF;");
+        }
+
+        [Fact]
         public void VideoAveragingAndTraceCOn8566()
         {
             _host.Select(LegacyEmulationMode.HP8566B);
@@ -214,6 +225,9 @@ namespace Agilent.SA.Rlbc.Tests
             Errors();
             _host.Send("SNGLS;A3;TDF B;TRA 1,2;TDF P;");
             Assert.Contains("Invalid data format : Bilog", Errors());
+            _host.Send("TRA 1.2.3,-20;");
+            Assert.Contains("Invalid parameter for TRA : 1.2.3", Errors());
+            Assert.Equal(new double[] { 0, -20 }, Values(_host.Query("TRA?;")).Take(2));
             _host.Send("TRA #A");
             Assert.Contains("Empty trace data for TRA", Errors());
             _host.Send("LOADTRACE NOPATH;");
