@@ -543,7 +543,7 @@ namespace Agilent.SA.Rlbc
 
             // Translate path to new form the SA software understands...
             string fileDir = path.Substring(0, slashIndex);
-            string fileName = path.Substring(slashIndex, (pathLen - slashIndex) - 1);
+            string fileName = path.Substring(slashIndex + 1, (pathLen - slashIndex) - 1);
 
             // Concoct SCPI commands & send to instrument. Uses command(s) which load
             // trace from file WITHOUT updating things, replacing, the state files.
@@ -747,6 +747,7 @@ namespace Agilent.SA.Rlbc
                 m_cdf.Comment("SUM command dosn't support custom trace names");
                 //we need report something here
                 m_cdf.ToTransport("0");
+                return;
             }
             // The buffer matches the current sweep point count, so the average covers one full
             // trace.
