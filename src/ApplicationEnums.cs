@@ -78,26 +78,26 @@ namespace Agilent.SA.Rlbc
         Off = 0,
         On = 1,
         ON = On,
-        Normal = 2,
-        NormalMode = 3,
-        FreeRunning = 4,
-        WithinTenPercent = 5,
-        Bw3to8p4GHz = 6,
+        Normal = On,
+        NormalMode = Off,
+        FreeRunning = On,
+        WithinTenPercent = Off,
+        Bw3to8p4GHz = On,
     }
 
     public enum LegacySweepTimeRule
     {
-        MeasOptimized = 0,
+        MeasOptimized = Auto,
         AUTO = Auto,
         Auto = 1,
         AsLegacy = 2,
         Speed = 3,
         Legacy = 4,
         LEGACY = Legacy,
-        Manual10ms = 5,
-        Manual100us = 6,
-        BEST_SPEED = 7,
-        DYNAMIC_RANGE = 8,
+        Manual10ms = AsLegacy,
+        Manual100us = Legacy,
+        BEST_SPEED = Speed,
+        DYNAMIC_RANGE = AsLegacy,
     }
 
     public enum LegacySwpTimeLimit

@@ -550,7 +550,7 @@ namespace Agilent.SA.Rlbc
                     m_defRbwVbw = 1;
 
                     //RBW / Span
-                    m_baseRbwSpanValues = new[] { 0.002, 0.005, 0.010, 0.020, 0.050, 0.100, };
+                    m_baseRbwSpanValues = new[] { 10.0, 20.0, 50.0, 100.0, 200.0, 500.0, };
 
                     //Init all NumericKeyEntry config
                     InitRbwTables();
@@ -1194,8 +1194,8 @@ namespace Agilent.SA.Rlbc
             bool rbwState = rbwModeDefault.Value;
 
 
-            // This checks for Normal, while SetupRbwVbw checks for WithinTenPercent. With any
-            // third value, the two methods take opposite branches.
+            // This checks for Normal (limit on), while SetupRbwVbw checks for WithinTenPercent
+            // (limit off), so the two methods take matching branches.
             if ((LegacyRBWVBWLimit)legacyFreqLimit.Value == LegacyRBWVBWLimit.Normal)
             {
 

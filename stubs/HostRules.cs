@@ -72,7 +72,6 @@ namespace Agilent.SA.GPSA.Deps
     public class ParkYTFDepInfo : HostDepInfo { public ParkYTFDepInfo(IDataDictionary info) : base(info, null) { } }
     public class PreampModeDepInfo : HostDepInfo { public PreampModeDepInfo(IDataDictionary info) : base(info, null) { } }
     public class PresetEventDepInfo : HostDepInfo { public PresetEventDepInfo(IDataDictionary info) : base(info, "Presetting") { } }
-    public class RbwDepInfo : HostDepInfo { public RbwDepInfo(IDataDictionary info) : base(info, "Resolution Band Width") { } }
     public class RbwFilterBWDepInfo : HostDepInfo { public RbwFilterBWDepInfo(IDataDictionary info) : base(info, "Resolution Bandwidth Filter Bandwidth") { } }
     public class RbwModeDepInfo : HostDepInfo { public RbwModeDepInfo(IDataDictionary info) : base(info, "RbwMode") { } }
     public class RbwShapeDepInfo : HostDepInfo { public RbwShapeDepInfo(IDataDictionary info) : base(info, "Resolution Bandwidth Shape") { } }
@@ -90,7 +89,9 @@ namespace Agilent.SA.GPSA.Deps
     public class SweepTypeHWDepInfo : HostDepInfo { public SweepTypeHWDepInfo(IDataDictionary info) : base(info, "Sweep Type") { } }
     public class SweptIFGainDepInfo : HostDepInfo { public SweptIFGainDepInfo(IDataDictionary info) : base(info, "Swept IF Gain") { } }
     public class TriggerRestartDepInfo : HostDepInfo { public TriggerRestartDepInfo(IDataDictionary info) : base(info, null) { } }
-    public class VbwDepInfo : HostDepInfo { public VbwDepInfo(IDataDictionary info) : base(info, "Video Bandwidth") { } }
+    public class VbwModeDepInfo : HostDepInfo { public VbwModeDepInfo(IDataDictionary info) : base(info, "VbwMode") { } }
+    public class VbwRbwRatioDepInfo : HostDepInfo { public VbwRbwRatioDepInfo(IDataDictionary info) : base(info, "Video Bandwidth Resolution Bandwidth Ratio") { } }
+    public class SpanRbwRatioDepInfo : HostDepInfo { public SpanRbwRatioDepInfo(IDataDictionary info) : base(info, "Span Rbw Ratio") { } }
     public class ZeroSpanDepInfo : HostDepInfo { public ZeroSpanDepInfo(IDataDictionary info) : base(info, "ZeroSpanBoolean") { } }
     public class AverageStateDepInfo : HostDepInfo { public AverageStateDepInfo(IDataDictionary info) : base(info, "Average State") { } }
     public class PeakThresholdDepInfo : HostDepInfo { public PeakThresholdDepInfo(IDataDictionary info) : base(info, "PeakThreshold") { } }
@@ -203,6 +204,56 @@ namespace Agilent.SA.GPSA.Deps
     }
 
     /// <summary>
+    /// A bandwidth that couples to another value while its auto mode is on: the value divided
+    /// (RBW from span) or multiplied (VBW from RBW) by a ratio, put on the parameter's entry
+    /// quantizer. A bandwidth written outside a pass is a user's entry and turns its auto off.
+    /// </summary>
+    public class CoupledBandwidthDepInfo : HostDepInfo
+    {
+        readonly string _mode, _source, _ratio;
+        readonly bool _divide;
+
+        public CoupledBandwidthDepInfo(IDataDictionary info, string key, string mode, string source, string ratio, bool divide, params Type[] superiors)
+            : base(info, key, superiors)
+        {
+            _mode = mode;
+            _source = source;
+            _ratio = ratio;
+            _divide = divide;
+        }
+
+        public override void FirstChange()
+        {
+            ((IBooleanParameter)_data[_mode]).Value = false;
+        }
+
+        public override void Adjust()
+        {
+            IDoubleParameter bw = (IDoubleParameter)_externalObj;
+            double source = ((IDoubleParameter)_data[_source]).Value, ratio = ((IDoubleParameter)_data[_ratio]).Value;
+            if (((IBooleanParameter)_data[_mode]).Value && source > 0 && ratio > 0)
+            {
+                double value = _divide ? source / ratio : source * ratio;
+                bw.Value = bw.EntryQuantizer != null ? bw.EntryQuantizer.AdjustValue(value) : value;
+            }
+            // Once more after the rules that follow, which may set the ratio from the same change.
+            Visited = false;
+        }
+    }
+
+    public class RbwDepInfo : CoupledBandwidthDepInfo
+    {
+        public RbwDepInfo(IDataDictionary info)
+            : base(info, "Resolution Band Width", "RbwMode", "Span", "Span Rbw Ratio", true, typeof(SpanDepInfo), typeof(RbwModeDepInfo), typeof(SpanRbwRatioDepInfo)) { }
+    }
+
+    public class VbwDepInfo : CoupledBandwidthDepInfo
+    {
+        public VbwDepInfo(IDataDictionary info)
+            : base(info, "Video Bandwidth", "VbwMode", "Resolution Band Width", "Video Bandwidth Resolution Bandwidth Ratio", false, typeof(RbwDepInfo), typeof(VbwModeDepInfo), typeof(VbwRbwRatioDepInfo)) { }
+    }
+
+    /// <summary>
     /// A marker rule whose array the subclass names.
     /// </summary>
     public class SelectMarkerBaseDepInfo : ParameterArrayDepInfo
@@ -225,6 +276,12 @@ namespace Agilent.SA.GPSA.Deps
 
         public SweepTimeDepInfo(IDataDictionary info, Type[] superiors) : base(info["Sweep Time"], info, superiors)
         {
+        }
+
+        /// <summary>A sweep time written outside a pass is a user's entry and turns auto off.</summary>
+        public override void FirstChange()
+        {
+            ((IBooleanParameter)_data["Sweep Time Auto"]).Value = false;
         }
 
         public override void Adjust()

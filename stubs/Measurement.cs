@@ -36,7 +36,7 @@ namespace Agilent.SA.GPSA
     /// <summary>
     /// Steps a bandwidth through the 1-3-10 sequence; the parameter keeps the result in its range.
     /// </summary>
-    public class BandwidthStepProvider : INumericStepProvider
+    public class BandwidthStepProvider : INumericStepProvider<double>
     {
         public double GetNextValue(double currentValue, int stepCount)
         {
@@ -51,7 +51,7 @@ namespace Agilent.SA.GPSA
     /// <summary>
     /// Steps by the size another parameter holds, such as the attenuator's step size.
     /// </summary>
-    public class SizedStepProvider : INumericStepProvider
+    public class SizedStepProvider : INumericStepProvider<double>
     {
         readonly IDataDictionary _data;
         readonly string _sizeKey;
@@ -315,6 +315,7 @@ namespace Agilent.SA.Measurements
 
             // Amplitude and display
             Num<AmplitudeParameter>("YRefValue", 0, -170, 30);
+            ((IDoubleParameter)_dictionary["YRefValue"]).StepProvider = new SizedStepProvider(_dictionary, "YScalePerDiv");
             Num<RelativeAmplitudeParameter>("YScalePerDiv", 10, 0.1, 20);
             Add("Y Scale Type", new ScaleTypeEnumParam(), ScaleType.Log);
             Add("Y Axis Unit", new AmplitudeUnitParameter(), AntennaAmplitudeUnit.dBm);

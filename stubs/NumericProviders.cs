@@ -13,12 +13,9 @@ namespace Keysight.Ccl.Api.UI
         T GetNextValue(T currentValue, int stepCount);
     }
 
-    public interface INumericStepProvider : INumericSequenceProvider
-    {
-        double GetNextValue(double currentValue, int stepCount);
-    }
+    public interface INumericStepProvider : INumericSequenceProvider { }
 
-    public interface INumericStepProvider<T> : INumericSequenceProvider
+    public interface INumericStepProvider<T> : INumericStepProvider
     {
         T GetNextValue(T currentValue, int stepCount);
     }
@@ -28,7 +25,7 @@ namespace Keysight.Ccl.Api.UI
         double AdjustValue(double value);
     }
 
-    public interface INumericQuantizationProvider<T> : INumericQuantizationProvider
+    public interface INumericQuantizationProvider<T> : INumericQuantizationProvider, INumericStepProvider
     {
         T AdjustValue(T value);
     }
@@ -66,8 +63,6 @@ namespace Keysight.Ccl.Api.UI
         {
             if (provider == null)
                 return current + count * defaultStep;
-            if (provider is INumericStepProvider)
-                return ((INumericStepProvider)provider).GetNextValue(current, count);
             if (provider is INumericStepProvider<double>)
                 return ((INumericStepProvider<double>)provider).GetNextValue(current, count);
             if (provider is INumericSequenceProvider<double>)
@@ -79,7 +74,7 @@ namespace Keysight.Ccl.Api.UI
         }
     }
 
-    public class ConstantStepProvider : INumericStepProvider
+    public class ConstantStepProvider : INumericStepProvider<double>
     {
         readonly double _step;
 
@@ -112,7 +107,7 @@ namespace Keysight.Ccl.Api.UI
     /// <summary>
     /// Steps through a list of values and snaps an entry to the nearest of them.
     /// </summary>
-    public class ExplicitSequenceProvider : INumericStepProvider, INumericQuantizationProvider
+    public class ExplicitSequenceProvider : INumericStepProvider<double>, INumericQuantizationProvider
     {
         readonly double[] _values;
 
@@ -145,7 +140,7 @@ namespace Keysight.Ccl.Api.UI
     /// <summary>
     /// Steps by a fixed number of steps per decade, on the grid 10^(k / stepsPerDecade).
     /// </summary>
-    public class LogarithmicSequenceProvider : INumericStepProvider, INumericQuantizationProvider
+    public class LogarithmicSequenceProvider : INumericStepProvider<double>, INumericQuantizationProvider
     {
         readonly int _stepsPerDecade;
         readonly int _digits;
