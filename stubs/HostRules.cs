@@ -63,7 +63,7 @@ namespace Agilent.SA.GPSA.Deps
     public class InputArefDepInfo : HostDepInfo { public InputArefDepInfo(IDataDictionary info) : base(info, "Input Aref") { } }
     public class LoBandlockDepInfo : HostDepInfo { public LoBandlockDepInfo(IDataDictionary info) : base(info, null) { } }
     public class MaxMixerLevelDepInfo : HostDepInfo { public MaxMixerLevelDepInfo(IDataDictionary info) : base(info, "Max Mixer Level") { } }
-    public class MechAttenDepInfo : HostDepInfo { public MechAttenDepInfo(IDataDictionary info) : base(info, "Mechanical Atten") { } }
+    public class MechAttenAutoDepInfo : HostDepInfo { public MechAttenAutoDepInfo(IDataDictionary info) : base(info, "Mechanical Atten Auto") { } }
     public class MechAttenOffsetDepInfo : HostDepInfo { public MechAttenOffsetDepInfo(IDataDictionary info) : base(info, null) { } }
     public class MicrowavePathControlDepInfo : HostDepInfo { public MicrowavePathControlDepInfo(IDataDictionary info) : base(info, "Microwave Path Control") { } }
     public class NoiseCorrectionDepInfo : HostDepInfo { public NoiseCorrectionDepInfo(IDataDictionary info) : base(info, "NoiseCorrections") { } }
@@ -238,6 +238,32 @@ namespace Agilent.SA.GPSA.Deps
             }
             // Once more after the rules that follow, which may set the ratio from the same change.
             Visited = false;
+        }
+    }
+
+    /// <summary>
+    /// With auto on, the attenuation keeps the input level at the reference level within the
+    /// mixer's range: reference level less its offset and the max mixer level, rounded up to a
+    /// step. An attenuation written outside a pass turns auto off.
+    /// </summary>
+    public class MechAttenDepInfo : HostDepInfo
+    {
+        public MechAttenDepInfo(IDataDictionary info)
+            : base(info, "Mechanical Atten", typeof(RefLevelDepInfo), typeof(RefLevelOffsetDepInfo), typeof(MaxMixerLevelDepInfo), typeof(MechAttenAutoDepInfo)) { }
+
+        double Value(string key) { return ((IDoubleParameter)_data[key]).Value; }
+
+        public override void FirstChange()
+        {
+            ((IBooleanParameter)_data["Mechanical Atten Auto"]).Value = false;
+        }
+
+        public override void Adjust()
+        {
+            if (!((IBooleanParameter)_data["Mechanical Atten Auto"]).Value)
+                return;
+            double step = Value("Mechanical Atten Step Size");
+            ((IDoubleParameter)_externalObj).Value = Math.Ceiling((Value("YRefValue") - Value("ReferenceLevelOffset") - Value("Max Mixer Level")) / step - 1e-9) * step;
         }
     }
 

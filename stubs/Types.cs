@@ -446,7 +446,6 @@ namespace Agilent.SA.Types
         External,
         External1,
         External2,
-        EXTERNALVIDEO,
         Rf,
         RfBurst,
         Periodic,
@@ -456,6 +455,7 @@ namespace Agilent.SA.Types
         BbiqQ,
         BbiqIInput,
         BbiqQInput,
+        EXTERNALVIDEO = Video,
     }
 
     public enum VideoGateMethod
