@@ -77,7 +77,6 @@ namespace Agilent.SA.GPSA.Deps
     public class RbwShapeDepInfo : HostDepInfo { public RbwShapeDepInfo(IDataDictionary info) : base(info, "Resolution Bandwidth Shape") { } }
     public class RbwXDepInfo : HostDepInfo { public RbwXDepInfo(IDataDictionary info) : base(info, null) { } }
     public class RefLevelDepInfo : HostDepInfo { public RefLevelDepInfo(IDataDictionary info) : base(info, "YRefValue") { } }
-    public class RefLevelOffsetDepInfo : HostDepInfo { public RefLevelOffsetDepInfo(IDataDictionary info) : base(info, "ReferenceLevelOffset") { } }
     public class RefOscDepInfo : HostDepInfo { public RefOscDepInfo(IDataDictionary info) : base(info, null) { } }
     public class ScalePerDivDepInfo : HostDepInfo { public ScalePerDivDepInfo(IDataDictionary info) : base(info, "YScalePerDiv") { } }
     public class SignalInputDepInfo : HostDepInfo { public SignalInputDepInfo(IDataDictionary info) : base(info, "Input Port") { } }
@@ -238,6 +237,18 @@ namespace Agilent.SA.GPSA.Deps
             }
             // Once more after the rules that follow, which may set the ratio from the same change.
             Visited = false;
+        }
+    }
+
+    /// <summary>A new reference level offset moves the displayed reference level by the change.</summary>
+    public class RefLevelOffsetDepInfo : HostDepInfo
+    {
+        public RefLevelOffsetDepInfo(IDataDictionary info) : base(info, "ReferenceLevelOffset") { }
+
+        public override void FirstChange()
+        {
+            IDoubleParameter offset = (IDoubleParameter)_externalObj;
+            ((IDoubleParameter)_data["YRefValue"]).Value += offset.Value - Convert.ToDouble(offset.PreviousValue);
         }
     }
 
