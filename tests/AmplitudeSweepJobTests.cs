@@ -154,6 +154,15 @@ namespace Agilent.SA.Rlbc.Tests
         }
 
         [Fact]
+        public void PresetSweepsSweptUnderTheDefaultSweepRuleOn8566()
+        {
+            _host.Select(LegacyEmulationMode.HP8566B);
+            _host.Send("SWE:TYPE FFT;");
+            _host.Send("IP;");
+            Expect("SWE:TYPE?;", "SWE");
+        }
+
+        [Fact]
         public void SingleSweepTakesOneSweepAndReportsItsEnd()
         {
             _host.Select(LegacyEmulationMode.HP8566B);
