@@ -143,7 +143,7 @@ namespace Agilent.SA.Rlbc.Tests
             _host.Select(model);
             _host.Send("SP 10MZ;CR;VBO 0;ST 50MS;ST UP;");
             Expect("ST?;", up);
-            _host.Send("ST DN;");
+            _host.Send("STDN;");
             Expect("ST?;", down);
             _host.Send("ST 2SC;");
             Expect("ST?;", seconds);
