@@ -1,6 +1,7 @@
 // Stand-in for the instrument host framework: the dependency rules of its swept measurement.
 // Each watches its parameter under the name the resolver knows it by; they do no coupling of their
-// own, except the frequency, detector, sweep time and trigger delay rules that the jobs rest on.
+// own, except the frequency, detector, sweep time, bandwidth, attenuation, reference level offset
+// and trigger delay rules that the jobs rest on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
