@@ -1,6 +1,7 @@
 // Stand-in for the instrument host framework: the dependency rules of its swept measurement.
 // Each watches its parameter under the name the resolver knows it by; they do no coupling of their
-// own, except the frequency, detector, sweep time and trigger delay rules that the jobs rest on.
+// own, except the frequency, detector, sweep time, bandwidth, attenuation, reference level offset
+// and trigger delay rules that the jobs rest on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -63,7 +64,7 @@ namespace Agilent.SA.GPSA.Deps
     public class InputArefDepInfo : HostDepInfo { public InputArefDepInfo(IDataDictionary info) : base(info, "Input Aref") { } }
     public class LoBandlockDepInfo : HostDepInfo { public LoBandlockDepInfo(IDataDictionary info) : base(info, null) { } }
     public class MaxMixerLevelDepInfo : HostDepInfo { public MaxMixerLevelDepInfo(IDataDictionary info) : base(info, "Max Mixer Level") { } }
-    public class MechAttenDepInfo : HostDepInfo { public MechAttenDepInfo(IDataDictionary info) : base(info, "Mechanical Atten") { } }
+    public class MechAttenAutoDepInfo : HostDepInfo { public MechAttenAutoDepInfo(IDataDictionary info) : base(info, "Mechanical Atten Auto") { } }
     public class MechAttenOffsetDepInfo : HostDepInfo { public MechAttenOffsetDepInfo(IDataDictionary info) : base(info, null) { } }
     public class MicrowavePathControlDepInfo : HostDepInfo { public MicrowavePathControlDepInfo(IDataDictionary info) : base(info, "Microwave Path Control") { } }
     public class NoiseCorrectionDepInfo : HostDepInfo { public NoiseCorrectionDepInfo(IDataDictionary info) : base(info, "NoiseCorrections") { } }
@@ -72,13 +73,11 @@ namespace Agilent.SA.GPSA.Deps
     public class ParkYTFDepInfo : HostDepInfo { public ParkYTFDepInfo(IDataDictionary info) : base(info, null) { } }
     public class PreampModeDepInfo : HostDepInfo { public PreampModeDepInfo(IDataDictionary info) : base(info, null) { } }
     public class PresetEventDepInfo : HostDepInfo { public PresetEventDepInfo(IDataDictionary info) : base(info, "Presetting") { } }
-    public class RbwDepInfo : HostDepInfo { public RbwDepInfo(IDataDictionary info) : base(info, "Resolution Band Width") { } }
     public class RbwFilterBWDepInfo : HostDepInfo { public RbwFilterBWDepInfo(IDataDictionary info) : base(info, "Resolution Bandwidth Filter Bandwidth") { } }
     public class RbwModeDepInfo : HostDepInfo { public RbwModeDepInfo(IDataDictionary info) : base(info, "RbwMode") { } }
     public class RbwShapeDepInfo : HostDepInfo { public RbwShapeDepInfo(IDataDictionary info) : base(info, "Resolution Bandwidth Shape") { } }
     public class RbwXDepInfo : HostDepInfo { public RbwXDepInfo(IDataDictionary info) : base(info, null) { } }
     public class RefLevelDepInfo : HostDepInfo { public RefLevelDepInfo(IDataDictionary info) : base(info, "YRefValue") { } }
-    public class RefLevelOffsetDepInfo : HostDepInfo { public RefLevelOffsetDepInfo(IDataDictionary info) : base(info, "ReferenceLevelOffset") { } }
     public class RefOscDepInfo : HostDepInfo { public RefOscDepInfo(IDataDictionary info) : base(info, null) { } }
     public class ScalePerDivDepInfo : HostDepInfo { public ScalePerDivDepInfo(IDataDictionary info) : base(info, "YScalePerDiv") { } }
     public class SignalInputDepInfo : HostDepInfo { public SignalInputDepInfo(IDataDictionary info) : base(info, "Input Port") { } }
@@ -90,7 +89,9 @@ namespace Agilent.SA.GPSA.Deps
     public class SweepTypeHWDepInfo : HostDepInfo { public SweepTypeHWDepInfo(IDataDictionary info) : base(info, "Sweep Type") { } }
     public class SweptIFGainDepInfo : HostDepInfo { public SweptIFGainDepInfo(IDataDictionary info) : base(info, "Swept IF Gain") { } }
     public class TriggerRestartDepInfo : HostDepInfo { public TriggerRestartDepInfo(IDataDictionary info) : base(info, null) { } }
-    public class VbwDepInfo : HostDepInfo { public VbwDepInfo(IDataDictionary info) : base(info, "Video Bandwidth") { } }
+    public class VbwModeDepInfo : HostDepInfo { public VbwModeDepInfo(IDataDictionary info) : base(info, "VbwMode") { } }
+    public class VbwRbwRatioDepInfo : HostDepInfo { public VbwRbwRatioDepInfo(IDataDictionary info) : base(info, "Video Bandwidth Resolution Bandwidth Ratio") { } }
+    public class SpanRbwRatioDepInfo : HostDepInfo { public SpanRbwRatioDepInfo(IDataDictionary info) : base(info, "Span Rbw Ratio") { } }
     public class ZeroSpanDepInfo : HostDepInfo { public ZeroSpanDepInfo(IDataDictionary info) : base(info, "ZeroSpanBoolean") { } }
     public class AverageStateDepInfo : HostDepInfo { public AverageStateDepInfo(IDataDictionary info) : base(info, "Average State") { } }
     public class PeakThresholdDepInfo : HostDepInfo { public PeakThresholdDepInfo(IDataDictionary info) : base(info, "PeakThreshold") { } }
@@ -207,6 +208,94 @@ namespace Agilent.SA.GPSA.Deps
     }
 
     /// <summary>
+    /// A bandwidth that couples to another value while its auto mode is on: the value divided
+    /// (RBW from span) or multiplied (VBW from RBW) by a ratio, put on the parameter's entry
+    /// quantizer. A bandwidth written outside a pass is a user's entry and turns its auto off.
+    /// </summary>
+    public class CoupledBandwidthDepInfo : HostDepInfo
+    {
+        readonly string _mode, _source, _ratio;
+        readonly bool _divide;
+
+        public CoupledBandwidthDepInfo(IDataDictionary info, string key, string mode, string source, string ratio, bool divide, params Type[] superiors)
+            : base(info, key, superiors)
+        {
+            _mode = mode;
+            _source = source;
+            _ratio = ratio;
+            _divide = divide;
+        }
+
+        public override void FirstChange()
+        {
+            ((IBooleanParameter)_data[_mode]).Value = false;
+        }
+
+        public override void Adjust()
+        {
+            IDoubleParameter bw = (IDoubleParameter)_externalObj;
+            double source = ((IDoubleParameter)_data[_source]).Value, ratio = ((IDoubleParameter)_data[_ratio]).Value;
+            if (((IBooleanParameter)_data[_mode]).Value && source > 0 && ratio > 0)
+            {
+                double value = _divide ? source / ratio : source * ratio;
+                bw.Value = bw.EntryQuantizer != null ? bw.EntryQuantizer.AdjustValue(value) : value;
+            }
+            // Once more after the rules that follow, which may set the ratio from the same change.
+            Visited = false;
+        }
+    }
+
+    /// <summary>A new reference level offset moves the displayed reference level by the change.</summary>
+    public class RefLevelOffsetDepInfo : HostDepInfo
+    {
+        public RefLevelOffsetDepInfo(IDataDictionary info) : base(info, "ReferenceLevelOffset") { }
+
+        public override void FirstChange()
+        {
+            IDoubleParameter offset = (IDoubleParameter)_externalObj;
+            ((IDoubleParameter)_data["YRefValue"]).Value += offset.Value - Convert.ToDouble(offset.PreviousValue);
+        }
+    }
+
+    /// <summary>
+    /// With auto on, the attenuation keeps the input level at the reference level within the
+    /// mixer's range: reference level less its offset and the max mixer level, rounded up to a
+    /// step. An attenuation written outside a pass turns auto off.
+    /// </summary>
+    public class MechAttenDepInfo : HostDepInfo
+    {
+        public MechAttenDepInfo(IDataDictionary info)
+            : base(info, "Mechanical Atten", typeof(RefLevelDepInfo), typeof(RefLevelOffsetDepInfo), typeof(MaxMixerLevelDepInfo), typeof(MechAttenAutoDepInfo)) { }
+
+        double Value(string key) { return ((IDoubleParameter)_data[key]).Value; }
+
+        public override void FirstChange()
+        {
+            ((IBooleanParameter)_data["Mechanical Atten Auto"]).Value = false;
+        }
+
+        public override void Adjust()
+        {
+            if (!((IBooleanParameter)_data["Mechanical Atten Auto"]).Value)
+                return;
+            double step = Value("Mechanical Atten Step Size");
+            ((IDoubleParameter)_externalObj).Value = Math.Ceiling((Value("YRefValue") - Value("ReferenceLevelOffset") - Value("Max Mixer Level")) / step - 1e-9) * step;
+        }
+    }
+
+    public class RbwDepInfo : CoupledBandwidthDepInfo
+    {
+        public RbwDepInfo(IDataDictionary info)
+            : base(info, "Resolution Band Width", "RbwMode", "Span", "Span Rbw Ratio", true, typeof(SpanDepInfo), typeof(RbwModeDepInfo), typeof(SpanRbwRatioDepInfo)) { }
+    }
+
+    public class VbwDepInfo : CoupledBandwidthDepInfo
+    {
+        public VbwDepInfo(IDataDictionary info)
+            : base(info, "Video Bandwidth", "VbwMode", "Resolution Band Width", "Video Bandwidth Resolution Bandwidth Ratio", false, typeof(RbwDepInfo), typeof(VbwModeDepInfo), typeof(VbwRbwRatioDepInfo)) { }
+    }
+
+    /// <summary>
     /// A marker rule whose array the subclass names.
     /// </summary>
     public class SelectMarkerBaseDepInfo : ParameterArrayDepInfo
@@ -229,6 +318,12 @@ namespace Agilent.SA.GPSA.Deps
 
         public SweepTimeDepInfo(IDataDictionary info, Type[] superiors) : base(info["Sweep Time"], info, superiors)
         {
+        }
+
+        /// <summary>A sweep time written outside a pass is a user's entry and turns auto off.</summary>
+        public override void FirstChange()
+        {
+            ((IBooleanParameter)_data["Sweep Time Auto"]).Value = false;
         }
 
         public override void Adjust()

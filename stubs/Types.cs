@@ -447,7 +447,6 @@ namespace Agilent.SA.Types
         External,
         External1,
         External2,
-        EXTERNALVIDEO,
         Rf,
         RfBurst,
         Periodic,
@@ -457,6 +456,7 @@ namespace Agilent.SA.Types
         BbiqQ,
         BbiqIInput,
         BbiqQInput,
+        EXTERNALVIDEO = Video,
     }
 
     public enum VideoGateMethod
