@@ -681,9 +681,10 @@ namespace Agilent.SA.Serialize
         event EventHandler Presetting;
     }
 
+    /// <summary>State registers: the state saved before a preset, which RC LAST recalls.</summary>
     public static class SaveRecallType
     {
-        public const int Hardware = Keysight.SA.Data.SaveRecallType.Hardware;
+        public const int Hardware = 11;
     }
 }
 
