@@ -128,6 +128,7 @@ namespace Agilent.SA.Rlbc
 			double tmpFreq = double.Parse(tmpString);
 			if (!pos)
 				tmpFreq = Math.Abs(tmpFreq) * -1;	// Convert to negative
+			centerFrequency.Value = tmpFreq;
 
 			tmp = binaryBuffer[9];
 			bool marker_mode = false;
