@@ -313,8 +313,9 @@ namespace Agilent.SA.Rlbc.Tests
             gpib.Write("CF 100MZ;");
             Assert.True(gpib.WaitIdle(TimeSpan.FromSeconds(10)));
             _s.App.Translator.WaitCommandComplete();
-            Assert.Same(_s.App.CurrentMeasurement.DataDictionary["Center Frequency"],
-                _s.Ui(() => _s.Display.PanelBase.ActiveFunction.SelectedObject));
+            IParameter shown = (IParameter)_s.Ui(() => _s.Display.PanelBase.ActiveFunction.SelectedObject);
+            Assert.Same(_s.App.CurrentMeasurement.DataDictionary["Center Frequency UI"], shown);
+            Assert.Equal(100e6, (double)shown.Value);
         }
     }
 }
