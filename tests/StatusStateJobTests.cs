@@ -238,8 +238,12 @@ namespace Agilent.SA.Rlbc.Tests
             IDoubleParameter cf = (IDoubleParameter)_host.App.CurrentMeasurement.DataDictionary["Center Frequency"];
             _host.Send("CF 510MZ;SV 5;KS(;CF 520MZ;SV 5;RC 5;");
             Assert.Equal(510e6, cf.Value);
+            MessageService messages = (MessageService)InstrumentServiceProvider.GetService<IMessageService>();
+            string locked = messages.MessageLine;
+            Assert.NotEmpty(locked);
             _host.Send("KS);CF 540MZ;SV 5;CF 550MZ;RC 5;");
             Assert.Equal(540e6, cf.Value);
+            Assert.NotEqual(locked, messages.MessageLine);
 
             // IP empties the output buffer and makes CF the active function.
             _host.Gpib.Write("CF?;");
