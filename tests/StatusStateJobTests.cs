@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using Agilent.SA.GPSA;
 using Agilent.SA.InstInterfaces;
+using Agilent.SA.MessageCatalog.files.QuestionableFreqEvents;
+using Agilent.SA.Types;
 using Agilent.SA.ScpiServer;
 using Keysight.Ccl.Api.UI.Scpi.IO;
 using Keysight.SA.Data;
@@ -70,6 +72,29 @@ namespace Agilent.SA.Rlbc.Tests
             Assert.True(_host.Gpib.SrqAsserted);
             Assert.Equal(0x42, _host.Gpib.SerialPoll() & 0x42);
             Assert.Equal("", _host.Query("CMDERRQ?;"));
+        }
+
+        [Fact]
+        public void HostConditionIsReportedAsItsLegacyError()
+        {
+            _host.Select(LegacyEmulationMode.HP8563E);
+            _host.Query("ERR?;");
+            MessageService messages = (MessageService)InstrumentServiceProvider.GetService<IMessageService>();
+            MessageOrStatusItem unlocked = new MessageOrStatusItem(QuestionableFreqEvents.InvalidPLLLockCondition, StatusEntryType.Fail);
+            messages.SetStatusItem(unlocked, true);
+            try
+            {
+                Assert.Equal(0x20, int.Parse(_host.Query("STB?;")) & 0x20);
+                string reported = _host.Query("ERR?;");
+                Assert.Contains("905", reported);
+                Assert.Contains("333", reported);
+            }
+            finally
+            {
+                messages.SetStatusItem(unlocked, false);
+            }
+            // A condition is reported while the host shows it.
+            Assert.Equal("0", _host.Query("ERR?;"));
         }
 
         [Fact]
