@@ -42,6 +42,15 @@ namespace Agilent.SA.Rlbc.Tests
             App.Translator.WaitCommandComplete();
         }
 
+        /// <summary>A client of the legacy port: newline-terminated messages, a reply a line.</summary>
+        public TcpClient Connect(out StreamWriter writer, out StreamReader reader)
+        {
+            TcpClient client = new TcpClient("127.0.0.1", 57314) { ReceiveTimeout = 10000 };
+            writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
+            reader = new StreamReader(client.GetStream());
+            return client;
+        }
+
         public void Dispose()
         {
             App.Dispose();
@@ -69,11 +78,10 @@ namespace Agilent.SA.Rlbc.Tests
             Assert.Equal("NetworkStreamHook", _host.App.Translator.StreamHook.GetType().Name);
             _host.Select(LegacyEmulationMode.HP8566B);
 
-            using (TcpClient client = new TcpClient("127.0.0.1", 57314))
+            StreamWriter writer;
+            StreamReader reader;
+            using (_host.Connect(out writer, out reader))
             {
-                client.ReceiveTimeout = 10000;
-                StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
-                StreamReader reader = new StreamReader(client.GetStream());
                 writer.WriteLine("CF 200MZ;");
                 // The reply is the router's query of the SCPI dispatcher over localhost:5025.
                 writer.WriteLine("CF?;");
@@ -87,11 +95,10 @@ namespace Agilent.SA.Rlbc.Tests
             _host.Select(LegacyEmulationMode.HP8563E);
             IDoubleParameter cf = (IDoubleParameter)_host.App.CurrentMeasurement.DataDictionary["Center Frequency"];
 
-            using (TcpClient client = new TcpClient("127.0.0.1", 57314))
+            StreamWriter writer;
+            StreamReader reader;
+            using (_host.Connect(out writer, out reader))
             {
-                client.ReceiveTimeout = 10000;
-                StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
-                StreamReader reader = new StreamReader(client.GetStream());
                 writer.WriteLine("CF 10MZ;RQS 32;XQZ;");
                 writer.WriteLine("_READSTATUSBYTE_");
                 Assert.Equal(0x20, int.Parse(reader.ReadLine()) & 0x20);
