@@ -80,7 +80,7 @@ namespace Agilent.SA.Rlbc.Tests
             StreamReader reader;
             using (_host.Connect(out writer, out reader))
             {
-                writer.WriteLine("SNGLS;TS;CF 300MZ;XQZ;STB?;");
+                writer.WriteLine("SNGLS;TS;CF 300MZ;RQS 32;XQZ;STB?;");
                 reader.ReadLine();
                 writer.WriteLine("_READSTATUSBYTE_");
                 Assert.Equal(0x20, int.Parse(reader.ReadLine()) & 0x24);
@@ -95,6 +95,8 @@ namespace Agilent.SA.Rlbc.Tests
                 Assert.Equal("1.3250000000E10", reader.ReadLine().Trim());
                 writer.WriteLine("_READSTATUSBYTE_");
                 Assert.Equal(0, int.Parse(reader.ReadLine()) & 0x24);
+                writer.WriteLine("RQS?;");
+                Assert.Equal("0", reader.ReadLine().Trim());
 
                 writer.WriteLine("_SHUTDOWN_");
                 Assert.Null(reader.ReadLine());
