@@ -6,9 +6,9 @@ namespace Agilent.SA.Rlbc
     {
         NoPreset,
         PersistApp,
-        xSeries,
+        xSeries = PersistApp,
         Ac,
-        acOnly,
+        acOnly = Ac,
         dcOnly,
     }
 
@@ -16,7 +16,7 @@ namespace Agilent.SA.Rlbc
     {
         NoPreset,
         PersistApp,
-        xSeries,
+        xSeries = PersistApp,
         AsLegacy,
     }
 
@@ -78,10 +78,10 @@ namespace Agilent.SA.Rlbc
         Off = 0,
         On = 1,
         ON = On,
-        Normal = 2,
+        Normal = On,
         NormalMode = 3,
         FreeRunning = 4,
-        WithinTenPercent = 5,
+        WithinTenPercent = Off,
         Bw3to8p4GHz = 6,
     }
 

@@ -146,19 +146,15 @@ namespace Agilent.SA.Rlbc
                     if (c % 2 == MeasNumberRow)
                     {
                         sMeasNumber = line;
-                        // Row 0 is never parsed. On later number rows, an extra c++ moves the line
-                        // onto the odd (user data) slot, so the same line is also handled by the
-                        // user data branch below.
+                        // Row 0 is never parsed. On a later number row that is not a number, an
+                        // extra c++ moves the line onto the odd (user data) slot, so the same line
+                        // is also handled by the user data branch below.
                         if (c != 0)
                         {
                             int iNumber = 0;
                             if (!int.TryParse(sMeasNumber, out iNumber))
                             {
                                 c++; //we should never get in here if data file is correct
-                            }
-                            else if (c >= 10)
-                            {
-                                c++;
                             }
                         }
                     }

@@ -383,11 +383,15 @@ namespace Agilent.SA.Rlbc
                     if (m[1] == enm.SCPIString)
                     {
                         // Bus bit readback is suppressed while the mode changes and DoIp(false)
-                        // runs, then restored before returning.
+                        // runs, then restored before returning, also when the model is refused.
                         m_cdf.PresentOnLanguageChange = false;
-                        legacyMode.Value = enm.EnumValue;
-                        DoIp(false);
-                        m_cdf.PresentOnLanguageChange = true;
+                        try {
+                            legacyMode.Value = enm.EnumValue;
+                            DoIp(false);
+                        }
+                        finally {
+                            m_cdf.PresentOnLanguageChange = true;
+                        }
                         return;
                     }
                 }

@@ -375,7 +375,7 @@ namespace Agilent.SA.Types
         None = 0,
         NONE = None,
         Standard = 1,
-        Internal = 2,
+        Internal = Standard,
         External = 3,
         Bypass = 4,
     }
