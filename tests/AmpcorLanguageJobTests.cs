@@ -344,7 +344,6 @@ namespace Agilent.SA.Rlbc.Tests
                 TextFileLog.CloseLogger();
                 File.Delete(TextFileLog.filePath);
                 TextFileLog.filePath = path;
-                TextFileLog.Open(false);
             }
         }
     }
