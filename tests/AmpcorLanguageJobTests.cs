@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using Agilent.SA.GPSA;
 using Agilent.SA.InstInterfaces;
+using Agilent.SA.ScpiServer;
+using Keysight.Ccl.Api.UI.Scpi.IO;
 using Agilent.SA.Utils;
 using Keysight.Ccl.Api.UI;
 using Keysight.SA.Data;
@@ -189,6 +191,12 @@ namespace Agilent.SA.Rlbc.Tests
             _host.Send("NFE OFF;");
             Data["Analog Out"].Value = "Linear";
             Assert.Equal("Linear", _host.Query("ANALOGOUT?;"));
+
+            IGpibHook scpi = InstrumentServiceProvider.GetService<IScpiServer>().GpibHook;
+            scpi.ToScpi(":SYST:RLC:GPIB:COMP ON");
+            Assert.True(InstrumentServiceProvider.GetService<IGpibService>().Is8560CompatibilityMode);
+            scpi.ToScpi(":SYST:RLC:GPIB:COMP OFF");
+            Assert.False(InstrumentServiceProvider.GetService<IGpibService>().Is8560CompatibilityMode);
         }
 
         [Fact]
