@@ -25,7 +25,7 @@ namespace Agilent.SA.Application
     /// </summary>
     public static class ApplicationHost
     {
-        static int _nextId = 1;
+        static int _nextId = 2;
 
         public static TApp Create<TApp>(string name) where TApp : GPSAApplication, new()
         {
@@ -116,6 +116,16 @@ namespace Agilent.SA.GPSA
             DoStart();
             if (SupportsLegacyGPIB)
                 LegacyGPIBInitialize();
+        }
+
+        /// <summary>Leaves the mode: legacy GPIB first, then the mode's stop; then the GPIB port serves SCPI again.</summary>
+        internal void Stop()
+        {
+            if (SupportsLegacyGPIB)
+                LegacyGPIBUninitialize();
+            DoStop();
+            if (SupportsLegacyGPIB)
+                InstrumentServiceProvider.GetService<IScpiServer>().GpibHook.Disable();
         }
 
         protected virtual bool SupportsNfe()

@@ -392,6 +392,18 @@ namespace Agilent.SA.ScpiServer
                 return null;
             });
 
+            A(":INSTrument[:SELect]", c =>
+            {
+                IApplicationContainer modes = InstrumentServiceProvider.GetService<IApplicationContainer>();
+                if (c.Query)
+                    return modes.CurrentApplicationInfo.ScpiName;
+                string name = modes.GetApplicationName(c.Args.Trim());
+                if (name == null)
+                    throw new ScpiException(-224, "Illegal parameter value");
+                modes.LoadApplication(name);
+                return null;
+            });
+
             // Common commands
             A("*IDN", c => string.Join(",", InstrumentIdentity.Manufacturer, InstrumentIdentity.Model, InstrumentIdentity.Serial, InstrumentIdentity.Firmware));
             A("*OPC", c => { WaitPending(); return c.Query ? "1" : null; }, true);

@@ -284,14 +284,20 @@ namespace Agilent.SA.InstInterfaces
     }
 
     /// <summary>
-    /// The applications (modes) the host has, by name, and the one running. Loading one makes
-    /// it current; a name the catalog lacks posts an error.
+    /// The applications (modes) the host has, by name, and the one running: the host's own swept
+    /// analyzer mode SA and the applications started on it. Loading another one stops the
+    /// running mode and starts that one; a name the catalog lacks posts an error.
     /// </summary>
     public class ApplicationContainer : IApplicationContainer
     {
         readonly Hashtable _catalog = new Hashtable();
         readonly Hashtable _instances = new Hashtable();
         string _current;
+
+        public ApplicationContainer()
+        {
+            _catalog["SA"] = new ApplicationInfo(1, "SA", "SA");
+        }
 
         public IDictionary Catalog { get { return _catalog; } }
         public object CurrentApplication { get { return _current == null ? null : _instances[_current]; } }
@@ -315,10 +321,18 @@ namespace Agilent.SA.InstInterfaces
 
         public void LoadApplication(string name)
         {
-            if (_catalog.ContainsKey(name))
-                _current = name;
-            else
+            if (!_catalog.ContainsKey(name))
                 InstrumentServiceProvider.GetService<IMessageService>().PostErrorMsg(Keysight.Ccl.Api.ScpiStatusNumber.ExecutionError, "No such mode: " + name);
+            else if (name != _current)
+            {
+                Agilent.SA.GPSA.GPSAApplication leaving = CurrentApplication as Agilent.SA.GPSA.GPSAApplication;
+                _current = name;
+                if (leaving != null)
+                    leaving.Stop();
+                Agilent.SA.GPSA.GPSAApplication entering = CurrentApplication as Agilent.SA.GPSA.GPSAApplication;
+                if (entering != null)
+                    entering.Start();
+            }
         }
     }
 

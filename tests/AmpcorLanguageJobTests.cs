@@ -246,6 +246,35 @@ namespace Agilent.SA.Rlbc.Tests
         }
 
         [Fact]
+        public void LeavingAndEnteringTheModeSwapTheCorrectionTables()
+        {
+            _host.Select(LegacyEmulationMode.HP8563E);
+            double loss = (double)Value("CNVLOSS");
+            _host.Send(":INST SA;");
+            try
+            {
+                Assert.Equal("SA", _host.Query(":INST?"));
+                _host.Send(":CORR:CSET1:DATA 1E9,-4;:CORR:CSET1:STAT ON");
+                _host.Send(":INST RLC");
+                Assert.Equal(new ListValue(new double[0]), Value("AmpcorX", 0));
+                Assert.Equal(new ListValue(new double[] { loss, loss }), Value("AmpcorY", 2));
+                Assert.Equal(false, Value("AmpcorState", 0));
+                Assert.Equal("HP8563E", _host.Query("ID?;"));
+
+                _host.Send(":INST SA;");
+                Assert.Equal(new ListValue(new double[] { 1e9 }), Value("AmpcorX", 0));
+                Assert.Equal(new ListValue(new double[] { -4 }), Value("AmpcorY", 0));
+                Assert.Equal(true, Value("AmpcorState", 0));
+            }
+            finally
+            {
+                if (!_host.App.Translator.ProcessMessages)
+                    _host.Send(":INST RLC");
+            }
+            Assert.Equal("RLC", _host.Query(":INST?;"));
+        }
+
+        [Fact]
         public void InputReferenceAndAlignment()
         {
             _host.Select(LegacyEmulationMode.HP8563E);
