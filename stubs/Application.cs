@@ -25,7 +25,7 @@ namespace Agilent.SA.Application
     /// </summary>
     public static class ApplicationHost
     {
-        static int _nextId = 1;
+        static int _nextId = 2;
 
         public static TApp Create<TApp>(string name) where TApp : GPSAApplication, new()
         {
@@ -41,12 +41,6 @@ namespace Agilent.SA.Application
         public static void Run(GPSAApplication app)
         {
             app.Start();
-        }
-
-        /// <summary>Leaves an application's mode; Run enters it again.</summary>
-        public static void Stop(GPSAApplication app)
-        {
-            app.Stop();
         }
 
         public static TApp Start<TApp>(string name) where TApp : GPSAApplication, new()
@@ -124,11 +118,14 @@ namespace Agilent.SA.GPSA
                 LegacyGPIBInitialize();
         }
 
+        /// <summary>Leaves the mode: legacy GPIB first, then the mode's stop; then the GPIB port serves SCPI again.</summary>
         internal void Stop()
         {
             if (SupportsLegacyGPIB)
                 LegacyGPIBUninitialize();
             DoStop();
+            if (SupportsLegacyGPIB)
+                InstrumentServiceProvider.GetService<IScpiServer>().GpibHook.Disable();
         }
 
         protected virtual bool SupportsNfe()

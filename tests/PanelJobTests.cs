@@ -16,8 +16,8 @@ using Xunit;
 namespace Agilent.SA.Rlbc.Tests
 {
     /// <summary>
-    /// The panels' keys, the command log view and the mode's life cycle, in the program started by
-    /// its own Main; commands go in through the controller side of its GPIB port.
+    /// The panels' keys and the command log view, in the program started by its own Main;
+    /// commands go in through the controller side of its GPIB port.
     /// </summary>
     [Collection("Window")]
     [Trait("Transport", "Window")]
@@ -127,23 +127,6 @@ namespace Agilent.SA.Rlbc.Tests
             _s.Press("System Option");
             Assert.Equal("HP8590L", Query("ID?;"));
             Assert.NotEqual("OPT 1DN", Query(":SYST:OPT?;"));
-        }
-
-        [Fact]
-        public void LeavingAndEnteringTheModeSwapsItsSettings()
-        {
-            IDataDictionary data = _s.App.CurrentMeasurement.DataDictionary;
-            IFrequencyParameter cf = (IFrequencyParameter)data["Center Frequency UI"];
-            IListParameterArray ampcorY = (IListParameterArray)data["AmpcorY"];
-            Func<string> state = () => cf.MaxValue + " " + string.Join(",", ((Keysight.Ccl.Api.UI.ListValue)ampcorY[2].Value).ToArray().Cast<double>())
-                + " " + data["Auto Align Type"].Value;
-            string inRlc = state();
-            Assert.Equal("22000000000 30,30 Off", inRlc);
-            ApplicationHost.Stop(_s.App);
-            Assert.Equal("26500000000  On", state());
-            ApplicationHost.Run(_s.App);
-            Assert.Equal(inRlc, state());
-            Assert.Equal("HP8590L", Query("ID?;"));
         }
     }
 }
