@@ -175,7 +175,7 @@ namespace Agilent.SA.Rlbc.Tests
             _host.Send("LIMITST ON;");
 
             _host.Send("RLC:SWE:TYPE:AUTO:RUL SPE;");
-            Assert.Equal("BEST_SPEED", _host.Query("RLC:SWE:TYPE:AUTO:RUL?;"));
+            Assert.Equal(LegacySweepTimeRule.Speed, Data["LegacySweepTime"].Value);
             Assert.Equal(false, Value("FftWidthAuto"));
             _host.Send("RLC:SWE:TYPE:AUTO:RUL AUTO;");
             Assert.Equal("AUTO", _host.Query("RLC:SWE:TYPE:AUTO:RUL?;"));

@@ -5,11 +5,20 @@ using Xunit;
 
 namespace Agilent.SA.Rlbc.Tests
 {
+    /// <summary>The log is one per process: the program started for the collection writes it too.</summary>
+    [Collection("RLC")]
     public class CommandLogTests
     {
+        public CommandLogTests(RlbcHost host)
+        {
+        }
+
         [Fact]
         public void RecordsAreWrittenAsFixedLinesAppendedAndReadBack()
         {
+            // The program's own log is put back afterwards.
+            string programLog = TextFileLog.filePath;
+            TextFileLog.CloseLogger();
             string path = Path.Combine(Path.GetTempPath(), "rlbc-log-" + Guid.NewGuid().ToString("N") + ".txt");
             TextFileLog.filePath = path;
             int level = TextFileLog.LogDetail;
@@ -39,6 +48,8 @@ namespace Agilent.SA.Rlbc.Tests
                 TextFileLog.CloseLogger();
                 TextFileLog.LogDetail = level;
                 File.Delete(path);
+                TextFileLog.filePath = programLog;
+                TextFileLog.Open(false);
             }
         }
     }
