@@ -91,6 +91,10 @@ namespace Agilent.SA.Rlbc.Tests
             IEnumParameter analogOut = (IEnumParameter)_s.App.CurrentMeasurement.DataDictionary["Analog Out"];
             _s.Press("Mode Setup");
             _s.Press("Preferences");
+            _s.Press("AttOffset");
+            Assert.Equal(10.0, _s.Value("LegacyAttOffset"));
+            _s.Press("AttOffset");
+            Assert.Equal(0.0, _s.Value("LegacyAttOffset"));
             _s.Press("AC/DC Preset");
             _s.Press("AC Coupled");
             Assert.Equal(InputCoupling.AC, coupling.Value);
