@@ -204,13 +204,14 @@ namespace Agilent.SA.Rlbc
                 BandFunctionMode oldFun = (BandFunctionMode)m_markerFunction[m_GpsaNormal].Value;
                 m_markerFunction[m_GpsaNormal].Value = (BandFunctionMode.Off);
                 // The delta marker copies the trace, position and amplitude, then becomes the
-                // reference of the normal marker. Zeroing the normal position makes the readout
-                // start at no offset.
+                // reference of the normal marker, which reads relative to it. Zeroing the normal
+                // position makes the readout start at no offset.
                 m_markerTraceNum[m_GpsaDelta].Value = m_markerTraceNum[m_GpsaNormal].Value;
-                m_markerType[m_GpsaDelta].Value = (MarkerMode.Delta);
+                m_markerType[m_GpsaDelta].Value = (MarkerMode.Reference);
                 m_markerX[m_GpsaDelta].Value = m_markerX[m_GpsaNormal].Value;
                 m_markerY[m_GpsaDelta].Value = m_markerY[m_GpsaNormal].Value;
                 m_referenceMarker[m_GpsaNormal].Value = (m_GpsaDelta + 1);
+                m_markerType[m_GpsaNormal].Value = (MarkerMode.Delta);
                 m_markerX[m_GpsaNormal].Value = 0;
                 m_markerFunction[m_GpsaNormal].Value = (oldFun);
                 m_selectedMarker.Value = (m_GpsaNormal + 1);
@@ -218,8 +219,8 @@ namespace Agilent.SA.Rlbc
         }
 
         /// <summary>
-        /// Delta is reported only when the normal marker reads Reference and the delta marker reads
-        /// Delta. A normal marker that is itself Delta maps to Fixed. Every other combination
+        /// Delta is reported only when the normal marker reads Delta and the delta marker reads
+        /// Reference. A normal marker that is otherwise Delta maps to Fixed. Every other combination
         /// counts as Off.
         /// </summary>
         private LegacyMarkerMode GetMarkerMode()
@@ -228,8 +229,8 @@ namespace Agilent.SA.Rlbc
             {
                 return LegacyMarkerMode.Normal;
             }
-            else if ((MarkerMode)m_markerType[m_GpsaNormal].Value == MarkerMode.Reference &&
-                     (MarkerMode)m_markerType[m_GpsaDelta].Value == MarkerMode.Delta)
+            else if ((MarkerMode)m_markerType[m_GpsaNormal].Value == MarkerMode.Delta &&
+                     (MarkerMode)m_markerType[m_GpsaDelta].Value == MarkerMode.Reference)
             {
                 return LegacyMarkerMode.Delta;
             }

@@ -38,8 +38,8 @@ namespace Agilent.SA.Rlbc
             m_traceType = _data.SafeGet<IEnumParameterArray>("Trace Type");
             m_auto = _data.SafeGet<IBooleanParameterArray>("MarkerTraceAuto");
             m_markerMode = _data.SafeGet<IEnumParameterArray>("MarkerMode");
-            // A 6x6 table indexed by [Trace1 state][Trace2 state], giving the trace that markers
-            // follow. It is filled first with Trace1, so unlisted pairs default to Trace1.
+            // A 6x6 table indexed by [Trace1 state][Trace2 state], giving the one-based trace that
+            // markers follow. It is filled first with Trace1, so unlisted pairs default to Trace1.
             markerTraceMap = new LegacyTraceMapping[6][];
             for (int i = 0; i < 6; ++i)
             {
@@ -127,8 +127,8 @@ namespace Agilent.SA.Rlbc
         {
             return
                 (LegacyTraceMapping)
-                    markerTraceMap[(int) GetTraceState(LegacyTraceMapping.Trace1)][
-                        (int) GetTraceState(LegacyTraceMapping.Trace2)];
+                    markerTraceMap[(int) GetTraceState(LegacyTraceMapping.Trace0)][
+                        (int) GetTraceState(LegacyTraceMapping.Trace1)];
         }
 
 
@@ -188,7 +188,7 @@ namespace Agilent.SA.Rlbc
             // Up to the 8565 model, every change forces all markers onto the table's trace.
             if (emuMode <= 8565)
             {
-                traceNum = (int) (LagacyFindTraceNum()) + 1;
+                traceNum = (int) (LagacyFindTraceNum());
                 for (int n = 0; n < m_markerMode.Size; n++)
                 {
                     // Noise-density markers keep their trace.
@@ -203,7 +203,7 @@ namespace Agilent.SA.Rlbc
                 if (!(_dependencyResolver.Instigator is MarkerTraceDepInfo)
                     && !(_dependencyResolver.Instigator is MarkerModeDepInfo))
                 {
-                    traceNum = (int) (LagacyFindTraceNum()) + 1;
+                    traceNum = (int) (LagacyFindTraceNum());
                     for (int n = 0; n < m_markerMode.Size; n++)
                     {
                         if ((MarkerMode) m_markerMode[n].Value != MarkerMode.NoiseDens)

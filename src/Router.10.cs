@@ -28,8 +28,8 @@ namespace Agilent.SA.Rlbc
                 return;
             }
 
-            double start = m_markerControls.GetActiveMarker.RefXValue;
-            double delta = m_markerControls.GetActiveMarker.DeltaXValue;
+            double start = m_markerControls.GetActiveMarker.DeltaXValue;
+            double delta = m_markerControls.GetActiveMarker.RefXValue;
             // Example: reference at 100 MHz with delta 20 MHz centers at 110 MHz.
             m_cdf.ToScpi(":FREQ:CENT " + ((start + delta / 2.0)));
         }

@@ -752,10 +752,10 @@ namespace Agilent.SA.Rlbc
             }
             else
             {
-                if (m_markerControls.GetActiveMarker.Mode == LegacyMarkerMode.Normal)
+                if (m_markerControls.GetActiveMarker.Mode == LegacyMarkerMode.Off)
                 {
-                    // In the newer-model path a normal marker gets this fixed reply instead of its
-                    // frequency.
+                    // In the newer-model path a marker that is off gets this fixed reply instead of
+                    // its frequency.
                     double size = 999999999999.00;
                     m_cdf.ToTransport(size.ToString());
                 }
