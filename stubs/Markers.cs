@@ -292,18 +292,13 @@ namespace Agilent.SA.GPSA
                 action(i);
         }
 
-        /// <summary>A new start and stop frequency, with center and span to match.</summary>
+        /// <summary>A new start and stop frequency: the center and span, which place start and stop.</summary>
         void Frequencies(double start, double stop)
         {
             if (_e.P<IBooleanParameter>("ZeroSpanBoolean").Value)
                 return;
-            IDoubleParameter a = _e.P<IDoubleParameter>("Start Frequency"), b = _e.P<IDoubleParameter>("Stop Frequency");
-            if (start > b.Value)
-                b.Value = stop;
-            a.Value = start;
-            b.Value = stop;
-            _e.P<IDoubleParameter>("Center Frequency").Value = (a.Value + b.Value) / 2;
-            _e.P<IDoubleParameter>("Span").Value = b.Value - a.Value;
+            _e.P<IDoubleParameter>("Center Frequency").Value = (start + stop) / 2;
+            _e.P<IDoubleParameter>("Span").Value = stop - start;
         }
 
         void Center(double cf)
