@@ -40,10 +40,7 @@ namespace Agilent.SA.Rlbc
             {
                if (n.m_char == c)
                {
-                  // Incrementing pos here also changes it for later siblings and for the command
-                  // check below, so a second child with the same character sees a shifted
-                  // position.
-                  CmdNode n2 = n.Parse(input, ++pos);
+                  CmdNode n2 = n.Parse(input, pos + 1);
                   if (n2 != null)
                      return n2;
                }
