@@ -533,11 +533,12 @@ namespace Agilent.SA.Rlbc
             else
             {
                 double xValue = 0.0;
-                // Without zero span, time units are converted to seconds and scaled by 1e6; other
-                // units are read as frequency.
+                // Without zero span, a time is mapped onto the sweep by mkt; other units are read
+                // as frequency.
                 if (m[2] == "" || m[2] == "S" || m[2] == "SC" || m[2] == "SEC" || m[2] == "MS" || m[2] == "US")
                 {
-                    xValue = m_utilities.ToSeconds(m[1], m[2]) * 1e6;
+                    mkt(m);
+                    return;
                 }
                 else
                 {
