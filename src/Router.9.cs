@@ -174,10 +174,10 @@ namespace Agilent.SA.Rlbc
         }
 
         /// <summary>
-        /// Returns a trace point index. The scans assume about 1001 points (indices 0..1000),
-        /// whatever Sweep Points is. In the first-crossing mode, the result is the first point at
-        /// or above para, or the point just before it when that point is closer to para. If no
-        /// point reaches para, the result falls back to 500, the middle point.
+        /// Returns a trace point index, scanning the Sweep Points of the trace. In the
+        /// first-crossing mode, the result is the first point at or above para, or the point just
+        /// before it when that point is closer to para. If no point reaches para, the result falls
+        /// back to the middle point.
         /// </summary>
         public int CaclcuteMarkerPoint(LegacyTraceMapping trace, double para, bool first)
         {
@@ -191,9 +191,7 @@ namespace Agilent.SA.Rlbc
             if (first)
             {
                 hasPeak = false;
-                // The loop reads up to y[1000], so the Sweep Points value must be at least 1001 or
-                // this indexes past the buffer.
-                for (i = 0; i <= 1000; ++i)
+                for (i = 0; i < points; ++i)
                 {
                     if (y[i] >= para)
                     {
@@ -206,9 +204,9 @@ namespace Agilent.SA.Rlbc
                     }
                     yError = Math.Abs(y[i] - para);
                 }
-                if (i == 1001 && !hasPeak)
+                if (i == points && !hasPeak)
                 {
-                    i = 500;
+                    i = points / 2;
                 }
             }
             else
@@ -217,14 +215,14 @@ namespace Agilent.SA.Rlbc
                 // the next local peak above para, then continues to the first point below para,
                 // again stepping back one point when that earlier point is nearer.
                 i = (int)markerXPointBase[m_markerControls.ActualMarker].Value;
-                if (i >= 1000)
+                if (i >= points - 1)
                 {
-                    // A marker already at or past 1000 is returned unchanged, because the peak
-                    // test reads y[i + 1].
+                    // A marker already at or past the last point is returned unchanged, because
+                    // the peak test reads y[i + 1].
                     return i;
                 }
                 i++;
-                for (; i < 1000; i++)
+                for (; i < points - 1; i++)
                 {
                     if (y[i] > para && y[i] > y[i - 1] && y[i] > y[i + 1])
                     {
@@ -234,7 +232,7 @@ namespace Agilent.SA.Rlbc
                 hasPeak = false;
                 i++;
                 yError = 10000000.0;
-                for (; i <= 1000; ++i)
+                for (; i < points; ++i)
                 {
                     if (y[i] < para)
                     {

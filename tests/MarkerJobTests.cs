@@ -67,6 +67,22 @@ namespace Agilent.SA.Rlbc.Tests
 
         [Theory]
         [InlineData(LegacyEmulationMode.HP8563E)]
+        [InlineData(LegacyEmulationMode.HP8566B)]
+        [InlineData(LegacyEmulationMode.HP8594E)]
+        public void DeltaAmplitudeFindsTheLevelOnTheTrace(LegacyEmulationMode model)
+        {
+            Sweep(model, "CF 50MZ;SP 1MZ");
+            _host.Send("MKPK HI;MKD;MKA -3;");
+            Assert.InRange(Number("MKD?;"), -7e3, -4e3);
+            Assert.InRange(Number("MKA?;"), -4, -1);
+            // A level the trace never reaches: the middle point, here the reference.
+            _host.Send("MKA 10;");
+            Assert.Equal(0, Number("MKD?;"));
+            _host.Send("MKOFF ALL;");
+        }
+
+        [Theory]
+        [InlineData(LegacyEmulationMode.HP8563E)]
         [InlineData(LegacyEmulationMode.HP8568B)]
         public void CounterReadsTheToneToItsResolution(LegacyEmulationMode model)
         {
@@ -109,6 +125,7 @@ namespace Agilent.SA.Rlbc.Tests
             Assert.Equal(30e-3, Number("MKT?;"));
             _host.Send("MKD 20MS;");
             Assert.Equal(50, Number("MKDR?;"));
+            _host.Send("MKOFF ALL;SP 1MZ;");
         }
 
         [Fact]
@@ -128,7 +145,7 @@ namespace Agilent.SA.Rlbc.Tests
         [Fact]
         public void MarkerCommandErrorsOn856x()
         {
-            _host.Select(LegacyEmulationMode.HP8563E);
+            Sweep(LegacyEmulationMode.HP8563E, "CF 50MZ;SP 1MZ");
             _host.Query("ERR?;");
             // The shorter command is found after a longer one (MKNOISE) fails: MKN OA.
             _host.Send("MKN 50MZ;");
@@ -249,6 +266,7 @@ namespace Agilent.SA.Rlbc.Tests
             Assert.Equal(1e6, Number("MKBW 100?;"));
             _host.Send("SP 0HZ;TS;");
             Assert.Equal("0", _host.Query("MKBW 3?;"));
+            _host.Send("MKOFF ALL;SP 1MZ;");
         }
 
         [Fact]
@@ -266,7 +284,7 @@ namespace Agilent.SA.Rlbc.Tests
             // No delta, no bandwidth.
             _host.Send("MKN 50MZ;MKD;");
             Assert.Equal(0, Number("DELMKBW?;"));
-            _host.Send("OCCUP 99.99;");
+            _host.Send("OCCUP 99.99;MKOFF ALL;");
         }
     }
 }
