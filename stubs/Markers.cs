@@ -123,6 +123,7 @@ namespace Agilent.SA.GPSA
             Hook(_xPoint, i => MoveToPoint(i, (int)Math.Round(_xPoint[i].Value)));
             Hook(_xPointBase, i => MoveToPoint(i, (int)Math.Round(_xPointBase[i].Value)));
             Hook(engine.P<IParameterArray>("MarkerTraceNum"), null);
+            Hook(engine.P<IParameterArray>("MarkerCountState"), null);
             Hook(_mode, i =>
             {
                 // A marker turned on off its trace starts at the middle of the trace.

@@ -87,7 +87,7 @@ namespace Agilent.SA.Rlbc.Tests
         public void CounterReadsTheToneToItsResolution(LegacyEmulationMode model)
         {
             Sweep(model, "CF 50MZ;SP 1MZ");
-            _host.Send("MKN 50.0003MZ;MKFCR 1KZ;MKFC ON;TS;");
+            _host.Send("MKN 50.0003MZ;TS;MKFCR 1KZ;MKFC ON;");
             Assert.Equal(50e6, Number("MKF?;"));
             _host.Send("MC0;");
             Assert.Equal(50.0003e6, Number("MKF?;"));
