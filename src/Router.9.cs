@@ -545,13 +545,13 @@ namespace Agilent.SA.Rlbc
                                     trace = LegacyTraceMapping.MapC;
                                     break;
                             }
-                            double y = markerYBase[m_markerControls.ActualMarker].Value;
+                            double y = markerYBase[m_markerControls.ActualMarker + 1].Value;
                             int point = CaclcuteMarkerPoint(trace, y, false);
                             // The delta marker is switched off while its point is written and then
                             // back to delta. Later steps rely on this order.
-                            marker_mode[m_markerControls.ActualMarker + 1].Value = MarkerMode.OFF;
-                            markerXPointBase[m_markerControls.ActualMarker + 1].Value = point;
-                            marker_mode[m_markerControls.ActualMarker + 1].Value = MarkerMode.Delta;
+                            marker_mode[m_markerControls.ActualMarker].Value = MarkerMode.OFF;
+                            markerXPointBase[m_markerControls.ActualMarker].Value = point;
+                            marker_mode[m_markerControls.ActualMarker].Value = MarkerMode.Delta;
                         }
                     }
                     else
