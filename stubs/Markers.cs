@@ -123,6 +123,7 @@ namespace Agilent.SA.GPSA
             Hook(_xPoint, i => MoveToPoint(i, (int)Math.Round(_xPoint[i].Value)));
             Hook(_xPointBase, i => MoveToPoint(i, (int)Math.Round(_xPointBase[i].Value)));
             Hook(engine.P<IParameterArray>("MarkerTraceNum"), null);
+            Hook(engine.P<IParameterArray>("MarkerCountState"), null);
             Hook(_mode, i =>
             {
                 // A marker turned on off its trace starts at the middle of the trace.
@@ -292,18 +293,13 @@ namespace Agilent.SA.GPSA
                 action(i);
         }
 
-        /// <summary>A new start and stop frequency, with center and span to match.</summary>
+        /// <summary>A new start and stop frequency: the center and span, which place start and stop.</summary>
         void Frequencies(double start, double stop)
         {
             if (_e.P<IBooleanParameter>("ZeroSpanBoolean").Value)
                 return;
-            IDoubleParameter a = _e.P<IDoubleParameter>("Start Frequency"), b = _e.P<IDoubleParameter>("Stop Frequency");
-            if (start > b.Value)
-                b.Value = stop;
-            a.Value = start;
-            b.Value = stop;
-            _e.P<IDoubleParameter>("Center Frequency").Value = (a.Value + b.Value) / 2;
-            _e.P<IDoubleParameter>("Span").Value = b.Value - a.Value;
+            _e.P<IDoubleParameter>("Center Frequency").Value = (start + stop) / 2;
+            _e.P<IDoubleParameter>("Span").Value = stop - start;
         }
 
         void Center(double cf)
