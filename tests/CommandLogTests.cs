@@ -16,7 +16,8 @@ namespace Agilent.SA.Rlbc.Tests
         [Fact]
         public void RecordsAreWrittenAsFixedLinesAppendedAndReadBack()
         {
-            // The program's own log is put back afterwards.
+            // The program's own log is closed, and its path put back afterwards; the program
+            // opens it again when its transport connects.
             string programLog = TextFileLog.filePath;
             TextFileLog.CloseLogger();
             string path = Path.Combine(Path.GetTempPath(), "rlbc-log-" + Guid.NewGuid().ToString("N") + ".txt");
@@ -49,7 +50,6 @@ namespace Agilent.SA.Rlbc.Tests
                 TextFileLog.LogDetail = level;
                 File.Delete(path);
                 TextFileLog.filePath = programLog;
-                TextFileLog.Open(false);
             }
         }
     }
