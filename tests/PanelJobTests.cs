@@ -4,12 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Agilent.SA.Application;
-using Agilent.SA.GPSA;
-using Agilent.SA.InstInterfaces;
-using Agilent.SA.ScpiServer;
 using Agilent.SA.Types;
-using Keysight.Ccl.Api.UI.Scpi.IO;
 using Keysight.SA.Data;
 using Xunit;
 
@@ -24,21 +19,10 @@ namespace Agilent.SA.Rlbc.Tests
     public class PanelJobTests
     {
         readonly ScreenHost _s;
-        readonly Gpib488Stream _gpib;
 
         public PanelJobTests(ScreenHost s)
         {
             _s = s;
-            _gpib = ((R2D2StreamFilter)InstrumentServiceProvider.GetService<IScpiServer>().GpibHook).GpibTransportStream;
-        }
-
-        string Query(string message)
-        {
-            _gpib.Write(message);
-            string reply = _gpib.Read(TimeSpan.FromSeconds(10));
-            Assert.True(_gpib.WaitIdle(TimeSpan.FromSeconds(10)));
-            _s.App.Translator.WaitCommandComplete();
-            return reply == null ? null : reply.Trim();
         }
 
         string LogHeader()
@@ -66,9 +50,7 @@ namespace Agilent.SA.Rlbc.Tests
             Assert.Equal(LegacyCommandLogMode.On, _s.Value("LegacyCommandLogEnabled"));
 
             // Level 9 logs commands and command errors.
-            _gpib.Write("DIAGLOGLEVEL 9;CF 100MZ;" + string.Concat(Enumerable.Repeat("XQZ;", 40)));
-            Assert.True(_gpib.WaitIdle(TimeSpan.FromSeconds(10)));
-            _s.App.Translator.WaitCommandComplete();
+            _s.Remote.Send("DIAGLOGLEVEL 9;CF 100MZ;" + string.Concat(Enumerable.Repeat("XQZ;", 40)));
             _s.Press("Refresh");
             Assert.Equal("Message ( 10 to 41 of 41 )", LogHeader());
             _s.Press("Prev Page");
@@ -117,8 +99,8 @@ namespace Agilent.SA.Rlbc.Tests
 
             // With No Terminator on, a message that ends in ERR? is taken without an end.
             _s.Press("No Terminator");
-            _gpib.Write(Encoding.ASCII.GetBytes("ERR?"), false);
-            Assert.Equal("0,0,0,0", _gpib.Read(TimeSpan.FromSeconds(5)).Trim());
+            _s.Remote.Gpib.Write(Encoding.ASCII.GetBytes("ERR?"), false);
+            Assert.Equal("0,0,0,0", _s.Remote.Gpib.Read(TimeSpan.FromSeconds(5)).Trim());
             _s.Press("No Terminator");
             _s.Press("Return");
 
@@ -126,11 +108,11 @@ namespace Agilent.SA.Rlbc.Tests
             _s.Press("User Option");
             Type("OPT 1DN");
             _s.Press("Done");
-            Assert.Equal("OPT 1DN", Query("ID?;"));
-            Assert.Equal("OPT 1DN", Query(":SYST:OPT?;"));
+            Assert.Equal("OPT 1DN", _s.Remote.Query("ID?;"));
+            Assert.Equal("OPT 1DN", _s.Remote.Query(":SYST:OPT?;"));
             _s.Press("System Option");
-            Assert.Equal("HP8590L", Query("ID?;"));
-            Assert.NotEqual("OPT 1DN", Query(":SYST:OPT?;"));
+            Assert.Equal("HP8590L", _s.Remote.Query("ID?;"));
+            Assert.NotEqual("OPT 1DN", _s.Remote.Query(":SYST:OPT?;"));
         }
     }
 }

@@ -22,8 +22,14 @@ namespace Agilent.SA.Rlbc.Tests
         public Gpib488Stream Gpib { get; private set; }
 
         public RlbcHost()
+            : this(ApplicationHost.Start<RLBCApplication>("RLC"))
         {
-            App = ApplicationHost.Start<RLBCApplication>("RLC");
+        }
+
+        /// <summary>The controller side for a program started otherwise (by its own Main, for the window tests).</summary>
+        internal RlbcHost(RLBCApplication app)
+        {
+            App = app;
             Mode = (IEnumParameter)App.DataDictionary["LegacyEmuMode"];
             Gpib = ((R2D2StreamFilter)InstrumentServiceProvider.GetService<IScpiServer>().GpibHook).GpibTransportStream;
         }
@@ -59,8 +65,7 @@ namespace Agilent.SA.Rlbc.Tests
         public void Send(string message)
         {
             Gpib.Write(message);
-            Assert.True(Gpib.WaitIdle(TimeSpan.FromSeconds(10)));
-            App.Translator.WaitCommandComplete();
+            Settle();
         }
 
         /// <summary>The reply, once the program has finished the message it answered.</summary>
@@ -68,9 +73,15 @@ namespace Agilent.SA.Rlbc.Tests
         {
             Gpib.Write(message);
             string reply = Gpib.Read(TimeSpan.FromSeconds(10));
+            Settle();
+            return reply == null ? null : reply.Trim();
+        }
+
+        /// <summary>Waits until the program has taken what was written and finished the message.</summary>
+        public void Settle()
+        {
             Assert.True(Gpib.WaitIdle(TimeSpan.FromSeconds(10)));
             App.Translator.WaitCommandComplete();
-            return reply == null ? null : reply.Trim();
         }
 
         public void Dispose()

@@ -33,7 +33,11 @@ namespace Agilent.SA.Rlbc.Tests
             }
             App = (RLBCApplication)Display.Application;
             for (DateTime end = DateTime.UtcNow.AddSeconds(30); (App.Translator == null || !App.Translator.ProcessMessages) && DateTime.UtcNow < end; Thread.Sleep(50)) { }
+            Remote = new RlbcHost(App);
         }
+
+        /// <summary>The controller side of the program's GPIB port.</summary>
+        public RlbcHost Remote { get; private set; }
 
         public Form Window { get; private set; }
         public RLBCApplicationDisplay Display { get; private set; }

@@ -338,10 +338,7 @@ namespace Agilent.SA.Rlbc.Tests
         [Fact]
         public void ActiveFunctionIsShownOnTheDisplay()
         {
-            Gpib488Stream gpib = ((R2D2StreamFilter)InstrumentServiceProvider.GetService<IScpiServer>().GpibHook).GpibTransportStream;
-            gpib.Write("CF 100MZ;");
-            Assert.True(gpib.WaitIdle(TimeSpan.FromSeconds(10)));
-            _s.App.Translator.WaitCommandComplete();
+            _s.Remote.Send("CF 100MZ;");
             IParameter shown = (IParameter)_s.Ui(() => _s.Display.PanelBase.ActiveFunction.SelectedObject);
             Assert.Same(_s.App.CurrentMeasurement.DataDictionary["Center Frequency UI"], shown);
             Assert.Equal(100e6, (double)shown.Value);

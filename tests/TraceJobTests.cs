@@ -40,8 +40,7 @@ namespace Agilent.SA.Rlbc.Tests
         {
             _host.Gpib.Write(message);
             byte[] reply = _host.Gpib.ReadBytes(TimeSpan.FromSeconds(10));
-            Assert.True(_host.Gpib.WaitIdle(TimeSpan.FromSeconds(10)));
-            _host.App.Translator.WaitCommandComplete();
+            _host.Settle();
             return reply;
         }
 
@@ -49,8 +48,7 @@ namespace Agilent.SA.Rlbc.Tests
         {
             byte[] head = System.Text.Encoding.ASCII.GetBytes(header);
             _host.Gpib.Write(head.Concat(words.SelectMany(w => new[] { (byte)(w >> 8), (byte)w })).ToArray(), true);
-            Assert.True(_host.Gpib.WaitIdle(TimeSpan.FromSeconds(10)));
-            _host.App.Translator.WaitCommandComplete();
+            _host.Settle();
         }
 
         /// <summary>The errors posted to the host's queue since the last call.</summary>
