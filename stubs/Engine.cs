@@ -286,14 +286,16 @@ namespace Agilent.SA.GPSA
             IIntParameter counter = P<IIntParameter>("Average Counter");
             int count = Math.Min(counter.Value + 1, P<IIntParameter>("Average Number").Value);
             bool averaging = false;
+            // A stored input is the same for every trace: looked up once a sweep.
             double[][] stored = StoredInput;
+            double[] storedY = stored == null ? null : x.Select(f => stored.OrderBy(r => Math.Abs(r[0] - f)).First()[1]).ToArray();
             for (int t = 0; t < _fresh.Length; t++)
             {
                 if (!update[t].Value)
                     continue;
                 Detector det = (Detector)detector[t].Value;
-                double[] y = x.Select(f => stored != null ? stored.OrderBy(r => Math.Abs(r[0] - f)).First()[1]
-                    : Input(zeroSpan ? cf : f, zeroSpan ? 0 : halfBin, det, rbw)).ToArray();
+                double[] y = storedY != null ? (double[])storedY.Clone()
+                    : x.Select(f => Input(zeroSpan ? cf : f, zeroSpan ? 0 : halfBin, det, rbw)).ToArray();
                 if (t == 0)
                     _traces.ApplyMath(y);
                 _traces.Condition(y);

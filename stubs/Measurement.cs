@@ -52,7 +52,7 @@ namespace Agilent.SA.GPSA
     /// Steps a span or a frequency step through the 1-2-5 sequence; a value off the sequence
     /// steps to its neighbour on it.
     /// </summary>
-    public class OneTwoFiveStepProvider : INumericStepProvider
+    public class OneTwoFiveStepProvider : INumericStepProvider<double>
     {
         static readonly double[] Mantissas = { 1, 2, 5 };
 
