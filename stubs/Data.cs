@@ -141,17 +141,25 @@ namespace Keysight.SA.Data
     public interface ITimeFreqParameterArray : IDoubleParameterArray { new ITimeFreqParameter this[int index] { get; } }
     public interface IMarkerYParameterArray : IDoubleParameterArray { new IAmplitudeParameter this[int index] { get; } }
 
+    /// <summary>A parameter whose writes can hold a lock.</summary>
+    internal interface ISyncParameter
+    {
+        object SyncRoot { set; }
+    }
+
     /// <summary>
     /// The shared implementation of a typed parameter: a write stores the value (coerced by the
     /// parameter type), keeps the previous one, raises ValueChanged when it differs and
-    /// DataTouched always. Until the value is first written it follows DefaultValue.
+    /// DataTouched always, under its SyncRoot where it has one. Until the value is first written
+    /// it follows DefaultValue.
     /// </summary>
-    public abstract class ParameterBase<T> : IParameter<T>
+    public abstract class ParameterBase<T> : IParameter<T>, ISyncParameter
     {
         T _value;
         T _default;
         T _previous;
         bool _written;
+        object _syncRoot;
 
         public string Key { get; set; }
         public bool Enabled { get; set; } = true;
@@ -165,8 +173,17 @@ namespace Keysight.SA.Data
         public T Value
         {
             get { return _value; }
-            set { Write(Coerce(value)); }
+            set
+            {
+                if (_syncRoot == null)
+                    Write(Coerce(value));
+                else
+                    lock (_syncRoot)
+                        Write(Coerce(value));
+            }
         }
+
+        object ISyncParameter.SyncRoot { set { _syncRoot = value; } }
 
         public T DefaultValue
         {

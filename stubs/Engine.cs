@@ -3,6 +3,7 @@
 // points and fills each updating trace by its trace type; the engine also restarts traces and
 // holds the objects that read them (markers, limit lines, peak search).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -148,6 +149,12 @@ namespace Agilent.SA.GPSA
             _data = data;
             _stateLock = stateLock;
             _p = Keys.ToDictionary(k => k, k => data[k]);
+            // A sweep writes the markers and results: a write of the engine's parameters from
+            // another thread holds the state lock too, so that no sweep comes between the write
+            // and its handling.
+            foreach (IDataObject o in _p.Values)
+                foreach (ISyncParameter p in ((o as IParameterArray) ?? (IEnumerable)new[] { o }).OfType<ISyncParameter>())
+                    p.SyncRoot = stateLock;
             _fresh = Enumerable.Repeat(true, traces).ToArray();
             IBooleanParameterArray display = P<IBooleanParameterArray>("Trace Display");
             _traces = new LegacyUserTraceHandler(traces, P<IBooleanParameterArray>("Trace Update"), display, P<IEnumParameterArray>("Trace Type"));
@@ -200,6 +207,9 @@ namespace Agilent.SA.GPSA
         public PeakSearchHandler PkSearchHandler { get; private set; }
         internal MarkerHandler MarkerHandler { get; private set; }
 
+        /// <summary>The measurement's state lock: every path takes it before the engine's own lock.</summary>
+        internal object StateLock { get { return _stateLock; } }
+
         internal T P<T>(string key) where T : class
         {
             return _p[key] as T;
@@ -208,6 +218,7 @@ namespace Agilent.SA.GPSA
         /// <summary>The traces changed outside a sweep: markers read them again.</summary>
         public void DataChanged(Data data)
         {
+            lock (_stateLock)
             lock (this)
                 MarkerHandler.UpdateAll();
         }
@@ -218,6 +229,7 @@ namespace Agilent.SA.GPSA
         /// </summary>
         public void Restart()
         {
+            lock (_stateLock)
             lock (this)
             {
                 IBooleanParameterArray update = P<IBooleanParameterArray>("Trace Update");
@@ -344,6 +356,7 @@ namespace Agilent.SA.GPSA
         /// <summary>Loads values into a trace, on its X axis or on the sweep's axis for them.</summary>
         internal void LoadTrace(int trace, double[] values)
         {
+            lock (_stateLock)
             lock (this)
             {
                 Spectrum s = _traces.Trace(trace);

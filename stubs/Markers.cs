@@ -140,9 +140,10 @@ namespace Agilent.SA.GPSA
         bool IsDelta(int i) { return Mode(i) == MarkerMode.Delta && Ref(i) != i; }
         double Offset(int i) { return _e.Markers[i].Plot.IsFreqDomain ? _e.P<IDoubleParameter>("Frequency Offset").Value : 0; }
 
-        /// <summary>Runs an action with the engine locked, its own parameter writes not handled again.</summary>
+        /// <summary>Runs an action with the state lock and then the engine locked, its own parameter writes not handled again.</summary>
         void Locked(Action action)
         {
+            lock (_e.StateLock)
             lock (_e)
             {
                 if (_syncing)
@@ -264,6 +265,7 @@ namespace Agilent.SA.GPSA
             int i = number - 1;
             if (i < 0 || i >= _mode.Size)
                 return;
+            lock (_e.StateLock)
             lock (_e)
             {
                 if (Mode(i) == MarkerMode.Off)

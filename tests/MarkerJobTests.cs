@@ -47,6 +47,26 @@ namespace Agilent.SA.Rlbc.Tests
             Assert.Equal(50e6, Number("CF?;"));
         }
 
+        /// <summary>
+        /// Marker searches and moves while the instrument sweeps continuously, as after a
+        /// preset: every reply comes back within the bounded wait of a query, and no sweep
+        /// undoes a move.
+        /// </summary>
+        [Fact]
+        public void MarkersAnswerWhileSweepingContinuously()
+        {
+            _host.Select(LegacyEmulationMode.HP8563E);
+            _host.Send("CONTS;MKOFF ALL;CF 50MZ;SP 1MZ;RB 10KZ;");
+            for (int i = 0; i < 20; i++)
+            {
+                _host.Send("MKN 49.8MZ;MKPK HI;");
+                Assert.Equal(50e6, Number("MKF?;"));
+                _host.Send("MKD 100KZ;");
+                Assert.Equal(100e3, Number("MKD?;"));
+            }
+            _host.Send("SNGLS;MKOFF ALL;");
+        }
+
         [Theory]
         [InlineData(LegacyEmulationMode.HP8563E, "-5.25883820070E13")]
         [InlineData(LegacyEmulationMode.HP8566B, "0")]
