@@ -50,14 +50,14 @@ namespace Agilent.SA.Rlbc
             {
                 isInFftMethod = true;
             }
-            // These messages are picked but never stored in the disable-reason parameter by this
-            // method.
+            // The picked message is stored in the disable-reason parameter.
             string message = "";
             string locMessage = "";
             if (isInFftMethod)
             {
                 message = this.m_fftDisableMessage;
                 locMessage = this.m_fftLocalizedMessage;
+                if (m_disableString != null) m_disableString.Value = locMessage;
                 double gateLengthValue = m_gateLength.Value;                      
                 // In FFT gating the length is pinned to 1.83 divided by RBW. For example, a 1 kHz
                 // RBW gives 1.83 ms. It is written only when it differs, which avoids a needless
@@ -73,8 +73,10 @@ namespace Agilent.SA.Rlbc
             {
                 message = this.m_levelDisableMessage;
                 locMessage = this.m_levelLocalizedMessage;
+                if (m_disableString != null) m_disableString.Value = locMessage;
                 return;
             }
+            if (m_disableString != null) m_disableString.Value = locMessage;
         }
     }
 }
