@@ -285,12 +285,17 @@ namespace Agilent.SA.Rlbc
             {
                 // When an edit was just committed, the lists are reloaded from the trace 1
                 // parameters, so the segment count reflects what was written. RetrieveXYList
-                // returns -1 when the lower and upper lengths differ.
+                // returns -1 when the lower and upper lengths differ; the kept lists' length is
+                // used then.
                 int len = 0;
                 if (m_editDone.Value == true)
                 {
                     m_editDone.Value = false;
                     len = RetrieveXYList();
+                    if (len < 0)
+                    {
+                        len = m_XY_Lower.Length;
+                    }
                 }
                 else
                 {
@@ -529,7 +534,7 @@ namespace Agilent.SA.Rlbc
 
         public double TestLimits()
         {
-            return double.Parse(m_limitHandler.TestLimits.ToString());
+            return m_limitHandler.TestLimits ? 1.0 : 0.0;
         }
 
         public void ClearLimitLine()
