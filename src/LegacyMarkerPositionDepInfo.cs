@@ -72,10 +72,10 @@ namespace Agilent.SA.Rlbc
                 MarkerMode mode = (MarkerMode)m_markerModes[i].Value;
                 if (mode != MarkerMode.Off)
                 {
-                    // The NaN snapshot fails the "> 0.01" test, so on the first adjust this branch
-                    // runs and divides by a NaN sweep time. Later, it only runs while the stored
-                    // frequency range is 0.01 Hz or narrower.
-                    if (!(this.m_lastStop - this.m_lastStart > 0.01))
+                    // With a NaN snapshot this branch is skipped, so the first adjust only stores
+                    // the settings. Later, it only runs while the stored frequency range is 0.01 Hz
+                    // or narrower.
+                    if (!(this.m_lastStop - this.m_lastStart > 0.01) && !double.IsNaN(this.m_lastSweepTime))
                     {
                         // Example: a marker at 20 ms with a stored sweep time of 100 ms gives
                         // ratio 0.2. A new 50 ms sweep then puts it at 10 ms.
