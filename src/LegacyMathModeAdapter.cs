@@ -390,14 +390,15 @@ namespace Agilent.SA.Rlbc
         public void ExecuteXch(int srcID, int destID)
         {
             DisableMathMode();
-            // The cast here is to the concrete handler and its result is not checked before
-            // Exchange is called.
+            // The cast here is to the concrete handler, and Exchange is skipped when the handler
+            // is of another type.
             lock (m_Engine)
             {
                 LegacyUserTraceHandler tr = null;
                 // Unlike the other methods, this one raises Result rather than UserTraces.
                 tr = m_Engine.UserTraceHandler as LegacyUserTraceHandler;
-                tr.Exchange(srcID, destID);
+                if (tr != null)
+                    tr.Exchange(srcID, destID);
             }
             UpdateEngineData(GpsaEngine.Data.Result);
         }
