@@ -83,13 +83,13 @@ namespace Agilent.SA.Rlbc
                 }
                 else
                 {
-                    // A level of zero or less is replaced by 20 and stays 20 for later calls, so
-                    // the next Execute switches to burst mode.
-                    this.meanPowerLevel = 20;
+                    // A level of zero or less is replaced by 20 for this call only, so
+                    // later calls behave the same way.
+                    double level = 20;
                     foreach (double I in trace)
                     {
                         // Here only points more than 20 dB below the peak are averaged.
-                        if (trace[i] < max - this.meanPowerLevel)
+                        if (trace[i] < max - level)
                         {
                             numBurstPoints++;
                             totalActiveBurstPower += ConvertAmplitudeAndPower.DbmToWatt(trace[i]);
