@@ -205,6 +205,7 @@ namespace Agilent.SA.Rlbc
             {
                 TextFileLog.LogState("Error Detected : " + e.ToString(), DateTime.Now);
                 CloseDataSocket();
+                inBuffPos = 0;
                 lastError = e;
                 RaiseErrorDetected();
             }
@@ -259,7 +260,13 @@ namespace Agilent.SA.Rlbc
             {
                 TextFileLog.LogState("Closing Data Socket", DateTime.Now);
                 dataSocket.LingerState = new LingerOption( false, 0 );
-                dataSocket.Shutdown( SocketShutdown.Both );
+                try
+                {
+                    dataSocket.Shutdown( SocketShutdown.Both );
+                }
+                catch ( SocketException )
+                {
+                }
                 dataSocket.Close();
                 dataSocket = null;
             }
@@ -412,8 +419,9 @@ namespace Agilent.SA.Rlbc
                     if (scpiSocket != null)
                     {
                         scpiSocket.Send(tmpManaged);
-                        var nInputBytes = scpiSocket.Receive(inBuff);
-                        inMessage = ascii.GetString(inBuff, 0, nInputBytes);
+                        Byte[] scpiBuff = new Byte[inBuff.Length];
+                        var nInputBytes = scpiSocket.Receive(scpiBuff);
+                        inMessage = ascii.GetString(scpiBuff, 0, nInputBytes);
                     }
                     TextFileLog.LogState("Scpi response " + inMessage.Trim(), DateTime.Now);
                 }

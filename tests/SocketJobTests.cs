@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net.Sockets;
+using System.Threading;
 using Agilent.SA.Application;
 using Agilent.SA.GPSA;
 using Keysight.SA.Data;
@@ -105,6 +106,30 @@ namespace Agilent.SA.Rlbc.Tests
             {
                 writer.WriteLine("CF?;");
                 Assert.Equal("1.3250000000E10", reader.ReadLine().Trim());
+            }
+        }
+
+        [Fact]
+        public void AMessageCutByAResetIsDroppedAndTheNextClientIsServed()
+        {
+            _host.Select(LegacyEmulationMode.HP8566B);
+            StreamWriter writer;
+            StreamReader reader;
+            using (_host.Connect(out writer, out reader))
+            {
+                writer.WriteLine("CF 100MZ;CF?;");
+                Assert.Equal("1.00000000E8", reader.ReadLine().Trim());
+            }
+            TcpClient client = _host.Connect(out writer, out reader);
+            writer.Write("CF 300MZ");
+            Thread.Sleep(500);
+            // Closing with a zero linger time resets the connection.
+            client.Client.LingerState = new LingerOption(true, 0);
+            client.Client.Close();
+            using (_host.Connect(out writer, out reader))
+            {
+                writer.WriteLine("CF?;");
+                Assert.Equal("1.00000000E8", reader.ReadLine().Trim());
             }
         }
     }
