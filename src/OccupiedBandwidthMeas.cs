@@ -72,9 +72,10 @@ namespace Agilent.SA.Rlbc
             }
 
             // BinarySearch returns the bitwise complement of the insertion index when no exact
-            // match exists, so ~i gives the first point past the requested value.
+            // match exists, so ~i gives the first point past the requested value; the stop takes
+            // the point before it, so the window holds no point past either edge.
             if (i1 < 0)
-                i1 = ~i1;
+                i1 = Math.Max(~i1 - 1, 0);
 
             if (i0 < 0)
                 i0 = ~i0;
