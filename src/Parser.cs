@@ -1282,7 +1282,7 @@ namespace Agilent.SA.Rlbc
                                     // bClearCmdCompleteBit set, so an RQS with 16 or 32 adjusts
                                     // the status byte before the handler runs. Higher models go
                                     // through Execute8566Command, which auto-saves the state first
-                                    // for non-queries and always reports success.
+                                    // for non-queries and returns any handler exception.
                                     if (currentEmuMode <= 8565)
                                     {
                                         e = ExecuteCommand(function, arguments, true);
@@ -1382,8 +1382,7 @@ namespace Agilent.SA.Rlbc
                     m_router.autoSaveReg7();
                 }
             }
-            ExecuteCommand(func, parms);
-            return null;
+            return ExecuteCommand(func, parms);
         }
 
         private Exception ExecuteCommand(RouterFunc func, string[] parms)
