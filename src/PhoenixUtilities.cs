@@ -817,13 +817,13 @@ namespace Agilent.SA.Rlbc
             FormatString += "0";
          }
 
-         // The digit count of the value rounded to an integer gives the decimal exponent: 1234.5
-         // gives 1235, so 3.
-         double magnatide = f.ToString("0").Length - 1;
+         // The base-10 logarithm of the absolute value, rounded down, gives the decimal exponent:
+         // 1234.5 gives 3.
+         double magnatide = (f == 0) ? 0 : Math.Floor(Math.Log10(Math.Abs(f)));
          f = f/ Math.Pow(10, magnatide);
          string result = f.ToString(FormatString);
-         // Example with g 3: 1234.5 / 1000 = 1.2345, "1.23", giving 1230. Values below 1 use
-         // exponent 0, and negatives count the sign as a digit.
+         // Example with g 3: 1234.5 / 1000 = 1.2345, "1.23", giving 1230. Values below 1 use a
+         // negative exponent, and zero uses exponent 0.
          f = Double.Parse(result) * Math.Pow(10, magnatide);
         return f;
       }
