@@ -75,15 +75,19 @@ namespace Agilent.SA.Rlbc
                 components.Dispose();
             }
 
-            // Dispose reads the current measurement without a null check, unlike the constructor,
-            // so it expects a measurement to exist at teardown.
-            var logMenu = this.Application.CurrentMeasurement.DataDictionary["LegacyCommandLogVisable"] as IEnumParameter;
-            logMenu.ValueChanged -= LogMenuChanged;
+            // Like the constructor, Dispose only touches the data dictionary when a current
+            // measurement exists at teardown.
+            IMeasurement meas = this.Application != null ? this.Application.CurrentMeasurement : null;
+            if (meas != null)
+            {
+                var logMenu = meas.DataDictionary["LegacyCommandLogVisable"] as IEnumParameter;
+                logMenu.ValueChanged -= LogMenuChanged;
 
-            // Unsubscribing a handler that was never attached is harmless for a plain .NET event,
-            // so this runs even though the constructor never subscribes it.
-            var emulationModeData = this.Application.CurrentMeasurement.DataDictionary["LegacyEmuMode"] as IEnumParameter;
-            emulationModeData.ValueChanged -= EmulationModeChanged;
+                // Unsubscribing a handler that was never attached is harmless for a plain .NET event,
+                // so this runs even though the constructor never subscribes it.
+                var emulationModeData = meas.DataDictionary["LegacyEmuMode"] as IEnumParameter;
+                emulationModeData.ValueChanged -= EmulationModeChanged;
+            }
 
             base.Dispose(disposing);
         }
