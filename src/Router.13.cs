@@ -315,7 +315,7 @@ namespace Agilent.SA.Rlbc
 			double num = double.Parse(m_cdf.QueryScpi(":SYST:PON:TIME?"));
 			num *= 1000.0;
 			num -= 4290000000.0 * Math.Floor(num / 4290000000.0);
-			m_cdf.ToTransport(((int)num).ToString());
+			m_cdf.ToTransport(((long)num).ToString());
 		}
 
 		public void q0(string[] m)
