@@ -174,10 +174,13 @@ namespace Agilent.SA.Rlbc
                 m_cdf.PresentOnLanguageChange = false;
 
                 // The cast uses 'as', so psaApp is null when the current application is not an
-                // RLBCApplication; ResetAmpCor below is called before the null check further down.
+                // RLBCApplication; ResetAmpCor below is skipped in that case.
                 RLBCApplication psaApp = appContainer.CurrentApplication as RLBCApplication;
                 // Reset the Amp Cor correction constants.
-                psaApp.ResetAmpCor();
+                if (psaApp != null)
+                {
+                    psaApp.ResetAmpCor();
+                }
 
                 // Now call the UserPreset service
                 IStateManager stateManager = InstrumentServiceProvider.GetService<IStateManager>();
