@@ -148,10 +148,10 @@ namespace Agilent.SA.Rlbc
                 // Convert from Watts to Display units.
                 int yValInDisplayUnits = m_displayControls.YValToDisplayUnits(traceData[i]);
                 // Output based on Endian setting
-                if (outputBigEndian)
+                if (outputBigEndian && xBytes == traceData.Length * 2)
                 {
-                    // With the flag set, the low byte is written before the high byte, and two
-                    // bytes are written whatever the emulation level or format.
+                    // With the flag set, the low byte is written before the high byte. This applies
+                    // only when points are 2 bytes each.
                     outputBuffer[tBytePos++] = (byte)((yValInDisplayUnits) & 0xff);
                     outputBuffer[tBytePos++] = (byte)((yValInDisplayUnits >> 8) & 0xff);
 
