@@ -699,9 +699,9 @@ namespace Agilent.SA.Rlbc {
         }
 
         public void at(string[] m) {
-            // A match anywhere in the argument takes the step path, but the whole argument is
-            // parsed, so text such as 10DB throws here.
-            Regex pattern = new Regex("-?\\d+");
+            // Only an argument that is wholly a signed whole number takes the step path; text
+            // such as 10DB goes to the absolute path.
+            Regex pattern = new Regex("^-?\\d+$");
             Match match = pattern.Match(m[1]);
 
             if (match.Success) {
