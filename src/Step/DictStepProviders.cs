@@ -179,12 +179,12 @@ namespace Agilent.SA.Rlbc.Step
 		{
 			double[] active = this.getActiveVals();
 			int i = 0;
-			// The post-increment leaves i one past the first value not below the current one,
-			// which the stepCount - 1 then cancels; for a current value that matches an entry
-			// exactly, a step of +1 moves to the next entry.
-			while (currentValue > active[i++])
-			{ }
-			i += (stepCount - 1);
+			// i stops at the first value not below the current one, or past the end when every
+			// value is below it; for a current value that matches an entry exactly, a step of +1
+			// moves to the next entry.
+			while (i < active.Length && currentValue > active[i])
+				i++;
+			i += stepCount;
 
 			// Steps past either end clamp to the first or last value instead of wrapping.
 			if (i < 0)
