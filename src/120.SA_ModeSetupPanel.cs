@@ -260,7 +260,10 @@ namespace Agilent.SA.Rlbc
                     IApplicationContainer appContainer = InstrumentServiceProvider.GetService<IApplicationContainer>();
                     RLBCApplication rlbcApp = appContainer.CurrentApplication as RLBCApplication;
                     //clea AmpCor for DISPLAY:AMP:ATT:CORR:STAT 
-                    rlbcApp.ResetAmpCor();
+                    if (rlbcApp != null)
+                    {
+                        rlbcApp.ResetAmpCor();
+                    }
                     stateManager.Preset(PresetType.ModeSA);
                     
                     rlbcApplication.Translator.PresentOnLanguageChange = true;
