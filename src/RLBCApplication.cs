@@ -684,7 +684,7 @@ namespace Agilent.SA.Rlbc
             }
 
             base.Preset(ieee);
-            ((IIntParameter)m_gpsaParms["Sweep Points"]).Enabled = false;//per MR 6038
+            ((IIntParameter)m_gpsaParms["Sweep Points"]).Enabled = false;
 
             // Coupling and analog out are reapplied after base.Preset, because preset would
             // otherwise overwrite the emulation-specific choices.

@@ -515,10 +515,10 @@ namespace Agilent.SA.Rlbc
             switch (strSecs)
             {
                 case "UP":
-                    GD.StepUp(); // fix for CR2444 & 2843
+                    GD.StepUp();
                     break;
                 case "DOWN":
-                    GD.StepDown(); // fix for CR2444 & 2843
+                    GD.StepDown();
                     break;
                 default:
                     m_cdf.ToScpi(":SWE:EGAT:DEL " + strSecs);
@@ -563,10 +563,10 @@ namespace Agilent.SA.Rlbc
             switch (strSecs)
             {
                 case "UP":
-                    GL.StepUp(); // fix for CR2444 & 2843
+                    GL.StepUp();
                     break;
                 case "DOWN":
-                    GL.StepDown(); // fix for CR2444 & 2843
+                    GL.StepDown();
                     break;
                 default:
                     m_cdf.ToScpi(":SWE:EGAT:LENG " + strSecs);

@@ -38,7 +38,7 @@ namespace Agilent.SA.Rlbc
 		public override void ElementFirstChanged(int indexThatChanged)
 		{
 			base.ElementFirstChanged(indexThatChanged);
-			// Bug 11066 - Peak Search fails on ACTIVE trace that should be ... INACTIVE:
+			// Keeps Peak Search from failing on an ACTIVE trace that should be INACTIVE:
 			bool newState = (bool)_externalObj[indexThatChanged].Value;
 			bool oldState = (bool)_externalObj[indexThatChanged].PreviousValue;
 			// A trace going from updating to not updating is marked as having been active, so a
