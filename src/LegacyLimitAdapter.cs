@@ -369,9 +369,8 @@ namespace Agilent.SA.Rlbc
 
         private int RetrieveXYList()
         {
-            // These are the same values as UPPER_DEFAULT and LOWER_DEFAULT.
-            LegacyXYList xyList_U = new LegacyXYList(50);
-            LegacyXYList xyList_L = new LegacyXYList(-175);
+            LegacyXYList xyList_U = new LegacyXYList(UPPER_DEFAULT);
+            LegacyXYList xyList_L = new LegacyXYList(LOWER_DEFAULT);
             double[] lowerX, upperX, lowerY, upperY;
             lock (m_stateLock)
             {

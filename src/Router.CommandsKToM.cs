@@ -802,7 +802,7 @@ namespace Agilent.SA.Rlbc
         public void meanpwrc(string[] m)
         {
             // This form always measures at 20 percent.
-            double inRes = double.Parse("20");
+            double inRes = 20;
 
             m_meanPwrMeas.MeanPowerLevel = inRes;
             double dbm = m_meanPwrMeas.Execute();
