@@ -14,151 +14,150 @@ namespace Agilent.SA.Rlbc
 	{
 		public void ot(string[] m)
 		{
-			string text = "\r\n";
-			text += "\r\n";
-			Keysight.SA.Data.IFrequencyParameter frequencyParameter = (m_gpsaParms["Resolution Band Width"] as Keysight.SA.Data.IFrequencyParameter);
-			text = text + "RES BW " + frequencyParameter.FormattedValue.ToString() + "\r\n";
-			Keysight.SA.Data.IFrequencyParameter frequencyParameter2 = (m_gpsaParms["Video Bandwidth"] as Keysight.SA.Data.IFrequencyParameter);
-			text = text + "VBW " + frequencyParameter2.FormattedValue.ToString() + "\r\n";
-			Keysight.SA.Data.ITimeParameter timeParameter = (Keysight.SA.Data.ITimeParameter)m_gpsaParms["Sweep Time"];
-			text = text + "SWP " + timeParameter.FormattedValue.ToString() + "\r\n";
-			Keysight.SA.Data.IRelativeAmplitudeParameter relativeAmplitudeParameter = (Keysight.SA.Data.IRelativeAmplitudeParameter)m_gpsaParms["TotalAtten"];
-			text = text + "ATTEN " + relativeAmplitudeParameter.FormattedValue.ToString() + "\r\n";
-			Keysight.SA.Data.IAmplitudeParameter amplitudeParameter = (m_gpsaParms["YRefValue"] as Keysight.SA.Data.IAmplitudeParameter);
-			text = text + "REF " + amplitudeParameter.FormattedValue.ToString() + "\r\n";
-			Agilent.SA.Measurements.ScaleTypeEnumParam scaleTypeEnumParam = (Agilent.SA.Measurements.ScaleTypeEnumParam)m_gpsaParms["Y Scale Type"];
-			Keysight.SA.Data.IRelativeAmplitudeParameter relativeAmplitudeParameter2 = (m_gpsaParms["YScalePerDiv"] as Keysight.SA.Data.IRelativeAmplitudeParameter);
-			if (scaleTypeEnumParam.Value == Agilent.SA.Types.ScaleType.Linear)
+			string output = "\r\n";
+			output += "\r\n";
+			Keysight.SA.Data.IFrequencyParameter resolutionBandwidth = (m_gpsaParms["Resolution Band Width"] as Keysight.SA.Data.IFrequencyParameter);
+			output = output + "RES BW " + resolutionBandwidth.FormattedValue.ToString() + "\r\n";
+			Keysight.SA.Data.IFrequencyParameter videoBandwidth = (m_gpsaParms["Video Bandwidth"] as Keysight.SA.Data.IFrequencyParameter);
+			output = output + "VBW " + videoBandwidth.FormattedValue.ToString() + "\r\n";
+			Keysight.SA.Data.ITimeParameter sweepTime = (Keysight.SA.Data.ITimeParameter)m_gpsaParms["Sweep Time"];
+			output = output + "SWP " + sweepTime.FormattedValue.ToString() + "\r\n";
+			Keysight.SA.Data.IRelativeAmplitudeParameter totalAttenuation = (Keysight.SA.Data.IRelativeAmplitudeParameter)m_gpsaParms["TotalAtten"];
+			output = output + "ATTEN " + totalAttenuation.FormattedValue.ToString() + "\r\n";
+			Keysight.SA.Data.IAmplitudeParameter referenceLevel = (m_gpsaParms["YRefValue"] as Keysight.SA.Data.IAmplitudeParameter);
+			output = output + "REF " + referenceLevel.FormattedValue.ToString() + "\r\n";
+			Agilent.SA.Measurements.ScaleTypeEnumParam scaleType = (Agilent.SA.Measurements.ScaleTypeEnumParam)m_gpsaParms["Y Scale Type"];
+			Keysight.SA.Data.IRelativeAmplitudeParameter scalePerDivision = (m_gpsaParms["YScalePerDiv"] as Keysight.SA.Data.IRelativeAmplitudeParameter);
+			if (scaleType.Value == Agilent.SA.Types.ScaleType.Linear)
 			{
-				text += "LINEAR\r\n";
+				output += "LINEAR\r\n";
 			}
 			else
 			{
-				text = text + relativeAmplitudeParameter2.FormattedValue.ToString() + "/\r\n";
+				output = output + scalePerDivision.FormattedValue.ToString() + "/\r\n";
 			}
-			Keysight.SA.Data.IEnumParameterArray enumParameterArray = (Keysight.SA.Data.IEnumParameterArray)m_gpsaParms["Detector"];
-			if ((Agilent.SA.Types.Detector)enumParameterArray[FindTrace() - 1].Value == Agilent.SA.Types.Detector.Sample)
+			Keysight.SA.Data.IEnumParameterArray detector = (Keysight.SA.Data.IEnumParameterArray)m_gpsaParms["Detector"];
+			if ((Agilent.SA.Types.Detector)detector[FindTrace() - 1].Value == Agilent.SA.Types.Detector.Sample)
 			{
-				text += "SAMPLE\r\n";
+				output += "SAMPLE\r\n";
 			}
-			else if ((Agilent.SA.Types.Detector)enumParameterArray[0].Value == Agilent.SA.Types.Detector.Peak)
+			else if ((Agilent.SA.Types.Detector)detector[0].Value == Agilent.SA.Types.Detector.Peak)
 			{
-				text += "POS PK\r\n";
+				output += "POS PK\r\n";
 			}
-			else if ((Agilent.SA.Types.Detector)enumParameterArray[0].Value == Agilent.SA.Types.Detector.Normal)
+			else if ((Agilent.SA.Types.Detector)detector[0].Value == Agilent.SA.Types.Detector.Normal)
 			{
-				text += "NEG PK\r\n";
+				output += "NEG PK\r\n";
 			}
 			else
 			{
-				text += "\r\n";
+				output += "\r\n";
 			}
-			Keysight.SA.Data.IFrequencyParameter frequencyParameter3 = (Keysight.SA.Data.IFrequencyParameter)m_gpsaParms["Center Frequency"];
-			Keysight.SA.Data.IFrequencyParameter frequencyParameter4 = (Keysight.SA.Data.IFrequencyParameter)m_gpsaParms["Start Frequency"];
-			Keysight.SA.Data.IFrequencyParameter frequencyParameter5 = (Keysight.SA.Data.IFrequencyParameter)m_gpsaParms["Stop Frequency"];
-			Keysight.SA.Data.IFrequencyParameter frequencyParameter6 = (Keysight.SA.Data.IFrequencyParameter)m_gpsaParms["Span"];
-			Keysight.SA.Data.IFrequencyParameter frequencyParameter7 = (Keysight.SA.Data.IFrequencyParameter)m_gpsaParms["Frequency Offset"];
-			Keysight.SA.Data.IBooleanParameter booleanParameter = (Keysight.SA.Data.IBooleanParameter)m_gpsaParms["CenterSpanMode"];
-			if (booleanParameter.Value)
+			Keysight.SA.Data.IFrequencyParameter centerFrequency = (Keysight.SA.Data.IFrequencyParameter)m_gpsaParms["Center Frequency"];
+			Keysight.SA.Data.IFrequencyParameter startFrequency = (Keysight.SA.Data.IFrequencyParameter)m_gpsaParms["Start Frequency"];
+			Keysight.SA.Data.IFrequencyParameter stopFrequency = (Keysight.SA.Data.IFrequencyParameter)m_gpsaParms["Stop Frequency"];
+			Keysight.SA.Data.IFrequencyParameter span = (Keysight.SA.Data.IFrequencyParameter)m_gpsaParms["Span"];
+			Keysight.SA.Data.IBooleanParameter centerSpanMode = (Keysight.SA.Data.IBooleanParameter)m_gpsaParms["CenterSpanMode"];
+			if (centerSpanMode.Value)
 			{
-				text = text + "CENTER " + frequencyParameter3.FormattedValue.ToString() + "\r\n";
-				text = text + "SPAN " + frequencyParameter6.FormattedValue.ToString() + "\r\n";
+				output = output + "CENTER " + centerFrequency.FormattedValue.ToString() + "\r\n";
+				output = output + "SPAN " + span.FormattedValue.ToString() + "\r\n";
 			}
 			else
 			{
-				text = text + "START " + frequencyParameter4.FormattedValue.ToString() + "\r\n";
-				text = text + "STOP " + frequencyParameter5.FormattedValue.ToString() + "\r\n";
+				output = output + "START " + startFrequency.FormattedValue.ToString() + "\r\n";
+				output = output + "STOP " + stopFrequency.FormattedValue.ToString() + "\r\n";
 			}
-			Keysight.SA.Data.IRelativeAmplitudeParameter relativeAmplitudeParameter3 = (m_gpsaParms["ReferenceLevelOffset"] as Keysight.SA.Data.IRelativeAmplitudeParameter);
-			text = text + "OFFSET " + relativeAmplitudeParameter3.FormattedValue.ToString() + "\r\n";
-			Keysight.SA.Data.IBooleanParameter booleanParameter2 = (Keysight.SA.Data.IBooleanParameter)m_gpsaParms["DisplayLineState"];
-			Keysight.SA.Data.IAmplitudeParameter amplitudeParameter2 = (Keysight.SA.Data.IAmplitudeParameter)m_gpsaParms["DisplayLineValue"];
-			if (booleanParameter2.Value)
+			Keysight.SA.Data.IRelativeAmplitudeParameter referenceLevelOffset = (m_gpsaParms["ReferenceLevelOffset"] as Keysight.SA.Data.IRelativeAmplitudeParameter);
+			output = output + "OFFSET " + referenceLevelOffset.FormattedValue.ToString() + "\r\n";
+			Keysight.SA.Data.IBooleanParameter displayLineState = (Keysight.SA.Data.IBooleanParameter)m_gpsaParms["DisplayLineState"];
+			Keysight.SA.Data.IAmplitudeParameter displayLineValue = (Keysight.SA.Data.IAmplitudeParameter)m_gpsaParms["DisplayLineValue"];
+			if (displayLineState.Value)
 			{
-				text = text + "DL " + amplitudeParameter2.FormattedValue.ToString() + "\r\n";
+				output = output + "DL " + displayLineValue.FormattedValue.ToString() + "\r\n";
 			}
 			else
 			{
-				text += "\r\n";
+				output += "\r\n";
 			}
-			Keysight.SA.Data.IDoubleParameter doubleParameter = (m_gpsaParms["PeakThreshold"] as Keysight.SA.Data.IDoubleParameter);
-			Keysight.SA.Data.IBooleanParameter booleanParameter3 = (m_gpsaParms["PeakThresholdOn"] as Keysight.SA.Data.IBooleanParameter);
-			text = text + "TH " + doubleParameter.FormattedValue.ToString() + "\r\n";
+			Keysight.SA.Data.IDoubleParameter peakThreshold = (m_gpsaParms["PeakThreshold"] as Keysight.SA.Data.IDoubleParameter);
+			Keysight.SA.Data.IBooleanParameter peakThresholdOn = (m_gpsaParms["PeakThresholdOn"] as Keysight.SA.Data.IBooleanParameter);
+			output = output + "TH " + peakThreshold.FormattedValue.ToString() + "\r\n";
 			if (m_markerControls.m_Markers[m_markerControls.ActiveMarker - 1].Mode == LegacyMarkerMode.Off)
 			{
-				text += "\r\n";
-				text += "\r\n";
+				output += "\r\n";
+				output += "\r\n";
 			}
 			else
 			{
 				double xValue = m_markerControls.m_Markers[m_markerControls.ActiveMarker - 1].XValue;
-				string value = NormalizeFreq(xValue);
-				text = text + "MKR " + value + "\r\n";
-				Keysight.SA.Data.IMarkerYParameterArray markerYParameterArray = (m_gpsaParms["MarkerY"] as Keysight.SA.Data.IMarkerYParameterArray);
-				text = text + markerYParameterArray[m_markerControls.ActiveMarker - 1].FormattedValue.ToString() + "\r\n";
+				string markerFrequency = NormalizeFreq(xValue);
+				output = output + "MKR " + markerFrequency + "\r\n";
+				Keysight.SA.Data.IMarkerYParameterArray markerY = (m_gpsaParms["MarkerY"] as Keysight.SA.Data.IMarkerYParameterArray);
+				output = output + markerY[m_markerControls.ActiveMarker - 1].FormattedValue.ToString() + "\r\n";
 			}
-			Keysight.SA.Data.IFrequencyParameter frequencyParameter8 = (m_gpsaParms["Frequency Offset"] as Keysight.SA.Data.IFrequencyParameter);
-			if (frequencyParameter8.Value == 0.0)
+			Keysight.SA.Data.IFrequencyParameter frequencyOffset = (m_gpsaParms["Frequency Offset"] as Keysight.SA.Data.IFrequencyParameter);
+			if (frequencyOffset.Value == 0.0)
 			{
-				text += "\r\n";
-			}
-			else
-			{
-				text = text + "OFS " + frequencyParameter8.FormattedValue.ToString() + "\r\n";
-			}
-			Keysight.SA.Data.IIntParameter intParameter = (m_gpsaParms["Average Counter"] as Keysight.SA.Data.IIntParameter);
-			Keysight.SA.Data.IBooleanParameter booleanParameter4 = (m_gpsaParms["Average State"] as Keysight.SA.Data.IBooleanParameter);
-			if (!booleanParameter4.Value)
-			{
-				text += "\r\n";
+				output += "\r\n";
 			}
 			else
 			{
-				text = text + "VID AVG " + intParameter.Value.ToString() + "\r\n";
+				output = output + "OFS " + frequencyOffset.FormattedValue.ToString() + "\r\n";
+			}
+			Keysight.SA.Data.IIntParameter averageCount = (m_gpsaParms["Average Counter"] as Keysight.SA.Data.IIntParameter);
+			Keysight.SA.Data.IBooleanParameter averageState = (m_gpsaParms["Average State"] as Keysight.SA.Data.IBooleanParameter);
+			if (!averageState.Value)
+			{
+				output += "\r\n";
+			}
+			else
+			{
+				output = output + "VID AVG " + averageCount.Value.ToString() + "\r\n";
 			}
 			for (int i = 19; i <= 31; i++)
 			{
-				text += "\r\n";
+				output += "\r\n";
 			}
-			string text2 = "";
+			string leadingSpaces = "";
 			for (int j = 0; j < 11; j++)
 			{
-				text2 += " ";
+				leadingSpaces += " ";
 			}
-			string text3 = "";
+			string trailingSpaces = "";
 			for (int k = 0; k < 59; k++)
 			{
-				text3 += " ";
+				trailingSpaces += " ";
 			}
-			text = text2 + text + text3 + "\r";
-			m_cdf.ToTransport(text);
+			output = leadingSpaces + output + trailingSpaces + "\r";
+			m_cdf.ToTransport(output);
 		}
 
 		public string NormalizeFreq(double Value)
 		{
-			string text = "";
-			double num = 0.0;
+			string unit = "";
+			double scaledValue = 0.0;
 			if (Value >= 1000.0 && Value < 1000000.0)
 			{
-				text = "kHz";
-				num = Value * 0.001;
+				unit = "kHz";
+				scaledValue = Value * 0.001;
 			}
 			else if (Value >= 1000000.0 && Value < 1000000000.0)
 			{
-				text = "MHz";
-				num = Value * 1E-06;
+				unit = "MHz";
+				scaledValue = Value * 1E-06;
 			}
 			else if (Value >= 1000000000.0 && Value < 1000000000000.0)
 			{
-				text = "GHz";
-				num = Value * 1E-09;
+				unit = "GHz";
+				scaledValue = Value * 1E-09;
 			}
 			else
 			{
-				text = "Hz";
-				num = Value;
+				unit = "Hz";
+				scaledValue = Value;
 			}
-			string result = num + " " + text;
+			string result = scaledValue + " " + unit;
 			return result;
 		}
 
@@ -166,51 +165,51 @@ namespace Agilent.SA.Rlbc
 		{
 			int traceId = translateTraIDtoInt(m[2]);
 			int type = translateTraIDtoInt(m[1]);
-			string a = m[3];
-			int num = 0;
-			List<XYPair> list = new List<XYPair>();
+			string sortBy = m[3];
+			int peakCount = 0;
+			List<XYPair> peakList = new List<XYPair>();
 			UserTrace userTrace = m_gpsaEngine.UserTraces[traceId];
-			Keysight.SA.Data.IBooleanParameter booleanParameter = (Keysight.SA.Data.IBooleanParameter)m_gpsaParms["PeakExcursionOn"]; //determine if excursion is on or if we should use 6 db by default
-			Keysight.SA.Data.IRelativeAmplitudeParameter relativeAmplitudeParameter = (Keysight.SA.Data.IRelativeAmplitudeParameter)m_gpsaParms["PeakExcursion"];
-			double num2 = 6.0;
-			if (booleanParameter.Value)
+			Keysight.SA.Data.IBooleanParameter peakExcursionOn = (Keysight.SA.Data.IBooleanParameter)m_gpsaParms["PeakExcursionOn"]; //determine if excursion is on or if we should use 6 db by default
+			Keysight.SA.Data.IRelativeAmplitudeParameter peakExcursion = (Keysight.SA.Data.IRelativeAmplitudeParameter)m_gpsaParms["PeakExcursion"];
+			double excursion = 6.0;
+			if (peakExcursionOn.Value)
 			{
-				num2 = relativeAmplitudeParameter.Value;
+				excursion = peakExcursion.Value;
 			}
-			Keysight.SA.Data.IBooleanParameter booleanParameter2 = (Keysight.SA.Data.IBooleanParameter)m_gpsaParms["PeakThresholdOn"];
-			Keysight.SA.Data.IAmplitudeParameter amplitudeParameter = (Keysight.SA.Data.IAmplitudeParameter)m_gpsaParms["PeakThreshold"];
-			double num3 = -90.0;
-			if (booleanParameter2.Value)
+			Keysight.SA.Data.IBooleanParameter peakThresholdOn = (Keysight.SA.Data.IBooleanParameter)m_gpsaParms["PeakThresholdOn"];
+			Keysight.SA.Data.IAmplitudeParameter peakThreshold = (Keysight.SA.Data.IAmplitudeParameter)m_gpsaParms["PeakThreshold"];
+			double threshold = -90.0;
+			if (peakThresholdOn.Value)
 			{
-				num3 = amplitudeParameter.Value;
+				threshold = peakThreshold.Value;
 			}
-			list.RemoveRange(0, list.Count);
-			m_gpsaEngine.PkSearchHandler.GetTracePeaks(list, userTrace, num3, num2); //go and get the peaks
+			peakList.RemoveRange(0, peakList.Count);
+			m_gpsaEngine.PkSearchHandler.GetTracePeaks(peakList, userTrace, threshold, excursion); //go and get the peaks
 
-			if (a == "AMP")
+			if (sortBy == "AMP")
 			{
-				list.Sort(new XYPair.SortByY());
-				list.Reverse();
+				peakList.Sort(new XYPair.SortByY());
+				peakList.Reverse();
 			}
-			XYPair[] array = list.ToArray();
-			num = array.Length;
+			XYPair[] peakPairs = peakList.ToArray();
+			peakCount = peakPairs.Length;
 			//create a double array of the x-values of the peaks
 
-			if (num != 0)
+			if (peakCount != 0)
 			{
-				double[] array2 = new double[num];
-				for (int i = 0; i < num; i++)
+				double[] peakXValues = new double[peakCount];
+				for (int i = 0; i < peakCount; i++)
 				{
-					array2[i] = array[i].X;
+					peakXValues[i] = peakPairs[i].X;
 				}
-				m_mathControls.UpdatePeakSearchTrace(type, array2);//only do this if something was found
+				m_mathControls.UpdatePeakSearchTrace(type, peakXValues);//only do this if something was found
 			}
 			else
 			{
 				m_mathControls.UpdatePeakSearchTrace(type); //pass 0 peaks found.
 			}
 
-			m_cdf.ToTransport(num.ToString());
+			m_cdf.ToTransport(peakCount.ToString());
 		}
 
 		private int translateTraIDtoInt(string tra)
@@ -231,10 +230,10 @@ namespace Agilent.SA.Rlbc
 		public void pkpos(string[] m)
 		{
 			mktrace(m);
-			Keysight.SA.Data.IDoubleParameterArray doubleParameterArray = (Keysight.SA.Data.IDoubleParameterArray)m_gpsaParms["MarkerXPoint"];
+			Keysight.SA.Data.IDoubleParameterArray markerXPoint = (Keysight.SA.Data.IDoubleParameterArray)m_gpsaParms["MarkerXPoint"];
 			m_markerControls.GetActiveMarker.DoPeakSearch();
-			double val = doubleParameterArray[m_markerControls.ActiveMarker - 1].Value + 1.0;
-			m_cdf.ToTransport(val.ToString());
+			double markerPoint = markerXPoint[m_markerControls.ActiveMarker - 1].Value + 1.0;
+			m_cdf.ToTransport(markerPoint.ToString());
 		}
 
 		public void preset(double fStart, double fStop)
@@ -257,27 +256,27 @@ namespace Agilent.SA.Rlbc
 			m_markerControls.DisableAllMarkers();
 			m_obwMeas.StartFrequency = (m_gpsaParms["Start Frequency"] as Keysight.SA.Data.IFrequencyParameter).Value;
 			m_obwMeas.StopFrequency = (m_gpsaParms["Stop Frequency"] as Keysight.SA.Data.IFrequencyParameter).Value;
-			bool value = (m_gpsaParms["ZeroSpanBoolean"] as Keysight.SA.Data.IBooleanParameter).Value;
-			double value2 = (m_gpsaParms["Sweep Time"] as Keysight.SA.Data.ITimeParameter).Value;
-			double num;
+			bool zeroSpan = (m_gpsaParms["ZeroSpanBoolean"] as Keysight.SA.Data.IBooleanParameter).Value;
+			double sweepTime = (m_gpsaParms["Sweep Time"] as Keysight.SA.Data.ITimeParameter).Value;
+			double occupiedPowerPercent;
 			if (m[2] != "")
 			{
-				num = double.Parse(m[2]);
-				m_State.occupiedPowerPercent = num;
-				if (m_State.occupiedPowerPercent != num)
+				occupiedPowerPercent = double.Parse(m[2]);
+				m_State.occupiedPowerPercent = occupiedPowerPercent;
+				if (m_State.occupiedPowerPercent != occupiedPowerPercent)
 				{
-					num = m_State.occupiedPowerPercent;
+					occupiedPowerPercent = m_State.occupiedPowerPercent;
 				}
 			}
 			else
 			{
-				num = m_State.occupiedPowerPercent;
+				occupiedPowerPercent = m_State.occupiedPowerPercent;
 			}
-			double value3;
-			if (!value)
+			double occupiedBandwidth;
+			if (!zeroSpan)
 			{
 				m_obwMeas.TraceID = m_utilities.String2TraceMapping(m[1]);
-				value3 = m_obwMeas.Execute();
+				occupiedBandwidth = m_obwMeas.Execute();
 				mkn_n(new string[]
 				{
 					m_obwMeas.MinMarkerX + "HZ",
@@ -286,50 +285,50 @@ namespace Agilent.SA.Rlbc
 				});
 				mkd_n(new string[]
 				{
-					value3 + "HZ",
-					value3.ToString(),
+					occupiedBandwidth + "HZ",
+					occupiedBandwidth.ToString(),
 					"HZ"
 				});
 			}
 			else
 			{
-				value3 = 0.0;
+				occupiedBandwidth = 0.0;
 				mkt_n(new string[]
 				{
-					(100.0 - num) / 200.0 * value2 + "S",
-					((100.0 - num) / 200.0 * value2).ToString(),
+					(100.0 - occupiedPowerPercent) / 200.0 * sweepTime + "S",
+					((100.0 - occupiedPowerPercent) / 200.0 * sweepTime).ToString(),
 					"S"
 				});
 				mkd_n(new string[]
 				{
-					num / 100.0 * value2 + "MHZ",
-					(num / 100.0 * value2).ToString(),
+					occupiedPowerPercent / 100.0 * sweepTime + "MHZ",
+					(occupiedPowerPercent / 100.0 * sweepTime).ToString(),
 					"MHZ"
 				});
 			}
-			m_cdf.ToTransport(m_utilities.FormatFrequency(value3));
+			m_cdf.ToTransport(m_utilities.FormatFrequency(occupiedBandwidth));
 		}
 
 		public void pwruptime(string[] m)
 		{
-			double num = double.Parse(m_cdf.QueryScpi(":SYST:PON:TIME?"));
-			num *= 1000.0;
-			num -= 4290000000.0 * Math.Floor(num / 4290000000.0);
-			m_cdf.ToTransport(((long)num).ToString());
+			double upTime = double.Parse(m_cdf.QueryScpi(":SYST:PON:TIME?"));
+			upTime *= 1000.0;
+			upTime -= 4290000000.0 * Math.Floor(upTime / 4290000000.0);
+			m_cdf.ToTransport(((long)upTime).ToString());
 		}
 
 		public void q0(string[] m)
 		{
 			setDetector("EPK");
-			Keysight.SA.Data.IEnumParameter enumParameter = (m_gpsaParms["RLCCurrentDetector"] as Keysight.SA.Data.IEnumParameter);
-			enumParameter.Value = Agilent.SA.Types.Detector.NormalPlus;
+			Keysight.SA.Data.IEnumParameter currentDetector = (m_gpsaParms["RLCCurrentDetector"] as Keysight.SA.Data.IEnumParameter);
+			currentDetector.Value = Agilent.SA.Types.Detector.NormalPlus;
 		}
 
 		public void q1(string[] m)
 		{
 			setDetector("QPD");
-			Keysight.SA.Data.IEnumParameter enumParameter = (m_gpsaParms["RLCCurrentDetector"] as Keysight.SA.Data.IEnumParameter);
-			enumParameter.Value = Agilent.SA.Types.Detector.QuasiPeak;
+			Keysight.SA.Data.IEnumParameter currentDetector = (m_gpsaParms["RLCCurrentDetector"] as Keysight.SA.Data.IEnumParameter);
+			currentDetector.Value = Agilent.SA.Types.Detector.QuasiPeak;
 		}
 
 		public void r1(string[] m)
@@ -358,9 +357,9 @@ namespace Agilent.SA.Rlbc
 
 		public void rb_n(string[] m)
 		{
-			Keysight.SA.Data.IEnumParameter enumParameter = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
-			int num2 = int.Parse(enumParameter.Value.ToString().Substring(2, 4));
-			if (num2 <= 8565)
+			Keysight.SA.Data.IEnumParameter emulationMode = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
+			int model = int.Parse(emulationMode.Value.ToString().Substring(2, 4));
+			if (model <= 8565)
 			{
 				(m_gpsaParms["Resolution Band Width"] as Keysight.SA.Data.IFrequencyParameter).Value = m_utilities.Number(m[1], m[2]);
 			}
@@ -375,18 +374,18 @@ namespace Agilent.SA.Rlbc
 			Regex regex = new Regex("-?\\d+");
 			if (regex.Match(m[1]).Success)
 			{
-				int num = int.Parse(m[1]);
-				if (num > 0)
+				int steps = int.Parse(m[1]);
+				if (steps > 0)
 				{
-					for (int i = 0; i < num; i++)
+					for (int i = 0; i < steps; i++)
 					{
 						m_cdf.ToScpi(":BAND UP");
 					}
 					return;
 				}
-				if (num != 0 && num < 0)
+				if (steps != 0 && steps < 0)
 				{
-					for (int j = 0; j < Math.Abs(num); j++)
+					for (int j = 0; j < Math.Abs(steps); j++)
 					{
 						m_cdf.ToScpi(":BAND DOWN");
 					}
@@ -395,13 +394,13 @@ namespace Agilent.SA.Rlbc
 			}
 			else
 			{
-				string strB = m[1].ToUpper();
-				if ("AUTO" == strB)
+				string setting = m[1].ToUpper();
+				if ("AUTO" == setting)
 				{
 					m_cdf.ToScpi(":BAND:AUTO ON");
 					return;
 				}
-				if ("MAN" == strB)
+				if ("MAN" == setting)
 				{
 					m_cdf.ToScpi(":BAND:AUTO OFF");
 					return;
@@ -412,15 +411,15 @@ namespace Agilent.SA.Rlbc
 
 		public void rb_q(string[] m)
 		{
-			Keysight.SA.Data.IFrequencyParameter frequencyParameter = m_gpsaParms["Resolution Band Width"] as Keysight.SA.Data.IFrequencyParameter;
-			Keysight.SA.Data.IEnumParameter enumParameter = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
-			int num2 = int.Parse(enumParameter.Value.ToString().Substring(2, 4));
-			if (num2 <= 8565)
+			Keysight.SA.Data.IFrequencyParameter resolutionBandwidth = m_gpsaParms["Resolution Band Width"] as Keysight.SA.Data.IFrequencyParameter;
+			Keysight.SA.Data.IEnumParameter emulationMode = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
+			int model = int.Parse(emulationMode.Value.ToString().Substring(2, 4));
+			if (model <= 8565)
 			{
-				m_utilities.SendGeneric(frequencyParameter.Value);
+				m_utilities.SendGeneric(resolutionBandwidth.Value);
 				return;
 			}
-			m_cdf.ToTransport(frequencyParameter.Value.ToString("0.0"));
+			m_cdf.ToTransport(resolutionBandwidth.Value.ToString("0.0"));
 		}
 
 		public void rbr_set(double rbr)
@@ -441,15 +440,15 @@ namespace Agilent.SA.Rlbc
 				rbr_set(0.011);
 				return;
 			}
-			double num = (int)(0.5 + 1000.0 * (1.0 / double.Parse(m_cdf.QueryScpi(":FREQ:SPAN:BAND:RAT?")))) / 1000.0;
-			num = increment125(num, m[1]);
-			rbr_set(num);
+			double ratio = (int)(0.5 + 1000.0 * (1.0 / double.Parse(m_cdf.QueryScpi(":FREQ:SPAN:BAND:RAT?")))) / 1000.0;
+			ratio = increment125(ratio, m[1]);
+			rbr_set(ratio);
 		}
 
 		public void rbr_q(string[] m)
 		{
-			double value = (int)(0.5 + 1000.0 * (1.0 / double.Parse(m_cdf.QueryScpi(":FREQ:SPAN:BAND:RAT?")))) / 1000.0;
-			m_utilities.SendGeneric(value.ToString());
+			double ratio = (int)(0.5 + 1000.0 * (1.0 / double.Parse(m_cdf.QueryScpi(":FREQ:SPAN:BAND:RAT?")))) / 1000.0;
+			m_utilities.SendGeneric(ratio.ToString());
 		}
 
 		public void rcls_n(string[] m)
@@ -467,30 +466,30 @@ namespace Agilent.SA.Rlbc
 
 		public void rcls(string[] m)
 		{
-			IStateManager service = InstrumentServiceProvider.GetService<IStateManager>();
-			if (service == null)
+			IStateManager stateManager = InstrumentServiceProvider.GetService<IStateManager>();
+			if (stateManager == null)
 			{
 				return;
 			}
 			if (string.Compare(m[1], "last", StringComparison.OrdinalIgnoreCase) == 0)
 			{
 				m_cdf.Comment("Use register 11 to store the last state");
-				service.RecallState(11, ".state");
+				stateManager.RecallState(11, ".state");
 				return;
 			}
 			if (string.Compare(m[1], "pwron", StringComparison.OrdinalIgnoreCase) == 0)
 			{
-				if (!service.RecallState(12, ".state"))
+				if (!stateManager.RecallState(12, ".state"))
 				{
 					this.preset(this.m_instrument.InstPstMinFreq, this.m_instrument.HighBandMaxFreq);
 				}
 				m_cdf.Comment("Use register 10 to store the power on state");
 				return;
 			}
-			IMessageService service2 = InstrumentServiceProvider.GetService<IMessageService>();
-			if (service2 != null)
+			IMessageService messageService = InstrumentServiceProvider.GetService<IMessageService>();
+			if (messageService != null)
 			{
-				service2.PostErrorMsg(Keysight.Ccl.Api.ScpiStatusNumber.T2220_InvalidParameter, "Invalid parameter : " + m[1]);
+				messageService.PostErrorMsg(Keysight.Ccl.Api.ScpiStatusNumber.T2220_InvalidParameter, "Invalid parameter : " + m[1]);
 			}
 		}
 
@@ -501,62 +500,62 @@ namespace Agilent.SA.Rlbc
 
 		public void rev(string[] m)
 		{
-			Keysight.SA.Data.IStringParameter stringParameter = (m_gpsaParms["RLCUserRev"] as Keysight.SA.Data.IStringParameter);
-			if (string.IsNullOrWhiteSpace(stringParameter.Value))
+			Keysight.SA.Data.IStringParameter userRevision = (m_gpsaParms["RLCUserRev"] as Keysight.SA.Data.IStringParameter);
+			if (string.IsNullOrWhiteSpace(userRevision.Value))
 			{
-				Keysight.SA.Data.IEnumParameter enumParameter = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
-				int num2 = int.Parse(enumParameter.Value.ToString().Substring(2, 4));
-				if (num2 <= 8565)
+				Keysight.SA.Data.IEnumParameter emulationMode = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
+				int model = int.Parse(emulationMode.Value.ToString().Substring(2, 4));
+				if (model <= 8565)
 				{
 					m_cdf.ToTransport("990108");
 					return;
 				}
-				string text = "Agilent.SA.xSA.exe";
-				if (!File.Exists(text))
+				string exePath = "Agilent.SA.xSA.exe";
+				if (!File.Exists(exePath))
 				{
 					return;
 				}
-				DateTime lastWriteTime = File.GetLastWriteTime(text);
-				string text2 = (lastWriteTime.Year - 1950).ToString();
-				string text3 = lastWriteTime.Month.ToString();
-				string text4 = lastWriteTime.Day.ToString();
-				if (text2.Length > 2)
+				DateTime lastWriteTime = File.GetLastWriteTime(exePath);
+				string year = (lastWriteTime.Year - 1950).ToString();
+				string month = lastWriteTime.Month.ToString();
+				string day = lastWriteTime.Day.ToString();
+				if (year.Length > 2)
 				{
-					text2 = text2.Substring(text2.Length - 2, 2);
+					year = year.Substring(year.Length - 2, 2);
 				}
-				if (text2.Length < 2)
+				if (year.Length < 2)
 				{
-					text2 = "0" + text2;
+					year = "0" + year;
 				}
-				if (text3.Length < 2)
+				if (month.Length < 2)
 				{
-					text3 = "0" + text3;
+					month = "0" + month;
 				}
-				if (text4.Length < 2)
+				if (day.Length < 2)
 				{
-					text4 = "0" + text4;
+					day = "0" + day;
 				}
-				m_cdf.ToTransport(text2 + text3 + text4);
+				m_cdf.ToTransport(year + month + day);
 				return;
 			}
-			m_cdf.ToTransport(stringParameter.Value);
+			m_cdf.ToTransport(userRevision.Value);
 		}
 
 		public void rl_n(string[] m)
 		{
-			Keysight.SA.Data.IEnumParameter enumParameter = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
-			int num2 = int.Parse(enumParameter.Value.ToString().Substring(2, 4));
+			Keysight.SA.Data.IEnumParameter emulationMode = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
+			int model = int.Parse(emulationMode.Value.ToString().Substring(2, 4));
 			string prevRlev = m_cdf.QueryScpi(":DISP:WIND:TRAC:Y:RLEV?");
-			if (num2 <= 8565)
+			if (model <= 8565)
 			{
 				m_cdf.ToScpi(":DISP:WIND:TRAC:Y:RLEV " + m[1] + r2s(this.ignoreFrequencyTimeUnits(m[2])));
 			}
 			else
 			{
-				Keysight.SA.Data.IAmplitudeUnitParameter amplitudeUnitParameter = (m_gpsaParms["Y Axis Unit"] as Keysight.SA.Data.IAmplitudeUnitParameter);
-				string value = amplitudeUnitParameter.FormattedValue.ToString();
-				double value2 = m_utilities.ToDBM_8566(m[1].ToUpper(), m[2], value, false);
-				m_cdf.ToScpi(":DISP:WIND:TRAC:Y:RLEV " + value2 + "DBM");
+				Keysight.SA.Data.IAmplitudeUnitParameter yAxisUnit = (m_gpsaParms["Y Axis Unit"] as Keysight.SA.Data.IAmplitudeUnitParameter);
+				string unit = yAxisUnit.FormattedValue.ToString();
+				double referenceLevel = m_utilities.ToDBM_8566(m[1].ToUpper(), m[2], unit, false);
+				m_cdf.ToScpi(":DISP:WIND:TRAC:Y:RLEV " + referenceLevel + "DBM");
 			}
 			string prevDline = m_cdf.QueryScpi(":DISP:WIND:TRAC:Y:DLIN?");
 			this.UpdateDLFromRL(prevRlev, prevDline);
@@ -567,43 +566,43 @@ namespace Agilent.SA.Rlbc
 			Regex regex = new Regex("-?\\d+");
 			if (regex.Match(m[1]).Success)
 			{
-				int num = int.Parse(m[1]);
-				if (num > 0)
+				int steps = int.Parse(m[1]);
+				if (steps > 0)
 				{
 					if (m_cdf.QueryScpi(":DISP:WIND:TRAC:Y:SPAC?") == "LOG")
 					{
-						for (int i = 0; i < num; i++)
+						for (int i = 0; i < steps; i++)
 						{
 							m_cdf.ToScpi(":DISP:WIND:TRAC:Y:RLEV UP");
 						}
 					}
 					else
 					{
-						double num2 = double.Parse(m_cdf.QueryScpi(":DISP:WIND:TRAC:Y:RLEV?"));
-						for (int j = 0; j < num; j++)
+						double referenceLevelUp = double.Parse(m_cdf.QueryScpi(":DISP:WIND:TRAC:Y:RLEV?"));
+						for (int j = 0; j < steps; j++)
 						{
-							num2 = this.increment125(num2, "UP");
+							referenceLevelUp = this.increment125(referenceLevelUp, "UP");
 						}
-						m_cdf.ToScpi(":DISP:WIND:TRAC:Y:RLEV " + num2);
+						m_cdf.ToScpi(":DISP:WIND:TRAC:Y:RLEV " + referenceLevelUp);
 					}
 				}
-				else if (num != 0 && num < 0)
+				else if (steps != 0 && steps < 0)
 				{
 					if (m_cdf.QueryScpi(":DISP:WIND:TRAC:Y:SPAC?") == "LOG")
 					{
-						for (int k = 0; k < Math.Abs(num); k++)
+						for (int k = 0; k < Math.Abs(steps); k++)
 						{
 							m_cdf.ToScpi(":DISP:WIND:TRAC:Y:RLEV DOWN");
 						}
 					}
 					else
 					{
-						double num3 = double.Parse(m_cdf.QueryScpi(":DISP:WIND:TRAC:Y:RLEV?"));
-						for (int l = 0; l < Math.Abs(num); l++)
+						double referenceLevelDown = double.Parse(m_cdf.QueryScpi(":DISP:WIND:TRAC:Y:RLEV?"));
+						for (int l = 0; l < Math.Abs(steps); l++)
 						{
-							num3 = this.increment125(num3, "DN");
+							referenceLevelDown = this.increment125(referenceLevelDown, "DN");
 						}
-						m_cdf.ToScpi(":DISP:WIND:TRAC:Y:RLEV " + num3);
+						m_cdf.ToScpi(":DISP:WIND:TRAC:Y:RLEV " + referenceLevelDown);
 					}
 				}
 			}
@@ -627,35 +626,35 @@ namespace Agilent.SA.Rlbc
 
 		private void UpdateDLFromRL(string prevRlev, string prevDline)
 		{
-			Keysight.SA.Data.IEnumParameter enumParameter = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
-			int num2 = int.Parse(enumParameter.Value.ToString().Substring(2, 4));
-			if (num2 <= 8565)
+			Keysight.SA.Data.IEnumParameter emulationMode = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
+			int model = int.Parse(emulationMode.Value.ToString().Substring(2, 4));
+			if (model <= 8565)
 			{
 				return;
 			}
-			double num3 = -999.0;
-			if (!Double.TryParse(prevRlev, out num3 ))
-			{
-				return;
-			}
-
-			double num4 = -999.0;
-			if (!Double.TryParse(prevDline, out num4))
+			double previousReferenceLevel = -999.0;
+			if (!Double.TryParse(prevRlev, out previousReferenceLevel ))
 			{
 				return;
 			}
 
-			double num5 = -999.0;
+			double previousDisplayLine = -999.0;
+			if (!Double.TryParse(prevDline, out previousDisplayLine))
+			{
+				return;
+			}
+
+			double referenceLevel = -999.0;
 			string rlev = m_cdf.QueryScpi(":DISP:WIND:TRAC:Y:RLEV?");
-			if (!Double.TryParse(rlev, out num5))
+			if (!Double.TryParse(rlev, out referenceLevel))
 			{
 				return;
 			}
 
-			double num6 = num4 + (num5 - num3);
-			Keysight.SA.Data.IAmplitudeUnitParameter amplitudeUnitParameter = (m_gpsaParms["Y Axis Unit"] as Keysight.SA.Data.IAmplitudeUnitParameter);
-			string value = amplitudeUnitParameter.FormattedValue.ToString();
-			m_cdf.ToScpi(":DISP:WIND:TRAC:Y:DLIN " + string.Format("{0:0.00}", num6) + value);
+			double displayLine = previousDisplayLine + (referenceLevel - previousReferenceLevel);
+			Keysight.SA.Data.IAmplitudeUnitParameter yAxisUnit = (m_gpsaParms["Y Axis Unit"] as Keysight.SA.Data.IAmplitudeUnitParameter);
+			string unit = yAxisUnit.FormattedValue.ToString();
+			m_cdf.ToScpi(":DISP:WIND:TRAC:Y:DLIN " + string.Format("{0:0.00}", displayLine) + unit);
 		}
 
 		public void rl_q(string[] m)
@@ -675,9 +674,9 @@ namespace Agilent.SA.Rlbc
 
 		public void roffset_q(string[] m)
 		{
-			Keysight.SA.Data.IEnumParameter enumParameter = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
-			int num2 = int.Parse(enumParameter.Value.ToString().Substring(2, 4));
-			if (num2 <= 8565)
+			Keysight.SA.Data.IEnumParameter emulationMode = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
+			int model = int.Parse(emulationMode.Value.ToString().Substring(2, 4));
+			if (model <= 8565)
 			{
 				m_utilities.SendInteger(m_cdf.QueryScpi(":DISP:WIND:TRAC:Y:RLEV:OFFS?"));
 				return;
@@ -699,19 +698,19 @@ namespace Agilent.SA.Rlbc
 		public void rms(string[] m)
 		{
 			string tra = m[1].ToUpper();
-			int value = (m_gpsaParms["Sweep Points"] as Keysight.SA.Data.IIntParameter).Value;
-			double[] array = new double[value];
-			m_traceControls.GetTraceData(m_utilities.String2TraceMapping(tra), array);
-			int num = 0;
-			double[] array2 = array;
-			foreach (double input in array2)
+			int sweepPoints = (m_gpsaParms["Sweep Points"] as Keysight.SA.Data.IIntParameter).Value;
+			double[] traceData = new double[sweepPoints];
+			m_traceControls.GetTraceData(m_utilities.String2TraceMapping(tra), traceData);
+			int sumOfSquares = 0;
+			double[] traceValues = traceData;
+			foreach (double traceValue in traceValues)
 			{
-				int num2 = m_displayControls.YValToDisplayUnits(input);
-				num += num2 * num2;
+				int displayUnits = m_displayControls.YValToDisplayUnits(traceValue);
+				sumOfSquares += displayUnits * displayUnits;
 			}
-			double val = (double)num / (double)value;
-			val = Math.Sqrt(val);
-			m_cdf.ToTransport(val.ToString());
+			double rmsValue = (double)sumOfSquares / (double)sweepPoints;
+			rmsValue = Math.Sqrt(rmsValue);
+			m_cdf.ToTransport(rmsValue.ToString());
 		}
 
 		public void sadd(string[] m)
@@ -721,20 +720,20 @@ namespace Agilent.SA.Rlbc
 
 		public void scrlc_n(string[] m)
 		{
-			string str = m[0];
-			if (str.Length <= 5)
+			string fileName = m[0];
+			if (fileName.Length <= 5)
 			{
 				return;
 			}
-			str = str.Substring(5, str.Length - 5).Trim();
-			m_cdf.ToScpi("MMEM:STOR:SCR " + str);
+			fileName = fileName.Substring(5, fileName.Length - 5).Trim();
+			m_cdf.ToScpi("MMEM:STOR:SCR " + fileName);
 		}
 
 		public void saves_n(string[] m)
 		{
-			Keysight.SA.Data.IEnumParameter enumParameter = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
-			int num2 = int.Parse(enumParameter.Value.ToString().Substring(2, 4));
-			if (num2 <= 8565)
+			Keysight.SA.Data.IEnumParameter emulationMode = (Keysight.SA.Data.IEnumParameter)m_gpsaParms["LegacyEmuMode"];
+			int model = int.Parse(emulationMode.Value.ToString().Substring(2, 4));
+			if (model <= 8565)
 			{
 				if (int.Parse(m[1]) <= 0)
 				{
@@ -768,19 +767,19 @@ namespace Agilent.SA.Rlbc
 		{
 			if (string.Compare(m[1], "pwron", StringComparison.OrdinalIgnoreCase) == 0)
 			{
-				IStateManager service = InstrumentServiceProvider.GetService<IStateManager>();
-				if (service != null)
+				IStateManager stateManager = InstrumentServiceProvider.GetService<IStateManager>();
+				if (stateManager != null)
 				{
-					service.SaveState(12, ".state");
+					stateManager.SaveState(12, ".state");
 					return;
 				}
 			}
 			else
 			{
-				IMessageService service2 = InstrumentServiceProvider.GetService<IMessageService>();
-				if (service2 != null)
+				IMessageService messageService = InstrumentServiceProvider.GetService<IMessageService>();
+				if (messageService != null)
 				{
-					service2.PostErrorMsg(Keysight.Ccl.Api.ScpiStatusNumber.T2220_InvalidParameter, "Invalid parameter : " + m[1]);
+					messageService.PostErrorMsg(Keysight.Ccl.Api.ScpiStatusNumber.T2220_InvalidParameter, "Invalid parameter : " + m[1]);
 				}
 			}
 		}
@@ -792,34 +791,34 @@ namespace Agilent.SA.Rlbc
 				return;
 			}
 			int traceId = translateTraIDtoInt(m[1]);
-			int num = 0;
-			if (!int.TryParse(m[2], out num))
+			int register = 0;
+			if (!int.TryParse(m[2], out register))
 			{
-				num = 0;
+				register = 0;
 			}
-            if (num < 0)
+            if (register < 0)
             {
-                num = 0;
+                register = 0;
             }
-            if (num > 7)
+            if (register > 7)
 			{
-				num = 7;
+				register = 7;
 			}
 
-            string str = "";
+            string traceName = "";
 			string filePrefix = "";
 			if (traceId == 1)
 			{
-				str = "TRACE2";
+				traceName = "TRACE2";
 				filePrefix = "TRB";
 			}
 			else //default is TRACE1
 			{
-				str = "TRACE1";
+				traceName = "TRACE1";
 				filePrefix = "TRA";
 			}
 
-			m_cdf.ToScpi("MMEM:STOR:TRAC " + str + ",\"" + filePrefix + "." + num + ".trace\"");
+			m_cdf.ToScpi("MMEM:STOR:TRAC " + traceName + ",\"" + filePrefix + "." + register + ".trace\"");
 		}
 
 		public void scaletype(string[] m)
@@ -840,8 +839,8 @@ namespace Agilent.SA.Rlbc
 
 		public void scaletype_q(string[] m)
 		{
-			string text = m_cdf.QueryScpi("DISPlay:WINDow:TRACe:Y:SCALe:SPACing?");
-			if (text.Trim().ToUpper().StartsWith("LOG"))
+			string spacing = m_cdf.QueryScpi("DISPlay:WINDow:TRACe:Y:SCALe:SPACing?");
+			if (spacing.Trim().ToUpper().StartsWith("LOG"))
 			{
 				m_cdf.ToTransport("LOG");
 				return;
