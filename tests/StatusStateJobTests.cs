@@ -107,7 +107,8 @@ namespace Agilent.SA.Rlbc.Tests
                 Assert.False(_host.Gpib.SrqAsserted);
                 _host.Send("RQS 2;SRQ 2;");
                 Assert.True(_host.Gpib.SrqAsserted);
-                Assert.Equal(0x42, _host.Gpib.SerialPoll());
+                // On the 859x a sweep that ends in between sets its end-of-sweep bit unmasked.
+                Assert.Equal(0x42, _host.Gpib.SerialPoll() & ~0x04);
                 _host.Send("RQS 0;");
             }
         }
