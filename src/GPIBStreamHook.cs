@@ -159,6 +159,11 @@ namespace Agilent.SA.Rlbc
             // waits for a message.
             m_StreamReady.Reset();
             connectHooks();
+            // A reader that has taken the end of the last session is on its way out; it is
+            // waited for, so that the check below starts a new one.
+            Thread oldThread = hookThread;
+            if (oldThread != null && !isAttached)
+                oldThread.Join();
             isAttached = true;
             // Only one reader thread runs at a time; threadEntry clears hookThread when it exits,
             // so a later attach starts a new one.

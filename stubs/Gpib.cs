@@ -255,11 +255,12 @@ namespace Keysight.Ccl.Api.UI.Scpi.IO
 
         /// <summary>
         /// Waits until the instrument has taken every byte written and waits for more, that is
-        /// has handled the messages (at once outside legacy mode).
+        /// has handled the messages (at once outside legacy mode, once the end of the legacy
+        /// session has been taken).
         /// </summary>
         public bool WaitIdle(TimeSpan timeout)
         {
-            return WaitFor(() => !_legacy || (_readerWaiting && _in.Count == 0), timeout);
+            return WaitFor(() => (!_legacy && _eos == EosReasons.None) || (_readerWaiting && _in.Count == 0), timeout);
         }
 
         bool WaitFor(Func<bool> condition, TimeSpan timeout)
@@ -329,7 +330,10 @@ namespace Keysight.Ccl.Api.UI.Scpi.IO
         internal void ForwardEos()
         {
             lock (_sync)
+            {
                 _eos = EosReasons.None;
+                Monitor.PulseAll(_sync);
+            }
         }
 
         /// <summary>Queues bytes for the controller, EOI on the last one when eoi is set.</summary>
