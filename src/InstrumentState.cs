@@ -316,7 +316,7 @@ namespace Agilent.SA.Rlbc
         {
             get
             {
-                bool b = (bool)((IParameter<bool>)m_thresholdOn_8566).Value;
+                bool b = ((IParameter<bool>)m_thresholdOn_8566).Value;
                 return b;
             }
             set
@@ -326,7 +326,7 @@ namespace Agilent.SA.Rlbc
         }
         public bool thresholdLineOn
         {
-            get { bool b = (bool)((IParameter<bool>)m_thresholdLineState_8566).Value;
+            get { bool b = ((IParameter<bool>)m_thresholdLineState_8566).Value;
             return b;
             }
             set
@@ -336,7 +336,7 @@ namespace Agilent.SA.Rlbc
         }
         public bool thresholdOn856x
         {
-            get { bool b = (bool)((IParameter<bool>)m_thState856x).Value;
+            get { bool b = ((IParameter<bool>)m_thState856x).Value;
             return b;
             }
             set
@@ -377,7 +377,7 @@ namespace Agilent.SA.Rlbc
                     // Writing PeakThreshold can change PeakThresholdOn as a side effect, so the
                     // on/off state is saved first and put back afterwards. Setting the value alone
                     // then leaves the threshold state unchanged.
-                    bool thresholdOnBefSetThValV = (bool)((IParameter<bool>)m_thresholdOn_8566).Value;
+                    bool thresholdOnBefSetThValV = ((IParameter<bool>)m_thresholdOn_8566).Value;
                     ((IParameter<double>)m_thValue_8566).Value = value;
                     ((IParameter<bool>)m_thresholdOn_8566).Value = thresholdOnBefSetThValV;
                 }

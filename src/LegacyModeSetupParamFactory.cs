@@ -225,8 +225,8 @@ namespace Agilent.SA.Rlbc
             m_kskTol.DisplayName = "KSK Tolerance";
             m_kskTol.FormatString = "{0:F2}dB";
             m_kskTol.Accuracy = new FixedAccuracy(2);
-            m_kskTol.DefaultValue = (double)0.1;
-            m_kskTol.Value = (double)0.1;
+            m_kskTol.DefaultValue = 0.1;
+            m_kskTol.Value = 0.1;
             m_kskTol.SaveRecallType = SaveRecallType.InitResetPersistent;           
 
             m_acPresetState = new EnumParameter<ACDCPresetState>();

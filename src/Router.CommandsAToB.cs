@@ -29,7 +29,7 @@ namespace Agilent.SA.Rlbc {
             char traceChar = m[0].ToUpper()[0];
             // The second character of the command is the legacy trace mode digit, 1 to 6; a
             // non-digit here throws.
-            int traceMode = (int)Int32.Parse(m[0][1].ToString());
+            int traceMode = Int32.Parse(m[0][1].ToString());
 
             switch (traceChar) {
                 case 'A':

@@ -983,34 +983,34 @@ namespace Agilent.SA.Rlbc
         // Trace C Max Hold / Min Hold
         public void minMaxHold(string[] m)
         {
-            string trace = (string)"A";
-            string maxminTest = (string)"2";
+            string trace = "A";
+            string maxminTest = "2";
             string tra = m[1].ToUpper();
 
             // A trace name other than TRA, TRB or TRC falls back to A.
             if (tra == "TRA")
             {
-                trace = (string)"A";
+                trace = "A";
             }
             else if (tra == "TRB")
             {
-                trace = (string)"B";
+                trace = "B";
             }
             else if (tra == "TRC")
             {
-                trace = (string)"C";
+                trace = "C";
             }
             // The second character of the command picks the code, 'X' for 2 and anything else for
             // 5. The code is appended to the trace letter.
             char ch2Upper = m[0].ToUpper()[1];
             if (ch2Upper == 'X')
             {
-                maxminTest = (string)"2";
+                maxminTest = "2";
 
             }
             else
             {
-                maxminTest = (string)"5";
+                maxminTest = "5";
             }
             string[] dataArr = new string[1];
             dataArr[0] = trace + maxminTest;

@@ -702,13 +702,12 @@ namespace Agilent.SA.Rlbc
 			double[] traceData = new double[sweepPoints];
 			m_traceControls.GetTraceData(m_utilities.String2TraceMapping(tra), traceData);
 			int sumOfSquares = 0;
-			double[] traceValues = traceData;
-			foreach (double traceValue in traceValues)
+			foreach (double traceValue in traceData)
 			{
 				int displayUnits = m_displayControls.YValToDisplayUnits(traceValue);
 				sumOfSquares += displayUnits * displayUnits;
 			}
-			double rmsValue = (double)sumOfSquares / (double)sweepPoints;
+			double rmsValue = (double)sumOfSquares / sweepPoints;
 			rmsValue = Math.Sqrt(rmsValue);
 			m_cdf.ToTransport(rmsValue.ToString());
 		}

@@ -446,7 +446,7 @@ namespace Agilent.SA.Rlbc
             string trace = m[1].ToUpper();
             // Statistics are taken over the configured sweep point count. Unfilled entries stay 0
             // and still count toward the mean.
-            int n = (int)((IIntParameter)m_gpsaParms["Sweep Points"]).Value;
+            int n = ((IIntParameter)m_gpsaParms["Sweep Points"]).Value;
             double[] data = new double[n];
             int actualPoints = this.m_traceControls.GetTraceData(m_utilities.String2TraceMapping(trace), data);
             // Integer accumulators: the sum of squares can overflow when the point count and

@@ -494,7 +494,7 @@ namespace Agilent.SA.Rlbc
 
             // Doubled before sending as 16 bits high byte first. 100 averages are sent as 200,
             // giving 0x00 0xC8.
-            int averages = (int)((Keysight.SA.Data.IParameter<int>)averageNum).Value;
+            int averages = ((Keysight.SA.Data.IParameter<int>)averageNum).Value;
             averages *= 2;
             // ignore this. report 2 * the # of averages that controller asks for
             tempByte = (byte)(averages >> 8);
