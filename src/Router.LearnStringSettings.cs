@@ -314,12 +314,12 @@ namespace Agilent.SA.Rlbc
 			tmp = binaryBuffer[25];
 			if ((tmp & 0x80) == 0x80)
 			{
-				scaleType.Value = Agilent.SA.Types.ScaleType.Log;
+				scaleType.Value = Agilent.SA.Types.ScaleType.Lin;
 
 			}
 			else
 			{
-				scaleType.Value = Agilent.SA.Types.ScaleType.Lin;
+				scaleType.Value = Agilent.SA.Types.ScaleType.Log;
 			}
 
 			// Reorder for deviation from standard
@@ -327,11 +327,11 @@ namespace Agilent.SA.Rlbc
 			{
 				perDiv.Value = 1;		//Kind of blurred these lines by reorder (Originally == 0x60,  == 0x40, == 0x20)
 			}
-			if ((tmp & 0x40) == 0x40)
+			else if ((tmp & 0x40) == 0x40)
 			{
 				perDiv.Value = 2;
 			}
-			if ((tmp & 0x20) == 0x20)
+			else if ((tmp & 0x20) == 0x20)
 			{
 				perDiv.Value = 5;
 			}

@@ -282,7 +282,7 @@ namespace Agilent.SA.Rlbc.Tests
         public void LearnStringBringsTheStateBack()
         {
             _host.Select(LegacyEmulationMode.HP8566B);
-            _host.Send("CF 123MZ;SP 2MZ;RL -20DM;RB 10KZ;");
+            _host.Send("CF 123MZ;SP 2MZ;RL -20DM;RB 10KZ;LG 1DB;");
             _host.Gpib.Write("OL?;");
             byte[] learn = _host.Gpib.ReadBytes(TimeSpan.FromSeconds(10));
             _host.Gpib.WaitIdle(TimeSpan.FromSeconds(10));
@@ -295,6 +295,7 @@ namespace Agilent.SA.Rlbc.Tests
             Assert.Equal(2e6, double.Parse(_host.Query("SP?;")));
             Assert.Equal(-20, double.Parse(_host.Query("RL?;")));
             Assert.Equal(10e3, double.Parse(_host.Query("RB?;")));
+            Assert.Equal(1, double.Parse(_host.Query("LG?;")));
 
             string annotation = _host.Query("OT;");
             Assert.Contains("RES BW 10000 Hz", annotation);
