@@ -159,8 +159,8 @@ namespace Agilent.SA.Rlbc
             // waits for a message.
             m_StreamReady.Reset();
             connectHooks();
-            // A reader that has taken the end of the last session is on its way out; it is
-            // waited for, so that the check below starts a new one.
+            // A reader that was released or has taken the end of the last session is on its way
+            // out; it is waited for, so that the check below starts a new one.
             Thread oldThread = hookThread;
             if (oldThread != null && !isAttached)
                 oldThread.Join();
@@ -179,6 +179,7 @@ namespace Agilent.SA.Rlbc
 
         public override int ReleaseFromStream()
         {
+            isAttached = false;
             releaseHooks();
             m_StreamReady.Reset();
             return 0;

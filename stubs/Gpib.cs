@@ -255,12 +255,12 @@ namespace Keysight.Ccl.Api.UI.Scpi.IO
 
         /// <summary>
         /// Waits until the instrument has taken every byte written and waits for more, that is
-        /// has handled the messages (at once outside legacy mode, once the end of the legacy
-        /// session has been taken).
+        /// has handled the messages (at once outside legacy mode, once no reader still waits for
+        /// the end of the legacy session).
         /// </summary>
         public bool WaitIdle(TimeSpan timeout)
         {
-            return WaitFor(() => (!_legacy && _eos == EosReasons.None) || (_readerWaiting && _in.Count == 0), timeout);
+            return WaitFor(() => (!_legacy && (_eos == EosReasons.None || !_readerWaiting)) || (_readerWaiting && _in.Count == 0), timeout);
         }
 
         bool WaitFor(Func<bool> condition, TimeSpan timeout)
