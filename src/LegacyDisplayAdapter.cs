@@ -176,10 +176,9 @@ namespace Agilent.SA.Rlbc
                     ILegacyUserTraces userTraces = m_Engine.UserTraceHandler as ILegacyUserTraces;
                     int userSelection = Int32.Parse(m_data.SafeGet<IEnumParameter>("LegacyEmuMode").Value.ToString().Substring(2, 4));
 
-                    userTraces.EnableTraceClipping = true;
-
                     if (m_Engine.UserTraceHandler is ILegacyUserTraces)
                     {
+                        userTraces.EnableTraceClipping = true;
                         ((ILegacyUserTraces)m_Engine.UserTraceHandler).EmulatedModel = (LegacyEmulationMode)m_emulatedModelNumber.Value;
                     }
                 }
